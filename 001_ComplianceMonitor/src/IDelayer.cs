@@ -1,0 +1,10 @@
+namespace ComplianceMonitor
+{
+  /// <summary>
+  /// Blocking wait used between retries; the argument is in milliseconds.
+  /// </summary>
+  public interface IDelayer
+  {
+    void Delay(int milisecondsDelay);
+  }
+}

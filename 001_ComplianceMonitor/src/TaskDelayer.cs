@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+
+namespace ComplianceMonitor
+{
+  class TaskDelayer : IDelayer
+  {
+    /// <summary>
+    /// Blocks the calling thread for the full time; it cannot be cancelled.
+    /// </summary>
+    public void Delay(int milisecondsDelay)
+    {
+      Task.Delay(milisecondsDelay).Wait();
+    }
+  }
+}

@@ -1,0 +1,53 @@
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+namespace DataCollectorGuiV2.Controls
+{
+    /// <summary>
+    /// Draws its own circle and label; the dot fills only when checked, and all of it goes gray
+    /// when disabled.
+    /// </summary>
+    public class MyRadioButton : RadioButton
+    {
+        public MyRadioButton()
+        {
+            SetStyle(ControlStyles.UserPaint, true);
+            SetStyle(ControlStyles.AllPaintingInWmPaint, true);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Graphics g = e.Graphics;
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            e.Graphics.Clear(Color.White);
+
+            float x = 10f;
+            // Integer division centers the circle vertically; for a height of 17 this gives 7.
+            float y = this.ClientRectangle.Height / 2 - 1;
+
+            float radiusOuter = 7f;
+            float radiusInner = 4f;
+            // Despite the name, this is the x offset of the text, which keeps it clear of the
+            // 7-pixel-radius circle centered at x 10.
+            int yTextPadding = 25;
+
+            Color c = Helpers.borderColor;
+            if (!Enabled)
+                c = Color.Gray;
+
+            if (Checked)
+            {
+                Helpers.DrawCircle(g, new Pen(c), x, y, radiusOuter);
+                Helpers.FillCircle(g, new SolidBrush(c), x, y, radiusInner);
+            }
+            else
+            {
+                Helpers.DrawCircle(g, new Pen(c), x, y, radiusOuter);
+            }
+
+            Brush textBrush = new SolidBrush(Helpers.textColor);
+            e.Graphics.DrawString(this.Text, this.Font, textBrush, yTextPadding, 0);
+        }
+    }
+}
