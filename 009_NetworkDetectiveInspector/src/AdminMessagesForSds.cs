@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using Utility;
+using NetworkDetectiveInspector.Threads.Tasks;
 
 namespace NetworkDetectiveInspector
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Utility
 {
-	public static class MyUtility
+	public static partial class MyUtility
 	{
 		/// <summary>True when the flag stands among the arguments (exact match, case aside).</summary>
 		public static bool ArgHave(IList<string> args, string flag)

@@ -109,7 +109,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
                     log.Write("Params valid.");
                     log.Write("Running command " + cmd.opcode + " (" + cmd.id + ")...");
                     RunCommand();
-                    Threads.Audit.FinishTask(cmd.id + "");
+                    Audit.FinishTask(cmd.id + "");
                     if (!running) return;
                 }
                 else

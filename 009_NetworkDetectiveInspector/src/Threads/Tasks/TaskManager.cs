@@ -216,8 +216,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
         }
 
         /// <summary>
-        /// At 500 IDs, indexes 399 to 498 are dropped, leaving the first 399 and the newest one
-        /// (400 in all).
+        /// At 500 IDs, the 100 oldest are dropped, so the most recent 400 are remembered.
         /// </summary>
         public static bool NeedToProcessId(int id)
         {
@@ -225,7 +224,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
             {
                 if (requestedTaskIds.Count >= 500)
                 {
-                    requestedTaskIds.RemoveRange(399, 100);
+                    requestedTaskIds.RemoveRange(0, 100);
                 }
                 return requestedTaskIds.Contains(id);
             }

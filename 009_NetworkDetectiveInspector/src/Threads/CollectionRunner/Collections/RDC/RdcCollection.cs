@@ -497,7 +497,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                 log.Write("SMC Feed ID: " + feedId);
 
                 smclientFeed = String.Format("{{Feeds: [{{\"ApiKey\": \"{0}\", \"Url\": \"{1}/{2}\"}}]}}", apiKey, baseUrl, feedId);
-                NetworkDetectiveHelper.EncryptionUtil.Encrypt(smclientFeed);
+                smclientFeed = Utility.EncryptionUtil.Encrypt(smclientFeed);
             }
             catch (Exception e)
             {

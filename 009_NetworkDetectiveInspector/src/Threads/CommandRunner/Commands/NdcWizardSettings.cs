@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Utility;
+
+namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
+{
+    /// <summary>
+    /// Shape only until issue 9 writes the command.
+    /// </summary>
+    static class NdcWizardSettings
+    {
+        public static void Run(Cmd cmd, Log log)
+        {
+            throw new NotImplementedException("issue 9: NdcWizardSettings.Run");
+        }
+    }
+}
