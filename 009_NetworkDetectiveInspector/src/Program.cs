@@ -35,6 +35,7 @@ namespace NetworkDetectiveInspector
                 Console.WriteLine("NetworkDetectiveInspector running, Ctrl-C stops it.");
                 stop.WaitOne();
                 StopService();
+                Console.WriteLine("NetworkDetectiveInspector stopped.");
             }
             else
             {

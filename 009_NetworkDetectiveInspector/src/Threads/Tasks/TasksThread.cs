@@ -127,7 +127,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
         {
             if (!Work.config.usePhpPage) return true; //if php not enabled just keep calling main ws
 
-            string url = "https://gatekeeper.example/cmd/getcmdts.php?rid=" + Work.deviceId;
+            string url = Work.config.cmdTsPageUrl + "?rid=" + Work.deviceId;
 
             try
             {

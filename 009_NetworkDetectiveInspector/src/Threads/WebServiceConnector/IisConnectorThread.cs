@@ -142,7 +142,7 @@ namespace NetworkDetectiveInspector.Threads.WebServiceConnector
         {
             // Up to three tries, one second apart. A reply without FMIT_WS means the page was
             // reached but its content was changed, and it returns at once without retrying.
-            string url = "https://gatekeeper.example/cmd/getcmdts.php?rid=test";
+            string url = Work.config.cmdTsPageUrl + "?rid=test";
             string body = "";
             string msg = "Failed. Unknown reason.";
 
