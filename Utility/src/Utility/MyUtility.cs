@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 
 namespace Utility
 {
@@ -16,6 +18,23 @@ namespace Utility
 		{
 			int i = IndexOfArg(args, flag);
 			return i >= 0 && i + 1 < args.Count ? args[i + 1] : def;
+		}
+
+		/// <summary>The arguments with percent-escapes (%20, %22, ...) decoded, as a list.</summary>
+		public static List<string> DecodeArgs(string[] args)
+		{
+			List<string> list = new List<string>();
+			foreach (string arg in args)
+				list.Add(Uri.UnescapeDataString(arg));
+			return list;
+		}
+
+		/// <summary>Creates the folder, then waits up to waitMs until it is seen.</summary>
+		public static void CreateDir(string path, int waitMs = 0)
+		{
+			Directory.CreateDirectory(path);
+			for (int waited = 0; waited < waitMs && !Directory.Exists(path); waited += 100)
+				Thread.Sleep(100);
 		}
 
 		private static int IndexOfArg(IList<string> args, string flag)
