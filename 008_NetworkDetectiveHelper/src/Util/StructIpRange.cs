@@ -66,14 +66,16 @@ namespace NetworkDetectiveHelper.Util
                 if (results.Contains(newIp) == false) results.Add(newIp);
                 if (_maxIps > 0)
                 {
-                    // The cap is counted after the add, so a cap of N returns N+1 addresses before
-                    // HitMaxIps is set. A cap of zero or less means no limit.
-                    if (++iCount > _maxIps)
+                    // A cap of N returns at most N addresses; HitMaxIps is set only when the range
+                    // holds more. A cap of zero or less means no limit.
+                    if (++iCount >= _maxIps)
                     {
-                        _hitMaxIps = true;
+                        _hitMaxIps = s < e;
                         break;
                     }
                 }
+                // Stopping at the end keeps s++ from wrapping past 255.255.255.255.
+                if (s == e) break;
                 s++;
             }
             return results;

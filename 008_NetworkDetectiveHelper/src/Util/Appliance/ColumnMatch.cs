@@ -45,9 +45,8 @@ namespace NetworkDetectiveHelper.Util.Appliance
         }
         public override int GetHashCode()
         {
-            // This hash is per reference, so two equal instances can hash differently. Hash-based
-            // lookups will not treat them as the same.
-            return base.GetHashCode();
+            // Hashes the three values Equals compares, so equal matches hash alike.
+            return (TableName, DatabaseColumnName, MatchValue).GetHashCode();
         }
 
 

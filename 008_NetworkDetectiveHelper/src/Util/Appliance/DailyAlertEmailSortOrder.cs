@@ -1,0 +1,8 @@
+namespace NetworkDetectiveHelper.Util.Appliance
+{
+    public enum DailyAlertEmailSortOrder
+    {
+        ByAlertType,
+        ByComputer
+    }
+}

@@ -1,0 +1,8 @@
+namespace NetworkDetectiveHelper.Util.Appliance
+{
+    public enum EmailFormat
+    {
+        Html,
+        PlainText
+    }
+}
