@@ -15,6 +15,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
@@ -27,7 +28,7 @@ namespace Tools
 		{
 			// Started as Work.cwd + "\\collectors\\..." the runtime sees backslashes in its own path and does not find
 			// the assemblies beside it; they are looked up in the exe's folder here.
-			string exe = P(Assembly.GetEntryAssembly().Location);
+			string exe = RealPath(P(Assembly.GetEntryAssembly().Location));
 			string dir = Path.GetDirectoryName(exe);
 			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
 			{
@@ -62,6 +63,20 @@ namespace Tools
 		public static string P(string path)
 		{
 			return Path.DirectorySeparatorChar == '/' && path != null ? path.Replace('\\', '/') : path;
+		}
+
+		[DllImport("libc")] static extern IntPtr realpath(string path, IntPtr resolved);
+		[DllImport("libc")] static extern void free(IntPtr p);
+
+		/// <summary>The file a (linked) path stands for: install.sh links names under the paths that Mono looks up.</summary>
+		static string RealPath(string path)
+		{
+			if (Path.DirectorySeparatorChar != '/') return path;
+			IntPtr r = realpath(path, IntPtr.Zero);
+			if (r == IntPtr.Zero) return path;
+			string real = Marshal.PtrToStringAnsi(r);
+			free(r);
+			return real;
 		}
 
 		/// <summary>eddc -test flags...: tries the Exchange Web Services of -server with -user/-pwd; the first word says SUCCESS or FAILED.</summary>

@@ -156,7 +156,7 @@ namespace Tools
 			}
 			finally
 			{
-				try { Directory.Delete(remote, true); } catch { }
+				try { Directory.Delete(Path.GetDirectoryName(remote), true); } catch { }
 			}
 		}
 
