@@ -132,7 +132,7 @@ namespace Tools
 					}
 					catch (Exception e)
 					{
-						string err = (e.InnerException != null ? e.Message + " " + e.InnerException.Message : e.Message).Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ');
+						string err = (e.InnerException != null ? e.Message + " " + e.InnerException.Message : e.Message).Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ').Trim();
 						errors.Add(to + "\t" + err);
 						log.Write("FAILED to send to " + to + ": " + err);
 					}
