@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Reflection;
 
 namespace NetworkDetectiveHelper
@@ -19,6 +21,37 @@ namespace NetworkDetectiveHelper
             }
             int count = 0;
             return db.InsertRow(tableName, cols, ref count);
+        }
+
+        /// <summary>The column as text; "" for DBNull. trim trims it.</summary>
+        public static string GetStringFromDataRow(DataRow row, string column, bool trim)
+        {
+            object v = row[column];
+            string s = v == null || v == DBNull.Value ? "" : v.ToString();
+            return trim ? s.Trim() : s;
+        }
+
+        /// <summary>The column as an int; 0 for DBNull or text that is no number.</summary>
+        public static int GetIntFromDataRow(DataRow row, string column)
+        {
+            int i;
+            int.TryParse(GetStringFromDataRow(row, column, true), out i);
+            return i;
+        }
+
+        public static SQLiteHelper.SQLiteDatabase OpenDatabase(string path)
+        {
+            throw new NotImplementedException("issue 10: SqliteHelper.OpenDatabase");
+        }
+
+        public static SQLiteHelper.SQLiteDatabase OpenDatabase(string path, string table)
+        {
+            throw new NotImplementedException("issue 12: SqliteHelper.OpenDatabase");
+        }
+
+        public static List<string> ExtractS3DB(string zipped, string tmpDir, ref string clearName)
+        {
+            throw new NotImplementedException("issue 12: SqliteHelper.ExtractS3DB");
         }
     }
 }

@@ -145,6 +145,114 @@ namespace SQLiteHelper
 			}
 		}
 
+		public void Close()
+		{
+			connection.Close();
+		}
+
+		/// <summary>The first column of each row as an int; empty on error.</summary>
+		public List<int> GetIntList(string sql)
+		{
+			List<int> list = new List<int>();
+			try
+			{
+				using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
+				using (SQLiteDataReader reader = cmd.ExecuteReader())
+				{
+					while (reader.Read())
+						list.Add(Convert.ToInt32(reader[0]));
+				}
+			}
+			catch { }
+			return list;
+		}
+
+		public string GetDataTable(string sql, ref DataTable dt)
+		{
+			try
+			{
+				dt = new DataTable();
+				using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
+				using (SQLiteDataReader reader = cmd.ExecuteReader())
+					dt.Load(reader);
+				return "";
+			}
+			catch (Exception ex)
+			{
+				return ex.Message;
+			}
+		}
+
+		/// <summary>Adds the tables that have the column to names.</summary>
+		public void GetTableNamesWithColumnName(ref List<string> names, string column)
+		{
+			List<string> tables = new List<string>();
+			GetAllTableNames(ref tables);
+			foreach (string table in tables)
+			{
+				if (GetColumnNamesForTable(table).Contains(column, StringComparer.OrdinalIgnoreCase))
+					names.Add(table);
+			}
+		}
+
+		/// <summary>Rows of the table matching where (all rows when where is empty).</summary>
+		public string GetCountFromTable(string table, string where, ref int count)
+		{
+			try
+			{
+				string sql = "SELECT COUNT(*) FROM " + Quote(table) + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where);
+				using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
+					count = Convert.ToInt32(cmd.ExecuteScalar());
+				return "";
+			}
+			catch (Exception ex)
+			{
+				return ex.Message;
+			}
+		}
+
+		/// <summary>The column of the first row matching where; value stays as it was when there is none.</summary>
+		public string GetStringFromDatabase(string table, string column, string where, ref string value)
+		{
+			try
+			{
+				string sql = "SELECT " + Quote(column) + " FROM " + Quote(table) + (string.IsNullOrEmpty(where) ? "" : " WHERE " + where) + " LIMIT 1";
+				using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
+				{
+					object v = cmd.ExecuteScalar();
+					if (v != null && v != DBNull.Value)
+						value = v.ToString();
+				}
+				return "";
+			}
+			catch (Exception ex)
+			{
+				return ex.Message;
+			}
+		}
+
+		/// <summary>Sets the columns on the rows matching where; the values go in as parameters, a null value as ''.</summary>
+		public string UpdateRows(string table, Dictionary<string, string> cols, string where, ref int count)
+		{
+			try
+			{
+				using (SQLiteCommand cmd = new SQLiteCommand(connection))
+				{
+					List<string> names = cols.Keys.ToList();
+					for (int i = 0; i < names.Count; i++)
+						cmd.Parameters.AddWithValue("@p" + i, cols[names[i]] ?? "");
+					cmd.CommandText = "UPDATE " + Quote(table) + " SET " + string.Join(", ", names.Select((n, i) => Quote(n) + " = @p" + i))
+						+ (string.IsNullOrEmpty(where) ? "" : " WHERE " + where);
+					count = cmd.ExecuteNonQuery();
+				}
+				return "";
+			}
+			catch (Exception ex)
+			{
+				return ex.Message;
+			}
+		}
+
 		private static string Quote(string name)
 		{
 			return "\"" + name.Replace("\"", "\"\"") + "\"";

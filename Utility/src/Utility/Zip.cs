@@ -4,7 +4,7 @@ using System.IO.Compression;
 
 namespace Utility
 {
-	public static class Zip
+	public static partial class Zip
 	{
 		/// <summary>
 		/// Copies the files that exist into a clean stagingDir and zips them there, flat, into zipPath
