@@ -213,6 +213,8 @@ namespace ComplianceMonitor
                 try
                 {
                     successfulPost = complianceMonitorCommunicator.SendConfigurationData(scanResult);
+                    // A refused post counts as a failed try.
+                    if (!successfulPost) { throw new Exception("The server did not accept the scan result"); }
                 }
                 catch (Exception ex)
                 {

@@ -391,7 +391,7 @@ namespace ComplianceMonitor
                 try
                 {
                     string directoryName = Path.GetDirectoryName(this.dbPath);
-                    if (!Directory.Exists(directoryName))
+                    if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
                         Directory.CreateDirectory(directoryName);
                     // The template is looked up relative to the working directory: the directory
                     // itself when it ends in "monitors", otherwise its "monitors" subfolder.
