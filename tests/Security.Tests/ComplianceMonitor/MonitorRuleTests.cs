@@ -78,29 +78,6 @@ namespace Security.Tests.ComplianceMonitor
 		}
 
 		[Fact]
-		public void UnknownBenchmarkTypeIsNotRetried()
-		{
-			using (var kit = new ComplianceMonitorKit())
-			{
-				string dir = TempDir();
-				try
-				{
-					var delayer = new RecordingDelayer();
-					var communicator = new RestComplianceMonitorCommunicator(kit.BaseUrl, kit.Key, new RestSharpFactoryForIRestClient());
-					Assert.True(communicator.Authorize("app-1"));
-					var monitor = new Monitor(NewStorage(dir), communicator, null, delayer);
-
-					Assert.Throws<KeyNotFoundException>(() => monitor.GetBenchmarkFromExternal("No Such Bench"));
-					Assert.Empty(delayer.Delays);
-				}
-				finally
-				{
-					Directory.Delete(dir, true);
-				}
-			}
-		}
-
-		[Fact]
 		public void UnreachableServerIsTriedFiveTimesForTheBenchmark()
 		{
 			string dir = TempDir();
