@@ -9,7 +9,7 @@ namespace Utility
 	/// Secrets kept in settings: AES-256-CBC under a key derived from the application's own passphrase
 	/// (PBKDF2), stored as Base64 of a random 16-byte IV followed by the cipher text.
 	/// </summary>
-	public static class EncryptionUtil
+	public static partial class EncryptionUtil
 	{
 		private const string passphrase = "Security.Utility.EncryptionUtil";
 		private static readonly byte[] salt = Encoding.ASCII.GetBytes("Utility-Salt-2024");
