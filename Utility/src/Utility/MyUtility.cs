@@ -32,6 +32,7 @@ namespace Utility
 		/// <summary>Creates the folder, then waits up to waitMs until it is seen.</summary>
 		public static void CreateDir(string path, int waitMs = 0)
 		{
+			path = Log.LocalPath(path);
 			Directory.CreateDirectory(path);
 			for (int waited = 0; waited < waitMs && !Directory.Exists(path); waited += 100)
 				Thread.Sleep(100);

@@ -121,6 +121,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Contains("externalip=127.0.0.1", diag);
 			Assert.Contains("Version: 2024.11.13.01", File.ReadAllText(run.File_("versionresults.txt")));
 			InspectorRun.Assert(() => File.Exists(Path.Combine(run.Dir, "tmp", run.DeviceId + "-logs.zip")), 30, "no logs zip");
+			// The work folder tmp\getlogs-iis is made and removed as a folder inside tmp, not as one named with a backslash.
+			Assert.DoesNotContain(Directory.GetDirectories(run.Dir), d => d.Contains("\\"));
 		}
 
 		[Fact]
