@@ -175,14 +175,15 @@ namespace NetworkDetectiveInspector
             {
                 try
                 {
+                    string exe = "";
+                    try { exe = p.MainModule.FileName; } catch { }
                     string cmdLine = "";
                     if (File.Exists("/proc/" + p.Id + "/cmdline"))
                     {
                         cmdLine = File.ReadAllText("/proc/" + p.Id + "/cmdline").Replace('\0', ' ');
                     }
-                    bool isCollector = collectorNames.Any(n => string.Equals(p.ProcessName, n, StringComparison.OrdinalIgnoreCase))
-                        || (cmdLine.Contains(collectors) && collectorNames.Any(n => cmdLine.IndexOf(n, StringComparison.OrdinalIgnoreCase) >= 0));
-                    if (isCollector && p.Id != Process.GetCurrentProcess().Id)
+                    bool ours = exe.StartsWith(collectors, StringComparison.OrdinalIgnoreCase) || cmdLine.Contains(collectors + Path.DirectorySeparatorChar);
+                    if (ours && collectorNames.Any(n => (exe + " " + cmdLine).IndexOf(n, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         p.Kill();
                     }
