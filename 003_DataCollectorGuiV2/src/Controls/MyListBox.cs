@@ -25,6 +25,9 @@ namespace DataCollectorGuiV2.Controls
         private const uint RDW_IUPDATENOW = 0x100;
         private const uint RDW_FRAME = 0x400;
 
+        // user32 is there on Windows only; elsewhere the stock border stays.
+        private static readonly bool user32 = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
         private Color borderColor = Helpers.borderColor;
 
         public Color BorderColor
@@ -35,7 +38,7 @@ namespace DataCollectorGuiV2.Controls
                 borderColor = value;
                 // The frame is non-client area, so Invalidate would not repaint it; RDW_FRAME
                 // forces a WM_NCPAINT and RDW_UPDATENOW runs it at once.
-                RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
             }
         }
 
@@ -45,7 +48,7 @@ namespace DataCollectorGuiV2.Controls
             // pixel.
             base.WndProc(ref m);
 
-            if (m.Msg == WM_NCPAINT && this.BorderColor != Color.Transparent && this.BorderStyle == BorderStyle.Fixed3D)
+            if (user32 && m.Msg == WM_NCPAINT && this.BorderColor != Color.Transparent && this.BorderStyle == BorderStyle.Fixed3D)
             {
                 Color color = this.BorderColor;
                 if (!this.Enabled)
@@ -71,7 +74,7 @@ namespace DataCollectorGuiV2.Controls
             base.OnSizeChanged(e);
             // A resize redraws the client area but not the frame, so the frame is forced to
             // repaint.
-            RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
         }
     }
 }

@@ -25,6 +25,9 @@ namespace DataCollectorGuiV2.Controls
         private const uint RDW_IUPDATENOW = 0x100;
         private const uint RDW_FRAME = 0x400;
 
+        // user32 is there on Windows only; elsewhere the stock border stays.
+        private static readonly bool user32 = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
         private Color borderColor = Helpers.borderColor;
 
         public Color BorderColor
@@ -35,7 +38,7 @@ namespace DataCollectorGuiV2.Controls
                 borderColor = value;
                 // RDW_FRAME sends WM_NCPAINT so the new color shows immediately; plain Invalidate
                 // would miss the border.
-                RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
             }
         }
 
@@ -44,7 +47,7 @@ namespace DataCollectorGuiV2.Controls
             // Base paints first so the custom frame is drawn on top of the stock 3D border.
             base.WndProc(ref m);
 
-            if (m.Msg == WM_NCPAINT && this.BorderColor != Color.Transparent && this.BorderStyle == BorderStyle.Fixed3D)
+            if (user32 && m.Msg == WM_NCPAINT && this.BorderColor != Color.Transparent && this.BorderStyle == BorderStyle.Fixed3D)
             {
                 Color color = this.BorderColor;
                 if (!this.Enabled)
@@ -67,7 +70,7 @@ namespace DataCollectorGuiV2.Controls
         {
             base.OnSizeChanged(e);
             // Resizing does not repaint the frame by itself, so it is forced here.
-            RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace DataCollectorGuiV2.Screens
         }
         public override bool OnShow()
         {
-            ndfSkipsAllowed = WizardData.ndfChecked || WizardData.ndfChecked;
+            ndfSkipsAllowed = WizardData.ndfChecked || WizardData.sdfNetChecked;
             speedCheckSkipsAllowed = WizardData.ndfChecked;
             sdfSkipsAllowed = WizardData.sdfChecked;
 

@@ -540,6 +540,7 @@ namespace DataCollectorGuiV2.Screens
             this.securityLabel.TabIndex = 37;
             this.securityLabel.Text = "Collect security data from the current computer perspective. Required for securit" +
     "y Assesments.";
+            this.securityLabel.Click += new System.EventHandler(this.label8_Click);
             // 
             // ScanTypeScreen
             // 
