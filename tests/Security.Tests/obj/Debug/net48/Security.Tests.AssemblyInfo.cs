@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Security.Tests")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+838cef0544f9108c92881926ebf4f9de9edb6fd7")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+dd8dcd1d8e7e7ce75774e80d875974c47a9d630a")]
 [assembly: System.Reflection.AssemblyProductAttribute("Security.Tests")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Security.Tests")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
