@@ -154,6 +154,7 @@ namespace DataCollectorGuiV2
                 return;
             }
 
+            string[] flags = File.ReadAllLines(settingsFile);
             backButton.Enabled = false;
             nextButton.Enabled = false;
             savePanel.Visible = false;
@@ -163,7 +164,7 @@ namespace DataCollectorGuiV2
             Exception error = null;
             Thread worker = new Thread(() =>
             {
-                try { result = CollectionManager.StartCollections(); }
+                try { result = CollectionManager.StartCollections(flags); }
                 catch (Exception exc) { error = exc; }
             });
             worker.IsBackground = true;

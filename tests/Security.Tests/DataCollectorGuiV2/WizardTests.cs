@@ -259,5 +259,41 @@ namespace Security.Tests.DataCollectorGuiV2
                 Assert.True(WizardData.skipDhcp);
             });
         }
+        [Fact]
+        public void StartRunsTheCollectionIntoTheChosenFolder()
+        {
+            Gui.Run(() =>
+            {
+                string dir = Gui.Temp();
+                MainForm form = Gui.NewForm();
+                form.settingsFile = Path.Combine(dir, "run.ndp");
+                Check(form.wizardEngine.CurrentScreen, "ndcCheckBox", true);
+                Check(form.wizardEngine.CurrentScreen, "sdcCheckBox", true);
+                ExternalDomainsScreen ed = NextTo<ExternalDomainsScreen>(form);
+                Gui.Get<TextBox>(ed, "domainTextBox").Text = "localhost";
+                Gui.Get<Button>(ed, "addButton").PerformClick();
+                RunScreen rs = NextTo<RunScreen>(form);
+                Gui.Get<TextBox>(rs, "outdirTextBox").Text = Path.Combine(dir, "out");
+                Gui.Get<TextBox>(rs, "basenameTextBox").Text = "assessment";
+                Gui.Get<CheckBox>(rs, "removeSettingFileCheckBox").Checked = true;
+
+                List<string> dialogs = new List<string>();
+                using (Gui.Answer(f => { dialogs.Add(f.Text); f.Close(); }))
+                {
+                    form.nextButton.PerformClick();
+                }
+
+                Assert.Equal(new[] { "Data Collection" }, dialogs);
+                string zip = Path.Combine(dir, "out", "assessment.zip");
+                using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                {
+                    Assert.Equal(new[] { "assessment.cdf", "assessment.ndf", "assessment.sdf", "assessment.wdf", "scan-date.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
+                    using (var ndf = new StreamReader(archive.GetEntry("assessment.ndf").Open()))
+                        Assert.Contains("name=\"localhost\"", ndf.ReadToEnd());
+                }
+                Assert.False(File.Exists(form.settingsFile));
+                Assert.False(form.Visible);
+            });
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the local computer collection engine (the Windows collector that reads WMI, the registry,
-// event logs and gpresult). It gathers what .NET reads of this computer into <outbase>.cdf (a zip holding
+// event logs and gpresult), and for the network collection (the remote scan of the network's computers).
+// The local collection gathers what .NET reads of this computer into <outbase>.cdf (a zip holding
 // computer.xml) and <outbase>.wdf (the running processes), and writes scan-date.txt.
 using System;
 using System.Collections.Generic;
@@ -30,6 +31,63 @@ namespace NetworkDetective
 				if (nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
 					return Environment.MachineName + "-" + nic.GetPhysicalAddress();
 			return Environment.MachineName;
+		}
+
+		/// <summary>
+		/// The network collection of a run file's flags into workdir\outbase.ndf (XML): each target (the
+		/// -ipranges list, else the domain controller of -dc, else this computer unless -skipscanhost) is
+		/// pinged, named by reverse DNS and probed on the Windows management ports; each -externaldomain is
+		/// resolved. -skipnetwork leaves out the targets, -skipwhois the domains.
+		/// </summary>
+		public static void RunNetwork(string workdir, string outbase, IList<string> flags)
+		{
+			List<string> targets = Utility.MyUtility.ArgGetString(flags, "-ipranges", "")
+				.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+			string dc = Utility.MyUtility.ArgGetString(flags, "-dc", "");
+			if (targets.Count < 1 && dc != "")
+				targets.Add(dc.Split(':')[0]);
+			if (targets.Count < 1 && !flags.Contains("-skipscanhost"))
+				targets.Add(Environment.MachineName);
+			if (flags.Contains("-skipnetwork"))
+				targets.Clear();
+
+			XElement ndf = new XElement("network", new XAttribute("collected", DateTime.Now.ToString("s")));
+			foreach (string target in targets)
+			{
+				XElement host = new XElement("host", new XAttribute("target", target));
+				try
+				{
+					System.Net.IPAddress address = System.Net.Dns.GetHostAddresses(target).First();
+					host.Add(new XAttribute("address", address),
+						new XAttribute("ping", new Ping().Send(address, 1000).Status),
+						new XAttribute("name", Try(() => System.Net.Dns.GetHostEntry(address).HostName)));
+					foreach (int port in new[] { 22, 135, 139, 389, 445, 3389, 5985 })
+						using (var tcp = new System.Net.Sockets.TcpClient())
+							try
+							{
+								if (tcp.ConnectAsync(address, port).Wait(500))
+									host.Add(new XElement("open", new XAttribute("port", port)));
+							}
+							catch (AggregateException)
+							{
+							}
+				}
+				catch (Exception e)
+				{
+					host.Add(new XAttribute("error", e.GetBaseException().Message));
+				}
+				ndf.Add(host);
+			}
+			for (int i = 0; !flags.Contains("-skipwhois") && i + 1 < flags.Count; i++)
+				if (flags[i] == "-externaldomain")
+					ndf.Add(new XElement("domain", new XAttribute("name", flags[i + 1]),
+						new XAttribute("addresses", Try(() => string.Join(" ", System.Net.Dns.GetHostAddresses(flags[i + 1]).Select(a => a.ToString()))))));
+			ndf.Save(Path.Combine(workdir, outbase + ".ndf"));
+		}
+
+		private static string Try(Func<string> f)
+		{
+			try { return f(); } catch (Exception e) { return "error: " + e.GetBaseException().Message; }
 		}
 
 		/// <summary>Writes workdir\outbase.cdf, workdir\outbase.wdf and workdir\scan-date.txt ("" is the current folder).</summary>
@@ -71,9 +129,12 @@ namespace NetworkDetective
 
 			new XElement("processes",
 				new XAttribute("computer", Environment.MachineName),
-				Process.GetProcesses().Select(p => new XElement("process",
-					new XAttribute("id", p.Id),
-					new XAttribute("name", p.ProcessName))))
+				// A process that ends while it is listed has no name any more; it is left out.
+				Process.GetProcesses().Select(p =>
+				{
+					try { return new XElement("process", new XAttribute("id", p.Id), new XAttribute("name", p.ProcessName)); }
+					catch (InvalidOperationException) { return null; }
+				}))
 				.Save(Path.Combine(workdir, outbase + ".wdf"));
 
 			File.WriteAllText(Path.Combine(workdir, "scan-date.txt"), now.ToString("yyyy-MM-dd HH:mm:ss"));
