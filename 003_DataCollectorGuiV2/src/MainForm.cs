@@ -39,33 +39,35 @@ namespace DataCollectorGuiV2
             WizardData.mainForm = this;
 
             Text = "Data Collector";
-            ClientSize = new Size(960, 600);
+            ClientSize = new Size(1000, 650);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
             BackColor = Color.White;
-            Font = new Font("Calibri", 11F);
 
-            stepPanel.Bounds = new Rectangle(0, 0, 210, 600);
+            stepPanel.Bounds = new Rectangle(0, 0, 210, 650);
             stepPanel.FlowDirection = FlowDirection.TopDown;
             stepPanel.BackColor = Color.FromArgb(240, 240, 240);
             stepPanel.Padding = new Padding(4, 20, 0, 0);
-            contentPanel.Bounds = new Rectangle(230, 20, 713, 510);
+            // The screens are 630x510 (713x442 for Run or View); Mono's default font scales them up a little.
+            contentPanel.Bounds = new Rectangle(230, 20, 760, 560);
+            contentPanel.AutoScroll = true;
 
+            backButton.Font = nextButton.Font = new Font("Calibri", 12F);
             backButton.Text = "Back";
-            backButton.Bounds = new Rectangle(720, 550, 100, 32);
+            backButton.Bounds = new Rectangle(760, 600, 100, 32);
             backButton.Click += (s, e) => wizardEngine.Back();
             nextButton.Text = "Next";
-            nextButton.Bounds = new Rectangle(835, 550, 100, 32);
+            nextButton.Bounds = new Rectangle(875, 600, 100, 32);
             nextButton.Click += (s, e) => wizardEngine.Next();
 
             loadPanel.Controls.Add(Link("Load settings from a file...", (s, e) => LoadSettingsFile()));
             savePanel.Controls.Add(Link("Save settings to a file...", (s, e) => SaveSettingsFile()));
             foreach (Panel p in new[] { loadPanel, savePanel })
             {
-                p.Bounds = new Rectangle(230, 550, 300, 32);
+                p.Bounds = new Rectangle(230, 600, 300, 32);
                 p.Visible = false;
             }
-            statusLabel.Bounds = new Rectangle(230, 550, 480, 32);
+            statusLabel.Bounds = new Rectangle(230, 600, 480, 32);
             statusLabel.TextAlign = ContentAlignment.MiddleLeft;
 
             Controls.AddRange(new Control[] { stepPanel, contentPanel, backButton, nextButton, loadPanel, savePanel, statusLabel });
@@ -77,7 +79,7 @@ namespace DataCollectorGuiV2
 
         private static LinkLabel Link(string text, LinkLabelLinkClickedEventHandler clicked)
         {
-            LinkLabel link = new LinkLabel() { Text = text, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
+            LinkLabel link = new LinkLabel() { Text = text, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft, Font = new Font("Calibri", 11F) };
             link.LinkClicked += clicked;
             return link;
         }
