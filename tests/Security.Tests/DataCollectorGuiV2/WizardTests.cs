@@ -257,6 +257,12 @@ namespace Security.Tests.DataCollectorGuiV2
                 // a security-only scan skips only what the security collection has
                 Assert.Equal("The following will be SKIPPED: Logon Events", skip.Text);
                 Assert.True(WizardData.skipDhcp);
+
+                // with the security network scan the network's skips apply too
+                form.backButton.PerformClick();
+                Check(form.wizardEngine.CurrentScreen, "sdcNetCheckBox", true);
+                NextTo<RunScreen>(form);
+                Assert.Equal("The following will be SKIPPED: DHCP, Logon Events", skip.Text);
             });
         }
         [Fact]
