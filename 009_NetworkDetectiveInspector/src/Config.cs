@@ -15,5 +15,7 @@ namespace NetworkDetectiveInspector
         public string fmitNaWsUrl = "";
         public string ndPortalWsUrl = "";
         public string cmdTsPageUrl = "https://gatekeeper.example/cmd/getcmdts.php";
+        /// <summary>Where RdcCollection gets SmClient: this address + "-x64" or "-x86", then ".hmacsha512" and ".zip".</summary>
+        public string smclientDownloadUrl = "https://download.vendor.example/download/smclient";
     }
 }

@@ -26,7 +26,7 @@ namespace Backend
         public string Result;
     }
 
-    public class BackendServer
+    public partial class BackendServer
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace GoNs = "http://go.evlatro.com/";
@@ -108,6 +108,10 @@ namespace Backend
                 if (ctx.Request.HttpMethod == "GET" && path.EndsWith("/getcmdts.php"))
                 {
                     Reply(ctx, 200, "text/html", TimestampPage(ctx.Request.QueryString["rid"] ?? ""));
+                }
+                else if (path.StartsWith("/download/") || path == "/admin/smclient")
+                {
+                    SmClientPage(ctx, path);
                 }
                 else if (path.StartsWith("/admin/"))
                 {
@@ -232,6 +236,9 @@ namespace Backend
                         return null;
                 }
             }
+            // Operations answered in the other files of this class: a method "Soap" + op (req, ns, result).
+            var more = GetType().GetMethod("Soap" + op, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (more != null) return more.Invoke(this, new object[] { req, ns, result });
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 

@@ -7,6 +7,7 @@
 //   eddc.exe                 the Exchange collector's connection test (-test)                  below
 //   smclient.exe             the SmClient agent's version query (--version)                    below
 //   huntressscan.exe         the ABDS agent                                                     below
+//   sddc.exe, hipaadc.exe, pcidc.exe  the collectors the push dispatcher runs remotely           RemoteCollectors.cs
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -48,8 +49,11 @@ namespace Tools
 					case "eddc": return Eddc(a);
 					case "smclient": return SmClient(a, dir);
 					case "huntressscan": return HuntressScan(a);
+					case "sddc": return RemoteCollectors.Sddc(a);
+					case "hipaadc": return RemoteCollectors.Hipaadc(a);
+					case "pcidc": return RemoteCollectors.Pcidc(a);
 				}
-				Console.Error.WriteLine("Started as '" + name + "': copy this program as ssdc, WmiDispatcherCmdLine, ReportGenerator, AlertGenerator, eddc, smclient or huntressscan (stubs/Tools/install.sh).");
+				Console.Error.WriteLine("Started as '" + name + "': copy this program as ssdc, WmiDispatcherCmdLine, ReportGenerator, AlertGenerator, eddc, smclient, huntressscan, sddc, hipaadc or pcidc (stubs/Tools/install.sh).");
 				return 2;
 			}
 			catch (Exception e)

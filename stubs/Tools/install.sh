@@ -22,6 +22,10 @@ put collectors/edc eddc
 put collectors/smclient smclient
 mkdir -p "$root/collectors/ndc"
 cp "$out/Tools.exe" "$root/collectors/ndc/huntressscan.exe"
+# The collectors the push dispatcher takes from collectors/ndc to the remote computers.
+put collectors/ndc sddc
+put collectors/ndc hipaadc
+put collectors/ndc pcidc
 
 # Mono finds a program started by a relative name with backslashes ("collectors\edc\eddc.exe") only under that
 # literal name, and one started with a relative working folder as well relative to that folder (PushScan/WmiDispatcher).

@@ -367,11 +367,11 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
             {
                 // Get available info
                 log.Write("Checking for available version...");
-                string url = "https://download.vendor.example/download/smclient-x64";
+                string url = Work.config.smclientDownloadUrl + "-x64";
                 // A 32-bit OS gets the x86 package. Everything else gets x64.
                 if (!System.Environment.Is64BitOperatingSystem)
                 {
-                    url = "https://download.vendor.example/download/smclient-x86";
+                    url = Work.config.smclientDownloadUrl + "-x86";
                 }
 
                 string availableVersion = "";
