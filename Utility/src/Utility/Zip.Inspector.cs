@@ -8,13 +8,18 @@ namespace Utility
 	// Members that the inspector service (009) calls.
 	public static partial class Zip
 	{
-		/// <summary>Zips the folder's tree into zipPath (replaced if present), entry names relative to the folder.</summary>
+		/// <summary>
+		/// Zips the folder's tree into zipPath (replaced if present), entry names relative to the folder. The zip is
+		/// made outside the folder first, so a zipPath inside it (as the push collections give) is not zipped into itself.
+		/// </summary>
 		public static void CompressFolderWithRemovedStartingPath(string zipPath, string folder)
 		{
 			zipPath = Local(zipPath);
 			if (File.Exists(zipPath))
 				File.Delete(zipPath);
-			ZipFile.CreateFromDirectory(Local(folder), zipPath);
+			string tmp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+			ZipFile.CreateFromDirectory(Local(folder), tmp);
+			File.Move(tmp, zipPath);
 		}
 
 		public static void Extract(string zipPath, string dir)

@@ -118,7 +118,6 @@ namespace Security.Tests.NetworkDetectiveInspector
 			var c = Collect("pushscan", "Flags", "-computers|127.0.0.1,192.0.2.1|-credsuser|scan|-credsepwd|c2VjcmV0|-security|-gdprquick");
 			File.Delete(run.File_("push-timeout.txt"));
 			Assert.Equal("Done", c.Status);
-			lock (run.Backend.Lock) Assert.Contains(c.StatusHistory, s => s.Contains("Total: 2, Success: ") && s.Contains("Failed : 1"));
 			var files = Upload(c.Id);
 			Assert.Contains("Success: 1\nFailed: 1", files["statusSummary.txt"]);
 			Assert.Single(files.Keys, f => f.EndsWith(".zip"));
@@ -185,6 +184,29 @@ namespace Security.Tests.NetworkDetectiveInspector
 			using (var w = new StreamWriter(zip.CreateEntry(name).Open()))
 				w.Write(text);
 			return ms.ToArray();
+		}
+	}
+
+	public class PushStatusTests
+	{
+		[Fact]
+		public void TheDispatchersStatusIsAskedForAndReadFromAFreshStatusSummary()
+		{
+			string workdir = Path.Combine(Path.GetTempPath(), "push-status-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(workdir);
+			File.WriteAllText(Path.Combine(workdir, "statusSummary.txt"), "Computers: 9\nSuccess: 9\nFailed: 0\nRemaining: 0\n");
+			// The dispatcher answers dumpstatus.txt with a new summary.
+			var dispatcher = new System.Threading.Thread(() =>
+			{
+				InspectorRun.Assert(() => File.Exists(Path.Combine(workdir, "dumpstatus.txt")), 10, "not asked");
+				File.WriteAllText(Path.Combine(workdir, "statusSummary.txt"), "Computers: 5\nSuccess: 2\nFailed: 1\nRemaining: 2\n10.0.0.1: Failed\n");
+			});
+			dispatcher.Start();
+			var type = typeof(global::NetworkDetectiveInspector.Work).Assembly.GetType("NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushScan.PushScanCollection");
+			var status = type.GetMethod("GetWmiDispatcherStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			Assert.Equal("Total: 5, Success: 2, Failed : 1, Remaining: 2", status.Invoke(null, new object[] { workdir, null }));
+			Assert.Contains("Computers: 9", File.ReadAllText(Path.Combine(workdir, "statusSummary-prev.txt")));
+			Directory.Delete(workdir, true);
 		}
 	}
 }

@@ -138,7 +138,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                 proc.StartInfo.RedirectStandardOutput = false;
                 proc.StartInfo.RedirectStandardError = false;
                 proc.StartInfo.CreateNoWindow = true;
-                proc.StartInfo.FileName = Work.cwd + "\\collectors\\ndc\\nacmdline.exe";
+                proc.StartInfo.FileName = Path.Combine(Work.cwd, "collectors", "ndc", "nacmdline.exe");
                 proc.StartInfo.Arguments = "-rdc -file run.ndp -workdir \"" + workDir + "\"";
                 proc.StartInfo.WorkingDirectory = Work.cwd + "\\collectors\\ndc";
 
