@@ -182,13 +182,35 @@ namespace NetworkDetectiveInspector
                     {
                         cmdLine = File.ReadAllText("/proc/" + p.Id + "/cmdline").Replace('\0', ' ');
                     }
-                    bool ours = exe.StartsWith(collectors, StringComparison.OrdinalIgnoreCase) || cmdLine.Contains(collectors + Path.DirectorySeparatorChar);
+                    bool ours = exe.StartsWith(collectors, StringComparison.OrdinalIgnoreCase) || cmdLine.Contains(collectors + Path.DirectorySeparatorChar)
+                        || WorkingFolder(p.Id).StartsWith(collectors + Path.DirectorySeparatorChar);
                     if (ours && collectorNames.Any(n => (exe + " " + cmdLine).IndexOf(n, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         p.Kill();
                     }
                 }
                 catch { }
+            }
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>
+        /// The working folder of a process on Linux ("" elsewhere): the collectors that the collections start by a
+        /// relative or backslash path (the push dispatcher, ssdc) are known by it.
+        /// </summary>
+        static string WorkingFolder(int pid)
+        {
+            try
+            {
+                byte[] buffer = new byte[4096];
+                int n = readlink("/proc/" + pid + "/cwd", buffer, buffer.Length);
+                return n > 0 ? Encoding.UTF8.GetString(buffer, 0, n) : "";
+            }
+            catch
+            {
+                return "";
             }
         }
 

@@ -112,6 +112,28 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void CancelScanEndsTheRunningSqlCollector()
+		{
+			// A server that accepts and never answers keeps ssdc connecting until it is ended.
+			var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			silent.Start();
+			int port = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port;
+			try
+			{
+				var c = run.Backend.GetCommand(run.Backend.AddCommand(run.DeviceId, "sqlscan", new[] { new KeyValuePair<string, string>("Flags", "-server|127.0.0.1|-port|" + port + "|-user|nda_scan|-pwd|x") }, "site1"));
+				InspectorRun.Assert(() => { lock (run.Backend.Lock) return c.StatusHistory.Any(s => s.StartsWith("running (Elapsed")); }, 60, "not running");
+				var watch = Stopwatch.StartNew();
+				run.Run("cancelscan", "cancelid", c.Id.ToString());
+				InspectorRun.Assert(() => { lock (run.Backend.Lock) return c.Status == "Canceled"; }, 30, "not canceled");
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "ssdc was not ended");
+			}
+			finally
+			{
+				silent.Stop();
+			}
+		}
+
+		[Fact]
 		public void PushScanCollectsTheAnsweringComputerAndCountsTheOther()
 		{
 			File.WriteAllText(run.File_("push-timeout.txt"), "500");
