@@ -164,6 +164,27 @@ namespace NetworkDetectiveInspector
             return sb.ToString();
         }
 
+        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+        static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>
+        /// The working folder of a process on Linux ("" elsewhere): the collectors that the collections start by a
+        /// relative or backslash path (the push dispatcher, ssdc) are known by it.
+        /// </summary>
+        static string WorkingFolder(int pid)
+        {
+            try
+            {
+                byte[] buffer = new byte[4096];
+                int n = readlink("/proc/" + pid + "/cwd", buffer, buffer.Length);
+                return n > 0 ? Encoding.UTF8.GetString(buffer, 0, n) : "";
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
         /// <summary>
         /// Ends the collector programs started from this install's collectors folder (one
         /// collection runs at a time, so these belong to the scan being cancelled).
@@ -190,27 +211,6 @@ namespace NetworkDetectiveInspector
                     }
                 }
                 catch { }
-            }
-        }
-
-        [System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
-        static extern int readlink(string path, byte[] buffer, int size);
-
-        /// <summary>
-        /// The working folder of a process on Linux ("" elsewhere): the collectors that the collections start by a
-        /// relative or backslash path (the push dispatcher, ssdc) are known by it.
-        /// </summary>
-        static string WorkingFolder(int pid)
-        {
-            try
-            {
-                byte[] buffer = new byte[4096];
-                int n = readlink("/proc/" + pid + "/cwd", buffer, buffer.Length);
-                return n > 0 ? Encoding.UTF8.GetString(buffer, 0, n) : "";
-            }
-            catch
-            {
-                return "";
             }
         }
 
