@@ -14,11 +14,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 	/// One service with its collectors installed as the README says (stubs/Tools, 007 as collectors/ndc/nddc.exe and
 	/// nacmdline.exe), a discovery agent (for SmClient), a PostgreSQL login for the SQL scan and SmClient 2.0 published.
 	/// </summary>
-	public sealed class CollectingService : IDisposable
+	public sealed class ScanCollectingService : IDisposable
 	{
 		public readonly InspectorRun Run = new InspectorRun(new Dictionary<string, string>() { { "statusUpdateSecs", "1" }, { "forDiscoveryAgent", "true" } });
 
-		public CollectingService()
+		public ScanCollectingService()
 		{
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "Security.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
@@ -52,11 +52,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 	}
 
 	/// <summary>The SQL, push, dispatcher and remote-collector collections, run by the collection runner.</summary>
-	public class CollectionTests : IClassFixture<CollectingService>
+	public class ScanCollectionTests : IClassFixture<ScanCollectingService>
 	{
 		readonly InspectorRun run;
 
-		public CollectionTests(CollectingService service)
+		public ScanCollectionTests(ScanCollectingService service)
 		{
 			run = service.Run;
 		}
