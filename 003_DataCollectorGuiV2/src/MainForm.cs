@@ -19,6 +19,11 @@ namespace DataCollectorGuiV2
         public static bool forPci = false;
         public static bool forBdr = false;
         public static bool forCmAnalyzer = false;
+        /// <summary>
+        /// The pre-scan analyzer's wizard: Run or View first, and Start runs the analyzer.
+        /// </summary>
+        public static bool forAnalyzer = false;
+        public static CollectionType collectionType = CollectionType.COLLECTION_TYPE_STANDARD;
 
         public WizardEngine wizardEngine;
         public Button backButton = new Button();
@@ -146,13 +151,21 @@ namespace DataCollectorGuiV2
 
         /// <summary>
         /// The Start of the last step: writes the settings file, runs the collection it describes
-        /// into the output folder, and reports where the assessment file went.
+        /// into the output folder, and reports where the assessment file went. In the analyzer's
+        /// wizard it runs the pre-scan of the settings file in the analyzer, and ends with it.
         /// </summary>
         public void StartCollection()
         {
             if (!WizardData.SaveRuntimeSettingToFile(settingsFile))
             {
                 ShowError("Start", "The settings file " + settingsFile + " could not be written.");
+                return;
+            }
+
+            if (forAnalyzer)
+            {
+                new AnalyzerForm(Text, Icon, false, settingsFile).ShowDialog(this);
+                Close();
                 return;
             }
 

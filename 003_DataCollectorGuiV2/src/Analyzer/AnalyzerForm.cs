@@ -1,12 +1,16 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
+using NetworkAssessmentParser;
 
 namespace DataCollectorGuiV2.Analyzer
 {
     /// <summary>
-    /// The pre-scan analyzer window for the settings file (or, with forView, a saved .prescan).
-    /// Its pre-scan and results come with the analyzer's issue; the Verify and Run screen and the
-    /// main form open it by this constructor.
+    /// The pre-scan analyzer: runs the pre-scan that a settings file describes through the collection
+    /// engine and shows what it found (with forView, shows a saved .prescan instead). The results can be
+    /// saved as a .prescan file. Closing asks first unless skipExitQuestion is set.
     /// </summary>
     public class AnalyzerForm : Form
     {
@@ -14,12 +18,166 @@ namespace DataCollectorGuiV2.Analyzer
         protected bool forView;
         protected string file;
 
+        private bool running = false;
+        private string resultsFile = null;
+        private Label summaryLabel = new Label();
+        private ListView resultsListView = new ListView();
+        private Label statusLabel = new Label();
+        private Button saveButton = new Button();
+        private Button closeButton = new Button();
+
         public AnalyzerForm(string title, Icon icon, bool forView, string file)
         {
             Text = title;
             Icon = icon;
             this.forView = forView;
             this.file = file;
+
+            ClientSize = new Size(900, 560);
+            StartPosition = FormStartPosition.CenterParent;
+            BackColor = Color.White;
+            Font = new Font("Calibri", 11F);
+
+            summaryLabel.Bounds = new Rectangle(12, 12, 876, 30);
+            summaryLabel.Font = new Font("Calibri", 14F, FontStyle.Bold);
+            summaryLabel.ForeColor = Color.FromArgb(51, 51, 51);
+            resultsListView.Bounds = new Rectangle(12, 50, 876, 450);
+            resultsListView.View = View.Details;
+            resultsListView.FullRowSelect = true;
+            foreach (string column in new[] { "Target", "Name", "Address", "Ping", "Open Ports", "Finding" })
+            {
+                resultsListView.Columns.Add(column, column == "Finding" ? 300 : 110);
+            }
+            statusLabel.Bounds = new Rectangle(12, 515, 600, 32);
+            statusLabel.TextAlign = ContentAlignment.MiddleLeft;
+            saveButton.Text = "Save Results...";
+            saveButton.Bounds = new Rectangle(628, 515, 140, 32);
+            saveButton.Enabled = false;
+            saveButton.Visible = !forView;
+            saveButton.Click += saveButton_Click;
+            closeButton.Text = "Close";
+            closeButton.Bounds = new Rectangle(788, 515, 100, 32);
+            closeButton.Click += (s, e) => Close();
+
+            Controls.AddRange(new Control[] { summaryLabel, resultsListView, statusLabel, saveButton, closeButton });
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (forView)
+            {
+                ShowResults(file);
+            }
+            else
+            {
+                RunPrescan();
+            }
+        }
+
+        /// <summary>
+        /// Runs the pre-scan of the settings file into a results file while the window stays responsive.
+        /// </summary>
+        private void RunPrescan()
+        {
+            running = true;
+            closeButton.Enabled = false;
+            statusLabel.Text = "Running the pre-scan...";
+
+            string results = Path.Combine(Path.GetTempPath(), "prescan-" + Guid.NewGuid().ToString("N") + ".prescan");
+            Exception error = null;
+            Thread worker = new Thread(() =>
+            {
+                try { NetworkDetective.DataCollection.RunPrescan(results, File.ReadAllLines(file)); }
+                catch (Exception exc) { error = exc; }
+            });
+            worker.IsBackground = true;
+            worker.Start();
+            while (worker.IsAlive)
+            {
+                Thread.Sleep(100);
+                Application.DoEvents();
+            }
+
+            running = false;
+            closeButton.Enabled = true;
+            if (error != null)
+            {
+                statusLabel.Text = "The pre-scan failed: " + error.Message;
+                return;
+            }
+            resultsFile = results;
+            saveButton.Enabled = ShowResults(results);
+        }
+
+        private bool ShowResults(string path)
+        {
+            PrescanResults results;
+            try
+            {
+                results = new PrescanResults(path);
+            }
+            catch (Exception exc)
+            {
+                statusLabel.Text = "The pre-scan data could not be read: " + exc.Message;
+                return false;
+            }
+
+            summaryLabel.Text = results.summary;
+            resultsListView.Items.Clear();
+            foreach (string[] row in results.rows)
+            {
+                resultsListView.Items.Add(new ListViewItem(row));
+            }
+            statusLabel.Text = forView ? "Pre-scan " + Path.GetFileName(path) : "The pre-scan is complete.";
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the results of the pre-scan to path, to be viewed later. False when it cannot be written.
+        /// </summary>
+        public bool SaveResults(string path)
+        {
+            try
+            {
+                File.Copy(resultsFile, path, true);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        private void saveButton_Click(object sender, EventArgs e)
+        {
+            SaveFileDialog sfd = new SaveFileDialog() { Filter = "ND Pre-scan Files (*.prescan)|*.prescan", FileName = "NetworkDetective-" + DateTime.Now.ToString("yyyyMMdd") + ".prescan", RestoreDirectory = true };
+            if (sfd.ShowDialog(this) != DialogResult.OK) return;
+
+            if (!SaveResults(sfd.FileName)) MessageBox.Show(this, "The pre-scan results could not be saved.", "Save Results", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // The pre-scan finishes before the window closes.
+            if (running)
+            {
+                e.Cancel = true;
+            }
+            else if (!skipExitQuestion && MessageBox.Show(this, "Exit the Pre-scan Analyzer?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+            {
+                e.Cancel = true;
+            }
+            base.OnFormClosing(e);
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            if (resultsFile != null)
+            {
+                try { File.Delete(resultsFile); } catch { }
+            }
+            base.OnFormClosed(e);
         }
     }
 }

@@ -23,7 +23,8 @@ namespace DataCollectorGuiV2.Wizard
         }
 
         /// <summary>
-        /// First load: creates the screens and their steps. Every load then gives each screen the
+        /// First load: creates the screens and their steps (for the product MainForm serves; the
+        /// analyzer's wizard starts with Run or View). Every load then gives each screen the
         /// settings in WizardData.
         /// </summary>
         public void LoadScreens(bool firstLoad)
@@ -32,13 +33,13 @@ namespace DataCollectorGuiV2.Wizard
             {
                 screens = new List<WizardScreen>()
                 {
-                    new ScanTypeScreen(CollectionType.COLLECTION_TYPE_STANDARD),
+                    MainForm.forAnalyzer ? (WizardScreen)new AnalyzerRunViewScreen() : new ScanTypeScreen(MainForm.collectionType),
                     new ActiveDirectoryScreen(),
                     new ScanCredentialsScreen(),
                     new LocalDomainsScreen(),
                     new ExternalDomainsScreen(),
                     new SnmpScreen(),
-                    new RunScreen(false)
+                    new RunScreen(MainForm.forAnalyzer)
                 };
 
                 foreach (WizardScreen screen in screens)
