@@ -171,10 +171,14 @@ namespace Security.Tests.DataCollectorGuiV2
                 Assert.Equal(collectors, string.Join(" ", new[] { ("cdf", WizardData.cdfChecked), ("ndf", WizardData.ndfChecked), ("sdf", WizardData.sdfChecked), ("sdfNet", WizardData.sdfNetChecked) }.Where(f => f.Item2).Select(f => f.Item1)));
                 Assert.Equal(ext, Gui.Get<Label>(rs, "extLabel").Text);
 
-                // back on Scan Type the choice is shown again
+                // back on Scan Type, loaded settings show the choice again
                 for (int i = 0; i < 6 && form.wizardEngine.CurrentScreen != st; i++) form.backButton.PerformClick();
-                Assert.True(choices[choice].Checked);
+                choices[choice].Checked = false;
+                Assert.False(form.nextButton.Enabled);
+                form.wizardEngine.LoadScreens(false);
+                st.OnShow();
                 Assert.Single(choices, c => c.Checked);
+                Assert.True(choices[choice].Checked && form.nextButton.Enabled);
 
                 rs = NextTo<RunScreen>(form);
                 form.settingsFile = Path.Combine(dir, "run.ndp");
