@@ -206,6 +206,15 @@ namespace DataCollectorGuiV2
                 return;
             }
 
+            // HIPAA and PCI assessment files are .hdf and .pci, as Verify and Run names them.
+            if (forHipaa || forPci)
+            {
+                string named = Path.ChangeExtension(result, forHipaa ? ".hdf" : ".pci");
+                File.Delete(named);
+                File.Move(result, named);
+                result = named;
+            }
+
             MessageBox.Show(this, "The data collection is complete." + Environment.NewLine + result, "Data Collection", MessageBoxButtons.OK, MessageBoxIcon.Information);
             Close();
         }

@@ -38,7 +38,7 @@ namespace NetworkAssessmentParser
                 {
                     List<string> closed = new[] { 135, 445 }.Where(p => !open.Contains(p)).Select(p => portNames[p] + " (" + p + ")").ToList();
                     if (closed.Count == 0) ready++;
-                    finding = closed.Count == 0 ? "Ready for remote collection" : "Remote collection blocked: " + string.Join(" and ", closed) + " closed";
+                    finding = closed.Count == 0 ? "Ready for remote collection" : "Blocked: " + string.Join(" and ", closed) + " closed";
                 }
                 string ping = host.Attribute("ping") == null ? "" : (bool)host.Attribute("ping") ? "Yes" : "No";
                 rows.Add(new[] { (string)host.Attribute("target"), (string)host.Attribute("name") ?? "", (string)host.Attribute("address") ?? "", ping,

@@ -33,30 +33,30 @@ namespace DataCollectorGuiV2.Analyzer
             this.forView = forView;
             this.file = file;
 
-            ClientSize = new Size(900, 560);
+            ClientSize = new Size(960, 560);
             StartPosition = FormStartPosition.CenterParent;
             BackColor = Color.White;
             Font = new Font("Calibri", 11F);
 
-            summaryLabel.Bounds = new Rectangle(12, 12, 876, 30);
+            summaryLabel.Bounds = new Rectangle(12, 12, 936, 30);
             summaryLabel.Font = new Font("Calibri", 14F, FontStyle.Bold);
             summaryLabel.ForeColor = Color.FromArgb(51, 51, 51);
-            resultsListView.Bounds = new Rectangle(12, 50, 876, 450);
+            resultsListView.Bounds = new Rectangle(12, 50, 936, 450);
             resultsListView.View = View.Details;
             resultsListView.FullRowSelect = true;
-            foreach (string column in new[] { "Target", "Name", "Address", "Ping", "Open Ports", "Finding" })
+            foreach (var column in new[] { ("Target", 130), ("Name", 130), ("Address", 110), ("Ping", 50), ("Open Ports", 110), ("Finding", 400) })
             {
-                resultsListView.Columns.Add(column, column == "Finding" ? 300 : 110);
+                resultsListView.Columns.Add(column.Item1, column.Item2);
             }
             statusLabel.Bounds = new Rectangle(12, 515, 600, 32);
             statusLabel.TextAlign = ContentAlignment.MiddleLeft;
             saveButton.Text = "Save Results...";
-            saveButton.Bounds = new Rectangle(628, 515, 140, 32);
+            saveButton.Bounds = new Rectangle(688, 515, 140, 32);
             saveButton.Enabled = false;
             saveButton.Visible = !forView;
             saveButton.Click += saveButton_Click;
             closeButton.Text = "Close";
-            closeButton.Bounds = new Rectangle(788, 515, 100, 32);
+            closeButton.Bounds = new Rectangle(848, 515, 100, 32);
             closeButton.Click += (s, e) => Close();
 
             Controls.AddRange(new Control[] { summaryLabel, resultsListView, statusLabel, saveButton, closeButton });

@@ -117,7 +117,7 @@ namespace Security.Tests.DataCollectorGuiV2
 
             Assert.True(saved);
             Assert.Equal(0, askedAfterRun);
-            Assert.Contains(found, r => r.StartsWith(Environment.MachineName + "|") && r.EndsWith("|Remote collection blocked: RPC (135) and SMB (445) closed"));
+            Assert.Contains(found, r => r.StartsWith(Environment.MachineName + "|") && r.EndsWith("|Blocked: RPC (135) and SMB (445) closed"));
             Assert.Contains("localhost||127.0.0.1|||External domain resolves", found);
             Assert.Contains("nosuch.invalid|||||External domain does not resolve", found);
 
@@ -190,7 +190,7 @@ namespace Security.Tests.DataCollectorGuiV2
                 }
             });
 
-            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "a.zip")))
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "a" + ext.ToLowerInvariant())))
             {
                 string files = string.Join(" ", zip.Entries.Select(e => e.Name).Where(n => n.StartsWith("a.") && n != "a.wdf").OrderBy(n => n).Select(n => n.Substring(2)));
                 Assert.Equal(collectors, files);

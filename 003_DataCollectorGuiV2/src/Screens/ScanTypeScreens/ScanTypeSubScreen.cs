@@ -22,6 +22,7 @@ namespace DataCollectorGuiV2.Screens.ScanTypeScreens
         public ScanTypeSubScreen(ScanTypeScreen parent, string product, params string[] collectors)
         {
             this.parent = parent;
+            SuspendLayout();
             BackColor = Color.White;
             Color text = Color.FromArgb(51, 51, 51);
 
@@ -48,6 +49,11 @@ namespace DataCollectorGuiV2.Screens.ScanTypeScreens
                 choices.Add((box, collector));
                 y += 104;
             }
+
+            // Laid out like the Scan Type screen, and scaled as it is.
+            AutoScaleDimensions = new SizeF(6F, 13F);
+            AutoScaleMode = AutoScaleMode.Font;
+            ResumeLayout(false);
         }
 
         /// <summary>
