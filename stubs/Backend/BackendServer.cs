@@ -38,7 +38,6 @@ namespace Backend
         public readonly object Lock = new object();
 
         public Dictionary<string, string> Devices = new Dictionary<string, string>();          // device id -> registration code
-        public Dictionary<string, string> ApplianceKeys = new Dictionary<string, string>();    // device id -> Windows key
         public List<QueuedCommand> Commands = new List<QueuedCommand>();
         public Dictionary<string, int> CommandCalls = new Dictionary<string, int>();          // device id -> GetNextInternalScan2 calls
         public Dictionary<string, string> Timestamps = new Dictionary<string, string>();      // device id -> queue timestamp
@@ -190,11 +189,8 @@ namespace Backend
                     case "GetRequestorIp":
                         return new XElement(result, ctx.Request.RemoteEndPoint.Address.ToString());
                     case "GetApplianceKey":
-                        {
-                            string key;
-                            ApplianceKeys.TryGetValue(V(req, ns, "deviceId"), out key);
-                            return new XElement(result, key ?? "");
-                        }
+                        // The Windows licence key service: this stand-in always refuses (no key).
+                        return new XElement(result, "");
                     case "SetApplianceLicenseSuccess":
                         LicenseSuccess[V(req, ns, "deviceId")] = V(req, ns, "success") == "true";
                         return null;
@@ -269,7 +265,6 @@ namespace Backend
             if (path == "/admin/register")
             {
                 Register(q["device"], q["code"]);
-                if (q["key"] != null) lock (Lock) ApplianceKeys[q["device"]] = q["key"];
                 return "registered";
             }
             if (path == "/admin/command")
