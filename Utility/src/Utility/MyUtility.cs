@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace Utility
 {
-	public static class MyUtility
+	public static partial class MyUtility
 	{
 		/// <summary>True when the flag stands among the arguments (exact match, case aside).</summary>
 		public static bool ArgHave(IList<string> args, string flag)
@@ -32,6 +32,7 @@ namespace Utility
 		/// <summary>Creates the folder, then waits up to waitMs until it is seen.</summary>
 		public static void CreateDir(string path, int waitMs = 0)
 		{
+			path = Log.LocalPath(path);
 			Directory.CreateDirectory(path);
 			for (int waited = 0; waited < waitMs && !Directory.Exists(path); waited += 100)
 				Thread.Sleep(100);
