@@ -16,7 +16,7 @@ namespace NetworkDetective
 	{
 	}
 
-	public static class DataCollection
+	public static partial class DataCollection
 	{
 		public static string version = typeof(DataCollection).Assembly.GetName().Version.ToString();
 
