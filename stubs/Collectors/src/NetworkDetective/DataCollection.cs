@@ -71,12 +71,23 @@ namespace NetworkDetective
 
 			new XElement("processes",
 				new XAttribute("computer", Environment.MachineName),
-				Process.GetProcesses().Select(p => new XElement("process",
-					new XAttribute("id", p.Id),
-					new XAttribute("name", p.ProcessName))))
+				Process.GetProcesses().Select(p => Running(p)))
 				.Save(Path.Combine(workdir, outbase + ".wdf"));
 
 			File.WriteAllText(Path.Combine(workdir, "scan-date.txt"), now.ToString("yyyy-MM-dd HH:mm:ss"));
+		}
+
+		/// <summary>The process, or null when it ended after it was listed.</summary>
+		private static XElement Running(Process p)
+		{
+			try
+			{
+				return new XElement("process", new XAttribute("id", p.Id), new XAttribute("name", p.ProcessName));
+			}
+			catch (InvalidOperationException)
+			{
+				return null;
+			}
 		}
 	}
 }

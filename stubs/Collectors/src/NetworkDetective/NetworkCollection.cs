@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Utility;
 
@@ -88,7 +89,8 @@ namespace NetworkDetective
 				{
 					try
 					{
-						List<string> ips = ExpandIpRanges(MyUtility.ArgGetString(flags, "-ipranges", LocalSubnets()));
+						string ranges = MyUtility.ArgGetString(flags, "-ipranges", "");
+						List<string> ips = ExpandIpRanges(ranges != "" ? ranges : LocalSubnets());
 						HashSet<string> excluded = new HashSet<string>(ExpandIpRanges(MyUtility.ArgGetString(flags, "-excludeips", "")));
 						if (MyUtility.ArgHave(flags, "-skipscanhost"))
 							excluded.UnionWith(NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address.ToString()));
@@ -96,6 +98,9 @@ namespace NetworkDetective
 						int threads;
 						if (!int.TryParse(MyUtility.ArgGetString(flags, "-netthreads", ""), out threads) || threads < 1)
 							threads = 100;
+						int workers, ports;
+						ThreadPool.GetMinThreads(out workers, out ports);
+						ThreadPool.SetMinThreads(Math.Max(workers, threads), ports);
 						List<string[]> answered = new List<string[]>();
 						Parallel.ForEach(ips, new ParallelOptions { MaxDegreeOfParallelism = threads }, ip =>
 						{
@@ -224,7 +229,7 @@ namespace NetworkDetective
 				if (nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
 					foreach (UnicastIPAddressInformation a in nic.GetIPProperties().UnicastAddresses)
 						if (a.Address.AddressFamily == AddressFamily.InterNetwork)
-							subnets.Add(a.Address + "/" + Math.Max(24, a.PrefixLength));
+							subnets.Add(a.Address + "/" + Math.Max(24, a.IPv4Mask.GetAddressBytes().Sum(b => Convert.ToString(b, 2).Count(c => c == '1'))));
 			return subnets.Count > 0 ? string.Join(",", subnets) : "127.0.0.1";
 		}
 
@@ -238,20 +243,16 @@ namespace NetworkDetective
 					pingable = ping.Send(ip, timeoutMs).Status == IPStatus.Success;
 			}
 			catch { }
-			List<int> open = new List<int>();
-			Parallel.ForEach(probePorts, port =>
+			TcpClient[] clients = probePorts.Select(p => new TcpClient()).ToArray();
+			Task[] connects = probePorts.Select((port, i) => clients[i].ConnectAsync(ip, port)).ToArray();
+			try
 			{
-				using (TcpClient client = new TcpClient())
-				{
-					try
-					{
-						if (client.ConnectAsync(ip, port).Wait(timeoutMs) && client.Connected)
-							lock (open)
-								open.Add(port);
-					}
-					catch { }
-				}
-			});
+				Task.WaitAll(connects, timeoutMs);
+			}
+			catch (AggregateException) { }
+			List<int> open = probePorts.Where((port, i) => connects[i].Status == TaskStatus.RanToCompletion).ToList();
+			foreach (TcpClient client in clients)
+				client.Close();
 			if (!pingable && open.Count == 0)
 				return null;
 			string name = ip;
