@@ -282,7 +282,7 @@ namespace NetworkDetective
 			{
 				foreach (SearchResult r in searcher.FindAll())
 				{
-					Func<string, string> value = name => r.Properties[name].Count > 0 ? r.Properties[name][0].ToString() : "";
+					Func<string, string> value = name => r.Properties.Contains(name) && r.Properties[name].Count > 0 ? r.Properties[name][0].ToString() : "";
 					string dn = r.Path.Substring(r.Path.IndexOf('/', "LDAP://".Length) + 1);
 					string name = value("sAMAccountName") != "" ? value("sAMAccountName").TrimEnd('$') : value("cn");
 					if (r.Properties["objectClass"].Cast<object>().Any(c => c.ToString() == "computer"))
