@@ -39,6 +39,8 @@ namespace NetworkDetective
 		/// </summary>
 		public static List<string> RunNetwork(IList<string> flags, string workdir, string outbase, bool makeNdf)
 		{
+			// The service passes Windows paths; SQLite opens them as they are.
+			workdir = workdir.Replace('\\', Path.DirectorySeparatorChar);
 			Directory.CreateDirectory(workdir);
 			string s3db = Path.Combine(workdir, outbase + ".s3db");
 			string statusFile = Path.Combine(workdir, "status-ndc.txt");
@@ -150,7 +152,7 @@ namespace NetworkDetective
 		public static void BuildIpsFile(string ipsFile, string src)
 		{
 			List<string> ips = new List<string>();
-			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + src + ";FailIfMissing=True"))
+			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + src.Replace('\\', Path.DirectorySeparatorChar) + ";FailIfMissing=True"))
 			{
 				db.Open();
 				using (SQLiteCommand cmd = new SQLiteCommand("SELECT ip FROM scanRecords", db))
