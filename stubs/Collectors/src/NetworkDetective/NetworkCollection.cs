@@ -28,16 +28,17 @@ namespace NetworkDetective
 			"users (name TEXT, displayName TEXT, source TEXT)",
 			"ad_computers (name TEXT, dn TEXT, os TEXT)",
 			"ad_users (name TEXT, dn TEXT, displayName TEXT)",
-			"push (target TEXT, source TEXT)" };
+			"push (target TEXT, source TEXT)",
+			"domains (name TEXT, addresses TEXT)" };
 
 		/// <summary>
-		/// The network collection of the run flags (as in run.ndp): -ipranges (else this computer's subnets, /24 at most),
-		/// -excludeips, -skipscanhost, -skipnetwork, -netthreads; -dc with -credsuser (FQDN\user) and -credspwd, unless
-		/// -skipad; -prescan. Writes workdir\outbase.s3db, status-ndc.txt, checkpoint.txt ("Main 7" when done),
-		/// collection-issues.txt when a part failed, prescan.txt for a prescan, and outbase.ndf (a zip of it all) when
-		/// makeNdf is set and it is no prescan. Returns the lines of status-ndc.txt.
+		/// The network collection of the run flags (as in run.ndp): the targets of -ipranges (else the domain controller
+		/// of -dc, else this computer unless -skipscanhost) less -excludeips, -skipnetwork, -netthreads; -dc with -credsuser
+		/// (FQDN\user) and -credspwd, unless -skipad; each -externaldomain resolved, unless -skipwhois; -prescan.
+		/// Writes workdir\outbase.s3db, status-ndc.txt, checkpoint.txt ("Main 7" when done), collection-issues.txt when a
+		/// part failed, and outbase.ndf (a zip of them), or prescan.txt for a prescan. Returns the lines of status-ndc.txt.
 		/// </summary>
-		public static List<string> RunNetwork(IList<string> flags, string workdir, string outbase, bool makeNdf)
+		public static List<string> RunNetwork(string workdir, string outbase, IList<string> flags)
 		{
 			// The service passes Windows paths; SQLite opens them as they are.
 			workdir = workdir.Replace('\\', Path.DirectorySeparatorChar);
@@ -92,7 +93,9 @@ namespace NetworkDetective
 					try
 					{
 						string ranges = MyUtility.ArgGetString(flags, "-ipranges", "");
-						List<string> ips = ExpandIpRanges(ranges != "" ? ranges : LocalSubnets());
+						if (ranges == "")
+							ranges = dc != "" ? dc.Split(':')[0] : MyUtility.ArgHave(flags, "-skipscanhost") ? "" : Environment.MachineName;
+						List<string> ips = ExpandIpRanges(ranges);
 						HashSet<string> excluded = new HashSet<string>(ExpandIpRanges(MyUtility.ArgGetString(flags, "-excludeips", "")));
 						if (MyUtility.ArgHave(flags, "-skipscanhost"))
 							excluded.UnionWith(NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address.ToString()));
@@ -131,6 +134,25 @@ namespace NetworkDetective
 					}
 				}
 				checkpoint(3);
+
+				List<string> domains = new List<string>();
+				for (int i = 0; !MyUtility.ArgHave(flags, "-skipwhois") && i + 1 < flags.Count; i++)
+					if (flags[i] == "-externaldomain")
+						domains.Add(flags[i + 1]);
+				int resolved = 0;
+				foreach (string domain in domains)
+				{
+					string addresses = "";
+					try
+					{
+						addresses = string.Join(" ", Dns.GetHostAddresses(domain).Select(a => a.ToString()));
+						resolved++;
+					}
+					catch (SocketException) { }
+					Insert(db, "domains", domain, addresses);
+				}
+				report(domains.Count > 0 ? "External Domains: Completed (" + resolved + " of " + domains.Count + " resolved)" : "External Domains: Not applicable");
+				checkpoint(4);
 			}
 			SQLiteConnection.ClearAllPools();
 
@@ -142,7 +164,7 @@ namespace NetworkDetective
 				File.WriteAllLines(Path.Combine(workdir, "prescan.txt"), status);
 				File.WriteAllText(Path.Combine(workdir, "prescan.log"), string.Join(Environment.NewLine, status) + Environment.NewLine);
 			}
-			else if (makeNdf)
+			else
 				Zip.Compress(Path.Combine(workdir, outbase + ".ndf"), files, Path.Combine(workdir, "ndfziptmp"));
 			checkpoint(7);
 			return status;
@@ -221,18 +243,6 @@ namespace NetworkDetective
 			if (ip.Count(c => c == '.') != 3 || !IPAddress.TryParse(ip, out address) || address.AddressFamily != AddressFamily.InterNetwork)
 				throw new FormatException("invalid IP range " + range);
 			return BitConverter.ToUInt32(address.GetAddressBytes().Reverse().ToArray(), 0);
-		}
-
-		/// <summary>The subnets of this computer's IPv4 adapters that are up (loopback aside), each /24 at most.</summary>
-		static string LocalSubnets()
-		{
-			List<string> subnets = new List<string>();
-			foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
-				if (nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-					foreach (UnicastIPAddressInformation a in nic.GetIPProperties().UnicastAddresses)
-						if (a.Address.AddressFamily == AddressFamily.InterNetwork)
-							subnets.Add(a.Address + "/" + Math.Max(24, a.IPv4Mask.GetAddressBytes().Sum(b => Convert.ToString(b, 2).Count(c => c == '1'))));
-			return subnets.Count > 0 ? string.Join(",", subnets) : "127.0.0.1";
 		}
 
 		/// <summary>{ip, host name, pingable, open ports} of an address that answers a ping or a probed port, else null.</summary>
