@@ -71,23 +71,15 @@ namespace NetworkDetective
 
 			new XElement("processes",
 				new XAttribute("computer", Environment.MachineName),
-				Process.GetProcesses().Select(p => Running(p)))
+				// A process that ends while it is listed has no name any more; it is left out.
+				Process.GetProcesses().Select(p =>
+				{
+					try { return new XElement("process", new XAttribute("id", p.Id), new XAttribute("name", p.ProcessName)); }
+					catch (InvalidOperationException) { return null; }
+				}))
 				.Save(Path.Combine(workdir, outbase + ".wdf"));
 
 			File.WriteAllText(Path.Combine(workdir, "scan-date.txt"), now.ToString("yyyy-MM-dd HH:mm:ss"));
-		}
-
-		/// <summary>The process, or null when it ended after it was listed.</summary>
-		private static XElement Running(Process p)
-		{
-			try
-			{
-				return new XElement("process", new XAttribute("id", p.Id), new XAttribute("name", p.ProcessName));
-			}
-			catch (InvalidOperationException)
-			{
-				return null;
-			}
 		}
 	}
 }
