@@ -111,8 +111,8 @@ namespace Security.Tests.NetworkDetectiveCmdline
 
 			Main("-file", file, "-workdir", dir, "-skipnetwork", "-silent");
 
-			Assert.Equal(new[] { "Administrator" }, Column(P("AD.s3db"), "SELECT name FROM users"));
 			Assert.Contains("Active Directory: Completed (0 computers, 1 users)", File.ReadAllLines(P("status-ndc.txt")));
+			Assert.Equal(new[] { "Administrator" }, Column(P("AD.s3db"), "SELECT name FROM users"));
 		}
 
 		[Fact]
