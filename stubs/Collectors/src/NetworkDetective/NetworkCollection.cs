@@ -61,7 +61,7 @@ namespace NetworkDetective
 			File.Delete(s3db);
 			File.Delete(issuesFile);
 			checkpoint(1);
-			int computers = 0, users = 0, records = 0;
+			int computers = 0, users = 0;
 			using (SQLiteConnection db = new SQLiteConnection("Data Source=" + s3db))
 			{
 				db.Open();
@@ -125,8 +125,7 @@ namespace NetworkDetective
 							if (prescan)
 								Insert(db, "push", r[0], "network");
 						}
-						records = answered.Count;
-						report("Network: Completed (" + records + " of " + ips.Count + " addresses answered)");
+						report("Network: Completed (" + answered.Count + " of " + ips.Count + " addresses answered)");
 					}
 					catch (FormatException e)
 					{
@@ -191,7 +190,7 @@ namespace NetworkDetective
 		/// addresses and host names), separated by commas, semicolons or white space. Throws FormatException for a range
 		/// that cannot be read or that holds more than 65536 addresses.
 		/// </summary>
-		public static List<string> ExpandIpRanges(string ranges)
+		static List<string> ExpandIpRanges(string ranges)
 		{
 			List<string> ips = new List<string>();
 			foreach (string item in ranges.Split(new char[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
