@@ -20,7 +20,7 @@ namespace DataCollectorGuiV2
 
         /// <summary>
         /// Reads the shared options into the wizard's settings: -file (a run file as WizardData.SaveRuntimeSettingToFile
-        /// writes it; a relative name is looked for in the work folder too), -outbase (default: the machine name and
+        /// writes it; a relative name is looked for in the work folder first), -outbase (default: the machine name and
         /// MAC), -outdir; and -workdir (default: the current folder), -silent.
         /// </summary>
         public static void SetCommonGlobals(string[] args)
@@ -31,7 +31,7 @@ namespace DataCollectorGuiV2
             string file = MyUtility.ArgGetString(args, "-file", "");
             if (file != "")
             {
-                if (!File.Exists(file))
+                if (File.Exists(Path.Combine(workdir, file)))
                     file = Path.Combine(workdir, file);
                 if (!WizardData.LoadRuntimeSettingsFromFile(file))
                     throw new FileNotFoundException("The settings file cannot be read: " + file, file);

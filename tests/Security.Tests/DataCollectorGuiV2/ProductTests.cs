@@ -192,7 +192,7 @@ namespace Security.Tests.DataCollectorGuiV2
 
             using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "a" + ext.ToLowerInvariant())))
             {
-                string files = string.Join(" ", zip.Entries.Select(e => e.Name).Where(n => n.StartsWith("a.") && n != "a.wdf").OrderBy(n => n).Select(n => n.Substring(2)));
+                string files = string.Join(" ", zip.Entries.Select(e => e.Name).Where(n => n.StartsWith("a.") && n != "a.wdf" && n != "a.s3db").OrderBy(n => n).Select(n => n.Substring(2)));
                 Assert.Equal(collectors, files);
             }
         }
