@@ -34,6 +34,7 @@ namespace NetworkDetectiveInspector
         public static string accessibleIpsFile = "tmp\\accessible-ips.txt";
         public static string extraDbParamsNoPwd = "";
         public static string mainServiceName = "NetworkDetectiveInspector";
+        public static string userTaskCallbackHost = "https://callback-service.example";
 
         public static bool forDiscoveryAgent = false;
         public static bool forEvlaTroServer = false;

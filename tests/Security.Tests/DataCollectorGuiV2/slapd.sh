@@ -1,7 +1,8 @@
 #!/bin/sh
 # Starts Debian's slapd (OpenLDAP) on ldap://127.0.0.1:$2 as the domain controller the Active
 # Directory screen binds to, seeded with the domain example.test, its administrator
-# (example.test\Administrator, password Passw0rd!) and a few OUs. $1: a scratch folder.
+# (example.test\Administrator, password Passw0rd!) and a few OUs. Users may change their own password;
+# the administrator may set anyone's. $1: a scratch folder.
 set -e
 dir=$1; port=$2
 rm -rf "$dir"; mkdir -p "$dir/db"
@@ -17,6 +18,7 @@ suffix "dc=example,dc=test"
 rootdn "cn=Manager,dc=example,dc=test"
 rootpw seed-only
 directory $dir/db
+access to attrs=userPassword by self write by dn.exact="cn=Administrator,cn=Users,dc=example,dc=test" write by anonymous auth
 access to * by anonymous auth by users read
 CONF
 /usr/sbin/slapd -f "$dir/slapd.conf" -h "ldap://127.0.0.1:$port/"

@@ -1,17 +1,47 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Utility;
 
 namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 {
     /// <summary>
-    /// Shape only until issue 9 writes the command.
+    /// Uploads all of the site's current scans (scans\current, as scans/NAME) and its forms (the
+    /// site's forms folder, as forms/NAME) in one zip, through ScanTransfer under the command's id.
     /// </summary>
     static class GetAllScansAndForms
     {
         public static void Run(Cmd cmd, Log log, string threadId)
         {
-            throw new NotImplementedException("issue 9: GetAllScansAndForms.Run");
+            try
+            {
+                string siteFolder = SiteRepository.Folder(cmd);
+                List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
+                byte[] bytes;
+                lock (Work.repositoryLock)
+                {
+                    foreach (string sub in new string[] { "scans\\current", "forms" })
+                    {
+                        if (!Directory.Exists(siteFolder + "\\" + sub)) continue;
+                        string prefix = sub.Substring(0, sub.IndexOf('\\') > 0 ? sub.IndexOf('\\') : sub.Length) + "/";
+                        files.AddRange(new DirectoryInfo(siteFolder + "\\" + sub).GetFiles().OrderBy(f => f.Name).Select(f => new KeyValuePair<string, string>(prefix + f.Name, f.FullName)));
+                    }
+                    log.Write("Zipping " + files.Count + " scan and form file(s)...");
+                    bytes = SiteRepository.Zip(files);
+                }
+                string error = CommandRunnerThread.UploadData(bytes, cmd.id, log);
+                if (error != "")
+                {
+                    cmd.errorList.Add(error);
+                    return;
+                }
+                cmd.result = "Uploaded " + files.Count + " file(s) (" + bytes.Length + " bytes)." + Environment.NewLine + string.Join(Environment.NewLine, files.Select(f => f.Key).ToArray());
+            }
+            catch (Exception err)
+            {
+                cmd.errorList.Add(err.Message);
+            }
         }
     }
 }

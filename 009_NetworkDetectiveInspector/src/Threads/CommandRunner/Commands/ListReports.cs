@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using Utility;
 
 namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 {
     /// <summary>
-    /// Shape only until issue 9 writes the command.
+    /// Lists the site's generated report sets (the folders the Reporter makes under reports\): each
+    /// folder's name, then its report files (reportExts), indented, with their sizes.
     /// </summary>
     static class ListReports
     {
@@ -13,7 +17,35 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 
         public static void Run(Cmd cmd, string threadId, Log log)
         {
-            throw new NotImplementedException("issue 9: ListReports.Run");
+            try
+            {
+                string folder = SiteRepository.Folder(cmd) + "\\reports";
+                StringBuilder sb = new StringBuilder();
+                lock (Work.repositoryLock)
+                {
+                    if (Directory.Exists(folder))
+                    {
+                        foreach (DirectoryInfo di in new DirectoryInfo(folder).GetDirectories().OrderBy(d => d.Name))
+                        {
+                            sb.AppendLine(di.Name);
+                            foreach (FileInfo fi in ReportFiles(di))
+                            {
+                                sb.AppendLine("  " + fi.Name + "\t" + fi.Length);
+                            }
+                        }
+                    }
+                }
+                cmd.result = sb.Length == 0 ? "No reports." : sb.ToString();
+            }
+            catch (Exception err)
+            {
+                cmd.errorList.Add(err.Message);
+            }
+        }
+
+        public static IEnumerable<FileInfo> ReportFiles(DirectoryInfo folder)
+        {
+            return folder.GetFiles().Where(f => reportExts.Contains(f.Extension)).OrderBy(f => f.Name);
         }
     }
 }

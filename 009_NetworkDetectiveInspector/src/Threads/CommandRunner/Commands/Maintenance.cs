@@ -1,17 +1,37 @@
 using System;
-using System.Collections.Generic;
 using Utility;
 
 namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 {
     /// <summary>
-    /// Shape only until issue 9 writes the command.
+    /// Maintenance requests (parameter action = reboot | restart | deprovision): sets the flag the
+    /// worker acts on once the result has reached the backend.
     /// </summary>
     static class Maintenance
     {
         public static void Run(Cmd cmd, Log log, int threadId)
         {
-            throw new NotImplementedException("issue 9: Maintenance.Run");
+            string action = "";
+            if (cmd.parameters.ContainsKey("action")) action = cmd.parameters["action"].Trim().ToLower();
+            log.Write("Maintenance action: " + action);
+            switch (action)
+            {
+                case "reboot":
+                    Work.reboot = true;
+                    cmd.result = "Reboot requested.";
+                    break;
+                case "restart":
+                    Work.restartMainService = true;
+                    cmd.result = "Service restart requested.";
+                    break;
+                case "deprovision":
+                    Work.deprovision = true;
+                    cmd.result = "Deprovision requested.";
+                    break;
+                default:
+                    cmd.errorList.Add("Unknown maintenance action: " + action);
+                    break;
+            }
         }
     }
 }

@@ -1,17 +1,25 @@
 using System;
-using System.Collections.Generic;
-using Utility;
+using System.IO;
 
 namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 {
     /// <summary>
-    /// Shape only until issue 9 writes the command.
+    /// Asks the updater service to update this appliance now: updatenda.txt in its folder (..\updater,
+    /// beside restartnda.txt) names the service to update and restart.
     /// </summary>
     static class UpdateAppliance
     {
         public static void Run(Cmd cmd)
         {
-            throw new NotImplementedException("issue 9: UpdateAppliance.Run");
+            try
+            {
+                File.WriteAllText("..\\updater\\updatenda.txt", Work.mainServiceName);
+                cmd.result = "Update requested.";
+            }
+            catch (Exception err)
+            {
+                cmd.errorList.Add(err.Message);
+            }
         }
     }
 }

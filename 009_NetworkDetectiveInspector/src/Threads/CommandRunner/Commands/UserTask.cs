@@ -134,7 +134,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 errMsg = MyUtility.GetStringAfter(result, "ERROR:").Trim();
             }
 
-            string wsHost = "https://callback-service.example";
+            string wsHost = Work.userTaskCallbackHost;
             using (WebClient client = new WebClient())
             {
                 SetHeaders(client.Headers);
