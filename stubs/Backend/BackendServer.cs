@@ -26,7 +26,7 @@ namespace Backend
         public string Result;
     }
 
-    public class BackendServer
+    public partial class BackendServer
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace GoNs = "http://go.evlatro.com/";
@@ -109,6 +109,10 @@ namespace Backend
                 {
                     Reply(ctx, 200, "text/html", TimestampPage(ctx.Request.QueryString["rid"] ?? ""));
                 }
+                else if (path.StartsWith("/ndglue/"))
+                {
+                    Reply(ctx, 200, "application/json", UserTaskComplete(ctx));
+                }
                 else if (path.StartsWith("/admin/"))
                 {
                     Reply(ctx, 200, "text/plain", Admin(path, ctx.Request.QueryString));
@@ -126,6 +130,10 @@ namespace Backend
                         XElement req = env.Element(Soap + "Body").Elements().First();
                         answer = new XElement(ns + (op + "Response"), Asmx(op, req, ns, ctx));
                         Reply(ctx, 200, "text/xml; charset=utf-8", Envelope(null, answer));
+                    }
+                    else if (path.Contains("zonescantransfer") || path.Contains("awsscantransfer"))
+                    {
+                        Reply(ctx, 200, "text/xml; charset=utf-8", ExternalScans(op, env));
                     }
                     else
                     {

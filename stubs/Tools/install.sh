@@ -26,6 +26,7 @@ cp "$out/Tools.exe" "$root/collectors/ndc/huntressscan.exe"
 # Mono finds a program started by a relative name with backslashes ("collectors\edc\eddc.exe") only under that
 # literal name, and one started with a relative working folder as well relative to that folder (PushScan/WmiDispatcher).
 ln -sfn "collectors/edc/eddc.exe" "$root/collectors\\edc\\eddc.exe"
+ln -sfn "collectors/sqldc/ssdc.exe" "$root/collectors\\sqldc\\ssdc.exe"
 ln -sfn "collectors/wmidispatcher/WmiDispatcherCmdLine.exe" "$root/collectors\\wmidispatcher\\WmiDispatcherCmdLine.exe"
 mkdir -p "$root/collectors/wmidispatcher/collectors/wmidispatcher"
 ln -sfn "../../WmiDispatcherCmdLine.exe" "$root/collectors/wmidispatcher/collectors/wmidispatcher/WmiDispatcherCmdLine.exe"

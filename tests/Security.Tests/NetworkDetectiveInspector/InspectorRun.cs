@@ -30,10 +30,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Backend.Register(DeviceId, backendCode);
 			Backend.Start();
 
-			Dir = Path.Combine(Path.GetTempPath(), "nda-" + Guid.NewGuid().ToString("N"));
+			// The install folder sits in a folder of its own: its updater folder is ..\updater.
+			Dir = Path.Combine(Path.GetTempPath(), "nda-" + Guid.NewGuid().ToString("N"), "app");
 			Directory.CreateDirectory(Dir);
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
-			foreach (var f in Directory.GetFiles(bin).Where(f => new[] { "NetworkDetective", "Utility.", "System.Data.SQLite", "Newtonsoft.Json" }.Any(n => Path.GetFileName(f).StartsWith(n))))
+			foreach (var f in Directory.GetFiles(bin).Where(f => new[] { "NetworkDetective", "Utility.", "System.Data.SQLite", "Newtonsoft.Json", "System.DirectoryServices.AccountManagement" }.Any(n => Path.GetFileName(f).StartsWith(n))))
 				File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
 
 			string cfgFile = Path.Combine(Dir, "NetworkDetectiveInspector.exe.config");
@@ -70,6 +71,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 			}
 			proc.WaitForExit();
 			return proc.ExitCode;
+		}
+
+		public bool WaitForExit(int ms)
+		{
+			return proc.WaitForExit(ms);
 		}
 
 		public string File_(string name)
@@ -111,7 +117,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 		{
 			try { if (proc != null && !proc.HasExited) Stop(); } catch { }
 			Backend.Stop();
-			try { Directory.Delete(Dir, true); } catch { }
+			try { Directory.Delete(Path.GetDirectoryName(Dir), true); } catch { }
 		}
 	}
 }

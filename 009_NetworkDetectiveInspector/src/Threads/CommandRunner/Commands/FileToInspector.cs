@@ -89,7 +89,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                         lock(Work.repositoryLock) {
                             log.Write("Got repository lock.");
                             try {
-                                string currentScansFolder = Work.repositoryBase + siteName + "\\scans\\current";
+                                string currentScansFolder = Path.Combine(Work.repositoryBase.Replace('\\', Path.DirectorySeparatorChar), siteName, "scans", "current");
                                 log.Write("Current Scans Folder: " + currentScansFolder);
 
                                 if (!IsInsideRepository(currentScansFolder))
@@ -119,7 +119,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                             log.Write("Got repository lock.");
                             try
                             {
-                                string currentScansFolder = Work.repositoryBase + siteName + "\\scans\\current";
+                                string currentScansFolder = Path.Combine(Work.repositoryBase.Replace('\\', Path.DirectorySeparatorChar), siteName, "scans", "current");
                                 log.Write("Current Scans Folder: " + currentScansFolder);
 
                                 if (!IsInsideRepository(currentScansFolder))
@@ -161,7 +161,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
         }
         private static bool IsInsideRepository(string folder)
         {
-            string root = Path.GetDirectoryName(Path.GetFullPath(Work.repositoryBase + "x"));
+            string root = Path.GetDirectoryName(Path.GetFullPath(Path.Combine(Work.repositoryBase.Replace('\\', Path.DirectorySeparatorChar), "x")));
             root = root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return Path.GetFullPath(folder).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }

@@ -21,11 +21,11 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 byte[] bytes;
                 lock (Work.repositoryLock)
                 {
-                    foreach (string sub in new string[] { "scans\\current", "forms" })
+                    foreach (string[] sub in new string[][] { new string[] { "scans", "current" }, new string[] { "forms" } })
                     {
-                        if (!Directory.Exists(siteFolder + "\\" + sub)) continue;
-                        string prefix = sub.Substring(0, sub.IndexOf('\\') > 0 ? sub.IndexOf('\\') : sub.Length) + "/";
-                        files.AddRange(new DirectoryInfo(siteFolder + "\\" + sub).GetFiles().OrderBy(f => f.Name).Select(f => new KeyValuePair<string, string>(prefix + f.Name, f.FullName)));
+                        string folder = Path.Combine(siteFolder, Path.Combine(sub));
+                        if (!Directory.Exists(folder)) continue;
+                        files.AddRange(new DirectoryInfo(folder).GetFiles().OrderBy(f => f.Name).Select(f => new KeyValuePair<string, string>(sub[0] + "/" + f.Name, f.FullName)));
                     }
                     log.Write("Zipping " + files.Count + " scan and form file(s)...");
                     bytes = SiteRepository.Zip(files);

@@ -16,7 +16,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
             {
                 string filename = "";
                 if (cmd.parameters.ContainsKey("filename")) filename = cmd.parameters["filename"];
-                string file = SiteRepository.FileIn(SiteRepository.Folder(cmd) + "\\scans\\current", filename);
+                string file = SiteRepository.FileIn(Path.Combine(SiteRepository.Folder(cmd), "scans", "current"), filename);
                 byte[] bytes;
                 lock (Work.repositoryLock)
                 {

@@ -17,7 +17,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
         {
             try
             {
-                string folder = SiteRepository.Folder(cmd) + "\\admin-msgs";
+                string folder = Path.Combine(SiteRepository.Folder(cmd), "admin-msgs");
                 JArray list = new JArray();
                 lock (Work.repositoryLock)
                 {

@@ -18,7 +18,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
             {
                 string reportFolder = "";
                 if (cmd.parameters.ContainsKey("reportfolder")) reportFolder = cmd.parameters["reportfolder"];
-                string folder = SiteRepository.FileIn(SiteRepository.Folder(cmd) + "\\reports", reportFolder);
+                string folder = SiteRepository.FileIn(Path.Combine(SiteRepository.Folder(cmd), "reports"), reportFolder);
                 byte[] bytes;
                 lock (Work.repositoryLock)
                 {

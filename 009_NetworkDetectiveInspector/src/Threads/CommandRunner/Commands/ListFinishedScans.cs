@@ -15,7 +15,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
         {
             try
             {
-                string folder = SiteRepository.Folder(cmd) + "\\scans\\current";
+                string folder = Path.Combine(SiteRepository.Folder(cmd), "scans", "current");
                 StringBuilder sb = new StringBuilder();
                 lock (Work.repositoryLock)
                 {

@@ -19,7 +19,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
         {
             try
             {
-                string folder = SiteRepository.Folder(cmd) + "\\reports";
+                string folder = Path.Combine(SiteRepository.Folder(cmd), "reports");
                 StringBuilder sb = new StringBuilder();
                 lock (Work.repositoryLock)
                 {

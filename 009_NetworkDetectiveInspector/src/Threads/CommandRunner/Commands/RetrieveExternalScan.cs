@@ -19,7 +19,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 if (cmd.parameters.ContainsKey("externalscanid")) scanId = cmd.parameters["externalscanid"];
                 string source = "zone";
                 if (cmd.parameters.ContainsKey("source")) source = cmd.parameters["source"].ToLower();
-                string currentScansFolder = SiteRepository.Folder(cmd) + "\\scans\\current";
+                string currentScansFolder = Path.Combine(SiteRepository.Folder(cmd), "scans", "current");
                 if (scanId == "")
                 {
                     cmd.errorList.Add("Missing externalscanid parameter.");

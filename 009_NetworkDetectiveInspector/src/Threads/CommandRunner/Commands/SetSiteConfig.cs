@@ -28,9 +28,9 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 lock (Work.repositoryLock)
                 {
                     MyUtility.CreateDir(siteFolder, 2000);
-                    File.WriteAllBytes(siteFolder + "\\site.cfg", bytes);
+                    File.WriteAllBytes(Path.Combine(siteFolder, "site.cfg"), bytes);
                 }
-                log.Write("Wrote " + siteFolder + "\\site.cfg (" + bytes.Length + " bytes).");
+                log.Write("Wrote " + Path.Combine(siteFolder, "site.cfg") + " (" + bytes.Length + " bytes).");
                 cmd.result = "Site configuration saved.";
             }
             catch (Exception err)

@@ -20,12 +20,12 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
             {
                 throw new Exception("Invalid site name: " + siteName);
             }
-            return Work.repositoryBase + siteName;
+            return Path.Combine(Work.repositoryBase.Replace('\\', Path.DirectorySeparatorChar), siteName);
         }
 
         public static Log WorkerLog(string threadId)
         {
-            return new Log(Program.applicationPath + "\\log", "commandrunnerworker-" + threadId + ".dbg");
+            return new Log(Path.Combine(Program.applicationPath, "log"), "commandrunnerworker-" + threadId + ".dbg");
         }
 
         /// <summary>A file name as the command gives it: one name inside the folder.</summary>
@@ -35,7 +35,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
             {
                 throw new Exception("Invalid file name: " + name);
             }
-            return folder + "\\" + name;
+            return Path.Combine(folder, name);
         }
 
         /// <summary>A zip of the files (path in the zip, file), in memory.</summary>
