@@ -55,6 +55,43 @@ namespace Backend
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
+        /// <summary>
+        /// Operator's files: POST /admin/command?... queues the command with the body as the file ScanTransfer hands
+        /// out for it; POST /admin/file?kind=zone|aws&amp;id=ID gives an external scan (aws: each POST adds one scan to
+        /// the GUID); GET /admin/upload?id=ID answers what a device uploaded through ScanTransfer.
+        /// </summary>
+        void Files(string path, HttpListenerContext ctx)
+        {
+            string id = ctx.Request.QueryString["id"] ?? "";
+            if (path == "/admin/upload")
+            {
+                byte[] up;
+                lock (Lock) Uploads.TryGetValue(id, out up);
+                if (up == null) throw new Exception("Nothing uploaded for id " + id + ".");
+                ctx.Response.ContentType = "application/octet-stream";
+                ctx.Response.ContentLength64 = up.Length;
+                ctx.Response.OutputStream.Write(up, 0, up.Length);
+                ctx.Response.OutputStream.Close();
+                return;
+            }
+            var ms = new MemoryStream();
+            ctx.Request.InputStream.CopyTo(ms);
+            string kind = ctx.Request.QueryString["kind"] ?? "";
+            lock (Lock)
+            {
+                if (path == "/admin/command")
+                {
+                    id = Admin(path, ctx.Request.QueryString);
+                    ScanFiles[id] = ms.ToArray();
+                    kind = "command";
+                }
+                else if (kind == "zone") ZoneScanFiles[id] = ms.ToArray();
+                else if (kind == "aws") AwsScanFiles[id] = (AwsScanFiles.ContainsKey(id) ? AwsScanFiles[id] : new byte[0][]).Concat(new[] { ms.ToArray() }).ToArray();
+                else throw new Exception("kind must be zone or aws.");
+            }
+            Reply(ctx, 200, "text/plain", kind == "command" ? id : kind + " file for " + id + ": " + ms.Length + " bytes");
+        }
+
         string UserTaskComplete(HttpListenerContext ctx)
         {
             if (ctx.Request.HttpMethod != "POST" || string.IsNullOrEmpty(ctx.Request.Headers["ndglue-token"]))

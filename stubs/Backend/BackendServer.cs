@@ -112,6 +112,10 @@ namespace Backend
                 {
                     Reply(ctx, 200, "application/json", UserTaskComplete(ctx));
                 }
+                else if (path == "/admin/file" || path == "/admin/upload" || (path == "/admin/command" && ctx.Request.HttpMethod == "POST"))
+                {
+                    Files(path, ctx);
+                }
                 else if (path.StartsWith("/admin/"))
                 {
                     Reply(ctx, 200, "text/plain", Admin(path, ctx.Request.QueryString));
@@ -287,6 +291,7 @@ namespace Backend
                 foreach (var c in Commands)
                     sb.AppendLine(c.Id + " " + c.DeviceId + " " + c.Opcode + " " + c.Status + (c.Result == null ? "" : ": " + c.Result.Replace("\n", "\\n")));
                 foreach (var e in AdminEvents) sb.AppendLine("admin event: " + string.Join(" | ", e));
+                foreach (var u in UserTaskCallbacks) sb.AppendLine("usertask callback: " + u);
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
