@@ -267,13 +267,13 @@ namespace Security.Tests.NetworkDetectiveInspector
 		public void UserTaskChecksSetsAndChangesPasswordsAtTheDomainControllerAndCallsBack()
 		{
 			string port = slapd.dc.Split(':')[1];
-			CommandService.Sh("printf 'dn: cn=carol,cn=Users,dc=example,dc=test\\nobjectClass: inetOrgPerson\\ncn: carol\\nsn: carol\\nuserPassword: Old-pass1\\n' | ldapadd -x -H ldap://127.0.0.1:" + port + " -D cn=Manager,dc=example,dc=test -w seed-only");
+			Assert.Equal(0, CommandService.Sh("printf 'dn: cn=carol,cn=Users,dc=example,dc=test\\nobjectClass: inetOrgPerson\\ncn: carol\\nsn: carol\\nuserPassword: Old-pass1\\n' | ldapadd -x -H ldap://127.0.0.1:" + port + " -D cn=Manager,dc=example,dc=test -w seed-only"));
 
 			// Legacy format: entries separated by '|'.
 			var info = Command("usertask", null, "Flags", Flags("-task getinfo -user example.test\\carol -userpwd Old-pass1 -uid 1 -dc " + slapd.dc + "|-task getinfo -user example.test\\carol -userpwd bad -uid 2 -dc " + slapd.dc));
 			Assert.Contains("\"data\"", info.Result);
 			var data = (JArray)JObject.Parse(info.Result.Substring(0, info.Result.LastIndexOf('}') + 1))["data"];
-			Assert.Equal("Successful", (string)data[0]["attributes"]["ad_response_status"]);
+			Assert.True((string)data[0]["attributes"]["ad_response_status"] == "Successful", info.Result);
 			Assert.Equal("Failed", (string)data[1]["attributes"]["ad_response_status"]);
 			Assert.Equal("Invalid credentials.", (string)data[1]["attributes"]["error_message"]);
 			Assert.EndsWith("Callback successful", info.Result);
