@@ -280,10 +280,10 @@ namespace Security.Tests.NetworkDetectiveInspector
 
 			// JSON format: the administrator sets the password, then the user changes it.
 			var set = Command("usertask", null, "Flags", Flags("-json [{\"task\":\"setpwd\",\"user\":\"example.test\\\\carol\",\"adminuser\":\"example.test\\\\Administrator\",\"adminpwd\":\"Passw0rd!\",\"uid\":\"3\",\"dc\":\"" + slapd.dc + "\",\"newpwd\":\"Set-pass2\"}]"));
-			Assert.Contains("\"Successful\"", set.Result);
+			Assert.True(set.Result.Contains("\"Successful\""), set.Result);
 			Assert.True(Binds("carol", "Set-pass2"));
 			var change = Command("usertask", null, "Flags", Flags("-json {\"task\":\"setpwd\",\"user\":\"example.test\\\\carol\",\"userpwd\":\"Set-pass2\",\"uid\":\"4\",\"dc\":\"" + slapd.dc + "\",\"newpwd\":\"Chg-pass3\"}"));
-			Assert.Contains("\"Successful\"", change.Result);
+			Assert.True(change.Result.Contains("\"Successful\""), change.Result);
 			Assert.True(Binds("carol", "Chg-pass3"));
 			Assert.False(Binds("carol", "Set-pass2"));
 
