@@ -39,9 +39,14 @@ namespace NetworkDetectiveHelper
             return i;
         }
 
+        /// <summary>Opens the database file (a path with '\\' works off Windows too); it must exist.</summary>
         public static SQLiteHelper.SQLiteDatabase OpenDatabase(string path)
         {
-            throw new NotImplementedException("issue 10: SqliteHelper.OpenDatabase");
+            path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            if (!System.IO.File.Exists(path)) throw new System.IO.FileNotFoundException("No database " + path, path);
+            var db = new SQLiteHelper.SQLiteDatabase("Data Source=" + path + ";FailIfMissing=True");
+            db.Open();
+            return db;
         }
 
         public static SQLiteHelper.SQLiteDatabase OpenDatabase(string path, string table)

@@ -437,7 +437,8 @@ namespace NetworkDetectiveInspector
                     return;
                 }
 
-                // Make sure we're not using custom SMTP...
+                // Make sure we're not using custom SMTP (on a copy: the caller goes on with its own)...
+                smtpSettings = smtpSettings.Clone();
                 smtpSettings.useCustom = false;
 
                 // Check if admin messages are wanted...

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
+using NetworkDetectiveInspector.Threads.CollectionRunner;
 using NetworkDetectiveInspector.Threads.CommandRunner;
 using NetworkDetectiveInspector.Threads.Tasks;
 using NetworkDetectiveInspector.Threads.WebServiceConnector;
@@ -21,6 +22,7 @@ namespace NetworkDetectiveInspector
         public static string applicationPath = "";
 
         static CommandRunnerThread commandRunner;
+        static CollectionRunnerThread collectionRunner;
         static TasksThread tasksThread;
         static IisConnectorThread iisConnector;
         static WindowsActivationThread windowsActivation;
@@ -61,6 +63,8 @@ namespace NetworkDetectiveInspector
 
             commandRunner = new CommandRunnerThread();
             commandRunner.Start();
+            collectionRunner = new CollectionRunnerThread();
+            collectionRunner.Start();
             tasksThread = new TasksThread();
             tasksThread.Start();
             iisConnector = new IisConnectorThread();
@@ -75,6 +79,7 @@ namespace NetworkDetectiveInspector
             windowsActivation.Stop();
             iisConnector.Stop();
             tasksThread.Stop();
+            collectionRunner.Stop();
             commandRunner.Stop();
         }
     }

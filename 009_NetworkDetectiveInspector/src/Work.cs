@@ -192,24 +192,56 @@ namespace NetworkDetectiveInspector
             }
         }
 
+        /// <summary>
+        /// An override file's number (hours or minutes) clamped to min..max; def when the file is
+        /// missing or holds no number.
+        /// </summary>
         public static TimeSpan GetTimeSpanFromFile(string file, TimeSpan def, int min, int max, string unit)
         {
-            throw new NotImplementedException("issue 10: Work.GetTimeSpanFromFile");
+            try
+            {
+                int n;
+                if (File.Exists(file) && int.TryParse(File.ReadAllText(file).Trim(), out n))
+                {
+                    n = Math.Max(min, Math.Min(max, n));
+                    return unit == "minutes" ? TimeSpan.FromMinutes(n) : TimeSpan.FromHours(n);
+                }
+            }
+            catch { }
+            return def;
         }
 
+        /// <summary>The site parameter SdsVersion2 is "true".</summary>
         public static bool IsForSdsVersion2(Task task)
         {
-            throw new NotImplementedException("issue 10: Work.IsForSdsVersion2");
+            return task.siteParameters.GetKeyNoncase(NetworkDetectiveHelper.Util.Appliance.DetectorParameters.SDS_VERSION_2).ToLower() == "true";
         }
 
+        /// <summary>
+        /// Rebuilds the bundle the push dispatcher copies to remote computers
+        /// (collectors\wmidispatcher\NetworkDetectiveDataCollectorNoRun.exe) from collectors\ndc.
+        /// </summary>
         public static void MakePushBundle(Log log)
         {
-            throw new NotImplementedException("issue 10: Work.MakePushBundle");
+            try
+            {
+                string bundle = Path.Combine(cwd, "collectors", "wmidispatcher", "NetworkDetectiveDataCollectorNoRun.exe");
+                log.Write("Rebuilding the push bundle " + bundle + "...");
+                Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+                Zip.CompressFolderWithRemovedStartingPath(bundle, Path.Combine(cwd, "collectors", "ndc"));
+                log.Write("Push bundle rebuilt.");
+            }
+            catch (Exception e)
+            {
+                log.Write("MakePushBundle Exception: " + e.Message);
+            }
         }
 
+        /// <summary>dst's files are replaced by src's (dst is created when missing).</summary>
         public static void UpdatePreviousFolderFiles(string src, string dst)
         {
-            throw new NotImplementedException("issue 10: Work.UpdatePreviousFolderFiles");
+            MyUtility.RecreateDirClean(dst, 2000);
+            MyUtility.CopyDirectory(src, dst);
         }
     }
 }
