@@ -26,7 +26,7 @@ namespace Backend
         public string Result;
     }
 
-    public class BackendServer
+    public partial class BackendServer
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace GoNs = "http://go.evlatro.com/";
@@ -107,6 +107,10 @@ namespace Backend
                 if (ctx.Request.HttpMethod == "GET" && path.EndsWith("/getcmdts.php"))
                 {
                     Reply(ctx, 200, "text/html", TimestampPage(ctx.Request.QueryString["rid"] ?? ""));
+                }
+                else if (path.StartsWith("/api/"))
+                {
+                    Unitrends(ctx, path);
                 }
                 else if (path.StartsWith("/admin/"))
                 {
@@ -228,6 +232,8 @@ namespace Backend
                         return null;
                 }
             }
+            object abds;
+            if (Abds(op, req, ns, result, out abds)) return abds;
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -256,6 +262,7 @@ namespace Backend
                         }
                 }
             }
+            if (op == "SendEmail") return SendEmail(header, body);
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 

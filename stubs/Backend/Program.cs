@@ -1,4 +1,4 @@
-// Stand-in for the appliance backend: Backend.exe -port N [-device ID=CODE]... ; runs until Ctrl-C.
+// Stand-in for the appliance backend: Backend.exe -port N [-smtpport M] [-device ID=CODE]... ; runs until Ctrl-C.
 using System;
 using System.Threading;
 
@@ -23,6 +23,10 @@ namespace Backend
                 }
             }
             server.Start();
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "-smtpport") Console.WriteLine("SMTP receiver on 127.0.0.1:" + server.StartSmtp(int.Parse(args[i + 1])));
+            }
             Console.WriteLine("Backend stand-in on http://127.0.0.1:" + port + "/");
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -1,14 +1,27 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UnitrendsUtil
 {
     /// <summary>
-    /// REST client of a Unitrends backup appliance. Shape only until issue 10.
+    /// REST client of a Unitrends backup appliance: POST /api/login gives an auth_token, sent as the
+    /// AuthToken header of GET /api/backups and /api/restores. host is "name[:port]" (https) or a
+    /// full "http(s)://name:port". After each call LastJsonObject holds the answer and LastErrorFull
+    /// is "" or the error.
     /// </summary>
     public class UnitrendsHelper
     {
         public string LastErrorFull = "";
         public object LastJsonObject = null;
+
+        string user = "";
+        string pwd = "";
+        string baseUrl = "";
+        string token = "";
 
         public UnitrendsHelper()
         {
@@ -16,17 +29,61 @@ namespace UnitrendsUtil
 
         public UnitrendsHelper(string user, string pwd, string host)
         {
-            throw new NotImplementedException("issue 10: UnitrendsHelper");
+            this.user = user;
+            this.pwd = pwd;
+            baseUrl = (host.Contains("://") ? host : "https://" + host).TrimEnd('/') + "/api/";
         }
 
         public void GetBackups()
         {
-            throw new NotImplementedException("issue 10: UnitrendsHelper.GetBackups");
+            Get("backups");
         }
 
         public void GetRestores()
         {
-            throw new NotImplementedException("issue 10: UnitrendsHelper.GetRestores");
+            Get("restores");
+        }
+
+        private void Get(string what)
+        {
+            LastErrorFull = "";
+            LastJsonObject = null;
+            try
+            {
+                if (token == "")
+                {
+                    JObject login = JObject.Parse(Call("login", JsonConvert.SerializeObject(new { username = user, password = pwd })));
+                    token = (string)login["auth_token"] ?? "";
+                    if (token == "") throw new Exception("No auth_token in the login answer.");
+                }
+                LastJsonObject = JToken.Parse(Call(what, null));
+            }
+            catch (WebException e)
+            {
+                string body = "";
+                try
+                {
+                    using (StreamReader r = new StreamReader(e.Response.GetResponseStream()))
+                        body = r.ReadToEnd();
+                }
+                catch { }
+                LastErrorFull = e.Message + (body == "" ? "" : " " + body);
+            }
+            catch (Exception e)
+            {
+                LastErrorFull = e.Message;
+            }
+        }
+
+        private string Call(string path, string postJson)
+        {
+            using (WebClient wc = new WebClient())
+            {
+                wc.Encoding = Encoding.UTF8;
+                wc.Headers[HttpRequestHeader.ContentType] = "application/json";
+                if (token != "") wc.Headers["AuthToken"] = token;
+                return postJson == null ? wc.DownloadString(baseUrl + path) : wc.UploadString(baseUrl + path, postJson);
+            }
         }
     }
 }

@@ -1,15 +1,21 @@
 using System;
+using System.IO;
+using System.Xml.Serialization;
 
 namespace NetworkDetectiveHelper.Util.Appliance
 {
     /// <summary>
-    /// Shape only until issue 10.
+    /// Reads a site's alert configuration (the XML of PlusAlerts, as the site parameter ALERTCONFIG
+    /// carries it base64-encoded and alert.config holds it).
     /// </summary>
     public class PlusAlertSerializationManager
     {
         public static PlusAlerts BytesToPlusAlerts(byte[] bytes)
         {
-            throw new NotImplementedException("issue 10: PlusAlertSerializationManager.BytesToPlusAlerts");
+            using (MemoryStream ms = new MemoryStream(bytes))
+            {
+                return (PlusAlerts)new XmlSerializer(typeof(PlusAlerts)).Deserialize(ms);
+            }
         }
     }
 }
