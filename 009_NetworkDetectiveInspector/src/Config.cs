@@ -14,6 +14,7 @@ namespace NetworkDetectiveInspector
         public int wsTimeoutMs = 100000;
         public string fmitNaWsUrl = "";
         public string ndPortalWsUrl = "";
+        public string unitrendsScheme = "https";
         public string cmdTsPageUrl = "https://gatekeeper.example/cmd/getcmdts.php";
     }
 }

@@ -9,8 +9,8 @@ namespace UnitrendsUtil
 {
     /// <summary>
     /// REST client of a Unitrends backup appliance: POST /api/login gives an auth_token, sent as the
-    /// AuthToken header of GET /api/backups and /api/restores. host is "name[:port]" (https) or a
-    /// full "http(s)://name:port". After each call LastJsonObject holds the answer and LastErrorFull
+    /// AuthToken header of GET /api/backups and /api/restores. host is "name[:port]", reached by the
+    /// scheme of the setting unitrendsScheme (https). After each call LastJsonObject holds the answer and LastErrorFull
     /// is "" or the error.
     /// </summary>
     public class UnitrendsHelper
@@ -31,7 +31,7 @@ namespace UnitrendsUtil
         {
             this.user = user;
             this.pwd = pwd;
-            baseUrl = (host.Contains("://") ? host : "https://" + host).TrimEnd('/') + "/api/";
+            baseUrl = NetworkDetectiveInspector.Work.config.unitrendsScheme + "://" + host.TrimEnd('/') + "/api/";
         }
 
         public void GetBackups()

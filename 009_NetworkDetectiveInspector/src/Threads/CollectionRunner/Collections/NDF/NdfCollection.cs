@@ -415,8 +415,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                 var gotCreds = false;
 
-                string processDir = Work.cwd + "\\collectors\\ndc";
-                string processExe = processDir + "\\nddc.exe";
+                string processDir = Path.Combine(Work.cwd, "collectors", "ndc");
+                string processExe = Path.Combine(processDir, "nddc.exe");
                 if (localDcModeName == "RFTDC")
                 {
                     processDir = Work.cwd + "\\collectors\\rftdc";
@@ -755,7 +755,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                                     ip.StartInfo.RedirectStandardOutput = false;
                                     ip.StartInfo.RedirectStandardError = false;
                                     ip.StartInfo.CreateNoWindow = true;
-                                    ip.StartInfo.FileName = Work.cwd + "\\collectors\\ndc\\nddc.exe";
+                                    ip.StartInfo.FileName = Path.Combine(Work.cwd, "collectors", "ndc", "nddc.exe");
                                     ip.StartInfo.Arguments = "-buildipsfile \"" + Work.accessibleIpsFile + "\" -src \"" + workdir + "\\" + outbase + ".s3db\"";
                                     ip.StartInfo.WorkingDirectory = Work.cwd + "\\collectors\\ndc";
                                     ip.Start();
