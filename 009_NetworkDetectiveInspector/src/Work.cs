@@ -165,11 +165,14 @@ namespace NetworkDetectiveInspector
         }
 
         /// <summary>
-        /// Ends the collector programs started from this install's collectors folder (one
-        /// collection runs at a time, so these belong to the scan being cancelled).
+        /// Marks the running collection canceled and ends the collector programs started from this
+        /// install's collectors folder (one collection runs at a time, so these belong to the scan
+        /// being cancelled).
         /// </summary>
         public static void CancelScans(int id)
         {
+            // Set before the collectors end, so the collection waiting on them sees it was canceled.
+            Threads.CollectionRunner.CollectionRunnerThread.collectionCanceled = true;
             string collectors = Path.Combine(cwd, "collectors");
             foreach (Process p in Process.GetProcesses())
             {

@@ -142,11 +142,15 @@ namespace Security.Tests.NetworkDetectiveInspector
 		[Fact]
 		public void AFailingCollectorEndsFailedWithTheFailedScanMessageAndATroubleshootingCopy()
 		{
-			var c = Collect("ndcscan", "-ipranges|127.0.0.1|-dc|127.0.0.1:1|-credsuser|CORP\\scan|-credspwd|pw", "SiteC", SiteParams());
+			// A site without its own SMTP server: the message goes through the backend's mail service.
+			var c = Collect("ndcscan", "-ipranges|127.0.0.1|-dc|127.0.0.1:1|-credsuser|CORP\\scan|-credspwd|pw", "SiteC", SiteParams("UseCustomSmtp", "false"));
 			Assert.StartsWith("Failed: ", c.Status);
 			Assert.Contains("Unable to access the Domain Controller", c.Status);
 			AssertEvent(c.Id, "Scan Failed");
-			Assert.Contains("Unable to access the Domain Controller", MailWith("errors were encountered").Body);
+			var mail = MailWith("errors were encountered");
+			Assert.Equal("service", mail.Via);
+			Assert.Equal("nda@site.example", mail.From);
+			Assert.Contains("Unable to access the Domain Controller", mail.Body);
 			Assert.True(File.Exists(Path.Combine(run.Dir, "troubleshoot", "ndcscan-" + c.Id, "failed-results.txt")));
 			// With statusUpdateSecs 1 the collector's changed status line is reported at once.
 			lock (run.Backend.Lock) Assert.Contains(c.StatusHistory, s => s.StartsWith("Running. Active Directory: Failed") && s.Contains("(Elapsed 00:00:0"));
@@ -156,7 +160,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 		[Fact]
 		public void ACancelScanEndsTheRunningCollectionAsCanceled()
 		{
-			int id = run.Backend.AddCommand(run.DeviceId, "ndcscan", new[] { new KeyValuePair<string, string>("Flags", "-ipranges|127.0.0.0/16") }, "SiteD", null);
+			int id = run.Backend.AddCommand(run.DeviceId, "ndcscan", new[] { new KeyValuePair<string, string>("Flags", "-ipranges|127.0.0.0/16") }, "SiteD", SiteParams());
 			var c = run.Backend.GetCommand(id);
 			InspectorRun.Assert(() => { lock (run.Backend.Lock) return c.StatusHistory.Contains("Running"); }, 60, "not running");
 			System.Threading.Thread.Sleep(5000);
@@ -165,6 +169,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Equal("Canceled", c.Status);
 			Assert.Contains("collectionWasCanceled.txt", UploadEntries(id));
 			Assert.True(File.Exists(Path.Combine(run.Dir, "troubleshoot", "ndcscan-" + id, "collectionWasCanceled.txt")));
+			Assert.Contains("Scan was canceled.", MailWith("Scan was canceled.").Body);
 
 			// The cancel flag is reset for the next collection.
 			Assert.Equal("Done", Collect("ndcscan", "-ipranges|127.0.0.1", "SiteD", null).Status);
