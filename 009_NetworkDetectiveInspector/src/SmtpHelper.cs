@@ -35,9 +35,10 @@ namespace NetworkDetectiveInspector
         /// <summary>The backend's mail service (SendEmailService, endpoint in the exe.config).</summary>
         public static string SendEmailViaWs(string from, string fromDisplayName, List<string> to, List<string> cc, List<string> bcc, string subject, string body, byte[] attachment, string attachmentName)
         {
-            SendEmailClient client = new SendEmailClient();
+            SendEmailClient client = null;
             try
             {
+                client = new SendEmailClient();
                 SendEmailRequest req = new SendEmailRequest(string.Join(",", to), attachment, attachmentName ?? "", string.Join(",", bcc ?? new List<string>()), body, string.Join(",", cc ?? new List<string>()), from, fromDisplayName ?? "", subject);
                 string res = client.SendEmail(req).Result ?? "";
                 client.Close();
@@ -45,7 +46,7 @@ namespace NetworkDetectiveInspector
             }
             catch (Exception e)
             {
-                client.Abort();
+                if (client != null) client.Abort();
                 return "Email failed. " + e.Message;
             }
         }
