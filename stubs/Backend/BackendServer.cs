@@ -289,6 +289,7 @@ namespace Backend
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
+                foreach (var m in Mails) sb.AppendLine("mail via " + m.Via + " from " + m.From + " to " + string.Join(",", m.To) + ": " + m.Subject);
                 return sb.ToString();
             }
         }

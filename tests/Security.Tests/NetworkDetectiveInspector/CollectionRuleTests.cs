@@ -102,6 +102,17 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void ThePushBundleIsRebuiltFromTheNdcCollectors()
+		{
+			Work.cwd = dir;
+			Directory.CreateDirectory(Path.Combine(dir, "collectors", "ndc"));
+			File.WriteAllText(Path.Combine(dir, "collectors", "ndc", "nacmdline.exe"), "x");
+			Work.MakePushBundle(log);
+			using (var z = ZipFile.OpenRead(Path.Combine(dir, "collectors", "wmidispatcher", "NetworkDetectiveDataCollectorNoRun.exe")))
+				Assert.Equal("nacmdline.exe", z.Entries.Single().FullName);
+		}
+
+		[Fact]
 		public void TheDomainMergeTakesOnlyThatDomainsComputersWithAllTheirFiles()
 		{
 			using (var z = ZipFile.Open(Path.Combine(dir, "scan.ndf"), ZipArchiveMode.Create)) z.CreateEntry("scan.s3db");

@@ -175,13 +175,19 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Equal("Done", Collect("ndcscan", "-ipranges|127.0.0.1", "SiteD", null).Status);
 		}
 
-		[Fact]
-		public void AbdsRunsWhenTheSiteIsLicensedAndItsResultsGoIntoTheScan()
+		static readonly string abdsPolicy = Convert.ToBase64String(Encoding.UTF8.GetBytes("<PlusAlerts><AppliedPoliciesEx><string>ABDSScan</string></AppliedPoliciesEx></PlusAlerts>"));
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void AbdsRunsWhenTheSiteIsLicensedOrOnItsDayAndItsResultsGoIntoTheScan(bool licensed)
 		{
-			var alerts = Convert.ToBase64String(Encoding.UTF8.GetBytes("<PlusAlerts><AppliedPoliciesEx><string>ABDSScan</string></AppliedPoliciesEx></PlusAlerts>"));
 			run.Backend.LicenseAbds(run.DeviceId, 31);
 			lock (run.Backend.Lock) run.Backend.AbdsResults["4711"] = "[{\"computer\":\"pc1\",\"finding\":\"none\"}]";
-			var c = Collect("ndcscan", "-ipranges|127.0.0.1", "SiteE", new[] { new KeyValuePair<string, string>("ALERTCONFIG", alerts), new KeyValuePair<string, string>("ABDS_Licensed", "true") }.ToList(), 120, "ABDSScanId", "4711");
+			var site = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("ALERTCONFIG", abdsPolicy) };
+			if (licensed) site.Add(new KeyValuePair<string, string>("ABDS_Licensed", "true"));
+			string day = licensed ? "" : "|-abdsday|" + DateTime.Now.DayOfWeek.ToString().ToLower();
+			var c = Collect("ndcscan", "-ipranges|127.0.0.1" + day, "SiteE", site, 120, "ABDSScanId", "4711");
 			Assert.Equal("Done", c.Status);
 			string current = Path.Combine(run.Dir, "repository", "SiteE", "scans", "current");
 			Assert.Contains("\"finding\":\"none\"", File.ReadAllText(Path.Combine(current, "abds-results.txt")));
@@ -192,8 +198,9 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
-		public void UnitrendsBackupsAndRestoresLandInTheWorkFolder()
+		public void UnitrendsBackupsAndRestoresLandInTheWorkFolderAndAbdsWaitsForItsDay()
 		{
+			run.Backend.LicenseAbds(run.DeviceId, 31);
 			lock (run.Backend.Lock)
 			{
 				run.Backend.UnitrendsUsers["backupadmin"] = "s3cret";
@@ -202,11 +209,16 @@ namespace Security.Tests.NetworkDetectiveInspector
 			}
 			string host = "127.0.0.1:" + run.Backend.Port;
 			string flag = "backupadmin@" + host + "=" + global::Utility.EncryptionUtil.Encrypt("s3cret");
-			var c = Collect("ndcscan", "-ipranges|127.0.0.1|-unitrends|" + flag, "SiteF", null);
+			string otherDay = DateTime.Now.AddDays(1).DayOfWeek.ToString().ToLower();
+			var site = new[] { new KeyValuePair<string, string>("ALERTCONFIG", abdsPolicy) }.ToList();
+			var c = Collect("ndcscan", "-ipranges|127.0.0.1|-abdsday|" + otherDay + "|-unitrends|" + flag, "SiteF", site);
 			Assert.Equal("Done", c.Status);
 			string work = Path.Combine(run.Dir, "tmp", "ndc");
 			Assert.Contains("\"client_name\": \"pc1\"", File.ReadAllText(Path.Combine(work, host + "-backups.unitrends")));
 			Assert.Contains("\"status\": \"failed\"", File.ReadAllText(Path.Combine(work, host + "-restores.unitrends")));
+			// The site has the ABDS policy, is not licensed for it and it is not its day: no ABDS run.
+			Assert.False(File.Exists(Path.Combine(work, "abds-get-site.txt")));
+			Assert.DoesNotContain("-abdssitekey", File.ReadAllText(Path.Combine(work, "run.ndp")));
 		}
 	}
 }
