@@ -82,6 +82,8 @@ namespace NetworkDetectiveInspector
             }
             if (!repositoryBase.EndsWith("\\")) repositoryBase += "\\";
             if (!rfshareBase.EndsWith("\\")) rfshareBase += "\\";
+            // Collectors write it from their own folder: a relative name is taken from the install folder.
+            if (!Path.IsPathRooted(accessibleIpsFile)) accessibleIpsFile = Path.Combine(cwd, accessibleIpsFile);
             betaAccountIds = betaAccountIds.Select(s => s.ToUpper()).ToList();
 
             Version.useRftdc = File.Exists(Version.rftdcFile);

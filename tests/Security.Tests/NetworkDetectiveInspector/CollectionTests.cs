@@ -22,6 +22,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 		{
 			SmtpPort = Run.Backend.StartSmtp(0);
 			InstallNdc(Run.Dir);
+			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+			System.Diagnostics.Process.Start("bash", Path.Combine(repo, "stubs", "Tools", "install.sh") + " " + Run.Dir).WaitForExit();
 			Run.Start();
 		}
 
@@ -137,6 +139,21 @@ namespace Security.Tests.NetworkDetectiveInspector
 				Assert.Contains("-pci" + Environment.NewLine + "detailed", File.ReadAllText(Path.Combine(run.Dir, "tmp", "pci", "run.ndp")));
 			if (flag != "")
 				Assert.Contains("prescan.txt", UploadEntries(c.Id));
+		}
+
+		[Fact]
+		public void TheDetectorPathBuildsTheAccessibleIpsPushesAndMergesThePushedFiles()
+		{
+			var c = Collect("ndcscan", "-detector|-ipranges|127.0.0.1", "SiteG", null, 180);
+			Assert.Equal("Done", c.Status);
+			Assert.Contains("127.0.0.1", File.ReadAllText(Path.Combine(run.Dir, "rfshare", "accessible-ips.txt")));
+			var entries = UploadEntries(c.Id);
+			Assert.Contains("ndscan-" + c.Id + ".ndf", entries);
+			Assert.Contains(entries, e => e.EndsWith(".sdf"));
+			string current = Path.Combine(run.Dir, "repository", "SiteG", "scans", "current");
+			using (var z = ZipFile.OpenRead(Path.Combine(current, "scan.ndf")))
+				Assert.Contains(z.Entries, e => e.FullName.StartsWith("push/") && e.FullName.EndsWith(".cdf"));
+			Assert.NotEmpty(Directory.GetFiles(current, "*.sdf"));
 		}
 
 		[Fact]
