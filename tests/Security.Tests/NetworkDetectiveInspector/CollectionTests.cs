@@ -15,8 +15,9 @@ namespace Security.Tests.NetworkDetectiveInspector
 	/// </summary>
 	public sealed class CollectingService : IDisposable
 	{
-		public readonly InspectorRun Run = new InspectorRun(new Dictionary<string, string>() { { "statusUpdateSecs", "1" }, { "unitrendsScheme", "http" } });
+		public readonly InspectorRun Run = new InspectorRun(new Dictionary<string, string>() { { "statusUpdateSecs", "1" }, { "unitrendsScheme", "http" }, { "defaultScanTimeout", "00:00:08" } });
 		public readonly int SmtpPort;
+		public readonly int ResumedId;
 
 		public CollectingService()
 		{
@@ -24,6 +25,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 			InstallNdc(Run.Dir);
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
 			System.Diagnostics.Process.Start("bash", Path.Combine(repo, "stubs", "Tools", "install.sh") + " " + Run.Dir).WaitForExit();
+			// A collection that a restart cut short, as its state file left it; the backend already handed it out.
+			ResumedId = Run.Backend.AddCommand(Run.DeviceId, "ndcscan", null, "SiteR");
+			lock (Run.Backend.Lock) Run.Backend.GetCommand(ResumedId).Status = "Running";
+			Directory.CreateDirectory(Path.Combine(Run.Dir, "state"));
+			File.WriteAllLines(Path.Combine(Run.Dir, "state", "collection.txt"), new[] { "id:" + ResumedId, "collection:ndcscan", "site:SiteR", "Flags:-ipranges|127.0.0.1" });
 			Run.Start();
 		}
 
@@ -154,6 +160,26 @@ namespace Security.Tests.NetworkDetectiveInspector
 			using (var z = ZipFile.OpenRead(Path.Combine(current, "scan.ndf")))
 				Assert.Contains(z.Entries, e => e.FullName.StartsWith("push/") && e.FullName.EndsWith(".cdf"));
 			Assert.NotEmpty(Directory.GetFiles(current, "*.sdf"));
+		}
+
+		[Fact]
+		public void ACollectionCutShortByARestartRunsAgainFromItsState()
+		{
+			var c = run.Backend.GetCommand(service.ResumedId);
+			InspectorRun.Assert(() => { lock (run.Backend.Lock) return Ended(c); }, 120, "not resumed");
+			Assert.Equal("Done", c.Status);
+			Assert.Contains("ndscan-" + c.Id + ".s3db", UploadEntries(c.Id));
+			Assert.True(File.Exists(Path.Combine(run.Dir, "repository", "SiteR", "scans", "current", "scan.ndf")));
+			InspectorRun.Assert(() => !File.Exists(Path.Combine(run.Dir, "state", "collection.txt")), 30, "state kept");
+		}
+
+		[Fact]
+		public void ADetectorScanPastItsTimeoutIsEndedAsTimedOut()
+		{
+			var c = Collect("ndcscan", "-detector|-ipranges|127.0.0.0/16", "SiteT", null);
+			Assert.Equal("Failed: Scan timed out.", c.Status);
+			Assert.Contains("ndscan-" + c.Id + ".ndf", UploadEntries(c.Id));
+			Assert.Contains("timeout period", File.ReadAllText(Path.Combine(run.Dir, "troubleshoot", "ndcscan-" + c.Id, "failed-results.txt")));
 		}
 
 		[Fact]

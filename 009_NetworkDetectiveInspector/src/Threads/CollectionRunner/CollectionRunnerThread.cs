@@ -311,8 +311,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner
         }
 
         /// <summary>
-        /// Marks the task failed with msg, written as failed-results.txt into the work folder (the
-        /// result zips pick it up), and records the issue.
+        /// Marks the task failed with msg, added to failed-results.txt in the work folder (after what
+        /// the collection's own checks wrote there; the result zips pick it up), and records the issue.
         /// </summary>
         public static void CreateFailedResultFile(Log log, Task task, string workdir, string msg)
         {
@@ -322,7 +322,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner
                 task.success = false;
                 task.errMsg = msg;
                 MyUtility.CreateDir(workdir, 2000);
-                File.WriteAllText(Path.Combine(Local(workdir), "failed-results.txt"), msg);
+                File.AppendAllText(Path.Combine(Local(workdir), "failed-results.txt"), msg + Environment.NewLine);
                 Audit.AddIssue(task.id.ToString(), task.name, msg);
             }
             catch (Exception e)
