@@ -11,7 +11,7 @@ namespace DataCollectorGuiV2
     /// them) through the collection engines, and packs their results into the assessment file
     /// &lt;outdir&gt;/&lt;outbase&gt;.zip.
     /// </summary>
-    public static class CollectionManager
+    public static partial class CollectionManager
     {
         /// <summary>
         /// Runs the chosen collections and returns the path of the assessment file.
@@ -25,20 +25,7 @@ namespace DataCollectorGuiV2
 
             try
             {
-                if (!MyUtility.ArgHave(flags, "-nondf") || MyUtility.ArgHave(flags, "-securitynet"))
-                {
-                    NetworkDetective.DataCollection.RunNetwork(workdir, outbase, flags);
-                }
-                if (MyUtility.ArgHave(flags, "-computer"))
-                {
-                    NetworkDetective.DataCollection.RunLocal(Environment.CurrentDirectory, workdir, outbase, "", true, "", false, false, false, false, false, false, "", "", "", false, false, 5, null, false);
-                }
-                if (MyUtility.ArgHave(flags, "-security"))
-                {
-                    List<string> args = new List<string>() { "-testports", "-wifi", "-policies", "-screensaver", "-usb", "-nozip", "-sdfbase", Path.Combine(workdir, outbase) };
-                    if (!MyUtility.ArgHave(flags, "-skipinternet")) args.Add("-testurls");
-                    SecurityDetective.DataCollection.Run(args, Environment.CurrentDirectory);
-                }
+                RunCollections(workdir, outbase, flags, !MyUtility.ArgHave(flags, "-nondf") || MyUtility.ArgHave(flags, "-securitynet"));
 
                 Directory.CreateDirectory(outdir);
                 string zip = Path.Combine(outdir, outbase + ".zip");
@@ -49,6 +36,28 @@ namespace DataCollectorGuiV2
             finally
             {
                 try { Directory.Delete(workdir, true); } catch { }
+            }
+        }
+
+        /// <summary>
+        /// Runs the network collection (when network is set), the local computer collection (-computer) and the
+        /// security collection (-security) of the flags into workdir.
+        /// </summary>
+        private static void RunCollections(string workdir, string outbase, IList<string> flags, bool network)
+        {
+            if (network)
+            {
+                NetworkDetective.DataCollection.RunNetwork(workdir, outbase, flags);
+            }
+            if (MyUtility.ArgHave(flags, "-computer"))
+            {
+                NetworkDetective.DataCollection.RunLocal(Environment.CurrentDirectory, workdir, outbase, "", true, "", false, false, false, false, false, false, "", "", "", false, false, 5, null, false);
+            }
+            if (MyUtility.ArgHave(flags, "-security"))
+            {
+                List<string> args = new List<string>() { "-testports", "-wifi", "-policies", "-screensaver", "-usb", "-nozip", "-sdfbase", Path.Combine(workdir, outbase) };
+                if (!MyUtility.ArgHave(flags, "-skipinternet")) args.Add("-testurls");
+                SecurityDetective.DataCollection.Run(args, Environment.CurrentDirectory);
             }
         }
     }

@@ -293,9 +293,9 @@ namespace Security.Tests.DataCollectorGuiV2
                 string zip = Path.Combine(dir, "out", "assessment.zip");
                 using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
                 {
-                    Assert.Equal(new[] { "assessment.cdf", "assessment.ndf", "assessment.sdf", "assessment.wdf", "scan-date.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
-                    using (var ndf = new StreamReader(archive.GetEntry("assessment.ndf").Open()))
-                        Assert.Contains("name=\"localhost\"", ndf.ReadToEnd());
+                    Assert.Equal(new[] { "assessment.cdf", "assessment.ndf", "assessment.s3db", "assessment.sdf", "assessment.wdf", "checkpoint.txt", "scan-date.txt", "status-ndc.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
+                    using (var status = new StreamReader(archive.GetEntry("status-ndc.txt").Open()))
+                        Assert.Contains("External Domains: Completed (1 of 1 resolved)", status.ReadToEnd());
                 }
                 Assert.False(File.Exists(form.settingsFile));
                 Assert.False(form.Visible);
