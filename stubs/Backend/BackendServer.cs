@@ -116,6 +116,10 @@ namespace Backend
                 {
                     Files(path, ctx);
                 }
+                else if (path.StartsWith("/api/"))
+                {
+                    Unitrends(ctx, path);
+                }
                 else if (path.StartsWith("/admin/"))
                 {
                     Reply(ctx, 200, "text/plain", Admin(path, ctx.Request.QueryString));
@@ -240,6 +244,8 @@ namespace Backend
                         return null;
                 }
             }
+            object abds;
+            if (Abds(op, req, ns, result, out abds)) return abds;
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -268,6 +274,7 @@ namespace Backend
                         }
                 }
             }
+            if (op == "SendEmail") return SendEmail(header, body);
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -295,6 +302,7 @@ namespace Backend
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
+                foreach (var m in Mails) sb.AppendLine("mail via " + m.Via + " from " + m.From + " to " + string.Join(",", m.To) + ": " + m.Subject);
                 return sb.ToString();
             }
         }
