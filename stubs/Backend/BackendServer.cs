@@ -112,6 +112,18 @@ namespace Backend
                 {
                     SmClientPage(ctx, path);
                 }
+                else if (path.StartsWith("/ndglue/"))
+                {
+                    Reply(ctx, 200, "application/json", UserTaskComplete(ctx));
+                }
+                else if (path == "/admin/file" || path == "/admin/upload" || (path == "/admin/command" && ctx.Request.HttpMethod == "POST"))
+                {
+                    Files(path, ctx);
+                }
+                else if (path.StartsWith("/api/"))
+                {
+                    Unitrends(ctx, path);
+                }
                 else if (path.StartsWith("/admin/"))
                 {
                     Reply(ctx, 200, "text/plain", Admin(path, ctx.Request.QueryString));
@@ -129,6 +141,10 @@ namespace Backend
                         XElement req = env.Element(Soap + "Body").Elements().First();
                         answer = new XElement(ns + (op + "Response"), Asmx(op, req, ns, ctx));
                         Reply(ctx, 200, "text/xml; charset=utf-8", Envelope(null, answer));
+                    }
+                    else if (path.Contains("zonescantransfer") || path.Contains("awsscantransfer"))
+                    {
+                        Reply(ctx, 200, "text/xml; charset=utf-8", ExternalScans(op, env));
                     }
                     else
                     {
@@ -235,6 +251,8 @@ namespace Backend
             // Operations answered in the other files of this class: a method "Soap" + op (req, ns, result).
             var more = GetType().GetMethod("Soap" + op, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (more != null) return more.Invoke(this, new object[] { req, ns, result });
+            object abds;
+            if (Abds(op, req, ns, result, out abds)) return abds;
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -263,6 +281,7 @@ namespace Backend
                         }
                 }
             }
+            if (op == "SendEmail") return SendEmail(header, body);
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -286,9 +305,11 @@ namespace Backend
                 foreach (var c in Commands)
                     sb.AppendLine(c.Id + " " + c.DeviceId + " " + c.Opcode + " " + c.Status + (c.Result == null ? "" : ": " + c.Result.Replace("\n", "\\n")));
                 foreach (var e in AdminEvents) sb.AppendLine("admin event: " + string.Join(" | ", e));
+                foreach (var u in UserTaskCallbacks) sb.AppendLine("usertask callback: " + u);
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
+                foreach (var m in Mails) sb.AppendLine("mail via " + m.Via + " from " + m.From + " to " + string.Join(",", m.To) + ": " + m.Subject);
                 return sb.ToString();
             }
         }
