@@ -147,7 +147,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 				Assert.Contains("prescan.txt", UploadEntries(c.Id));
 		}
 
-		[Fact(Skip = "Needs issue 11's NdHelper.TranslatePushScanFlags (RunForDetector calls it); passes once it lands: remove this Skip then.")]
+		[Fact]
 		public void TheDetectorPathBuildsTheAccessibleIpsPushesAndMergesThePushedFiles()
 		{
 			var c = Collect("ndcscan", "-detector|-ipranges|127.0.0.1", "SiteG", null, 180);

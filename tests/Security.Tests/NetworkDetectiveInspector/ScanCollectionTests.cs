@@ -20,17 +20,9 @@ namespace Security.Tests.NetworkDetectiveInspector
 
 		public ScanCollectingService()
 		{
-			string root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "Security.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+			string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
 			Sh("bash", "\"" + Path.Combine(root, "stubs/Tools/install.sh") + "\" \"" + Run.Dir + "\"");
-			string ndc = Path.Combine(Run.Dir, "collectors", "ndc");
-			foreach (string f in Directory.GetFiles(Path.Combine(root, "007_NetworkDetectiveCmdline/bin/Debug/net48")))
-				File.Copy(f, Path.Combine(ndc, Path.GetFileName(f)), true);
-			foreach (string name in new[] { "nddc", "nacmdline" })
-			{
-				File.Copy(Path.Combine(ndc, "NetworkDetectiveCmdline.exe"), Path.Combine(ndc, name + ".exe"), true);
-				File.Copy(Path.Combine(ndc, "NetworkDetectiveCmdline.exe.config"), Path.Combine(ndc, name + ".exe.config"), true);
-			}
+			CollectingService.InstallNdc(Run.Dir);
 			Sh("su", "postgres -c \"psql -qc \\\"CREATE ROLE nda_scan LOGIN PASSWORD 'Scan-1'\\\"\"");
 			Sh("su", "postgres -c \"psql -qc \\\"ALTER ROLE nda_scan LOGIN PASSWORD 'Scan-1'\\\"\"");
 			Run.Backend.PublishSmClient("2.0");
