@@ -48,10 +48,26 @@ namespace DataCollectorGuiV2
         /// The plain run: the collections of the flags (the network one unless -nondf or localOnly) into the work folder,
         /// their files left there and copied to -outdir, or zipped into &lt;outdir&gt;\&lt;outbase&gt;.zip when zip is set.
         /// -local collects only this computer, into &lt;workdir&gt;\cdf; -buildipsfile F -src S3DB writes the addresses that
-        /// answered in a scan database into F.
+        /// answered in a scan database into F; -test only tests the domain controller credentials (SUCCESS or FAILED).
         /// </summary>
         public static void StartCollectionsFromCmdLine(string[] args, bool localOnly, bool zip)
         {
+            if (MyUtility.ArgHave(flags, "-test"))
+            {
+                // The settings test (the inspector's ndcwizardsettings): the domain controller and credentials of the flags.
+                List<string> debug = new List<string>();
+                string dc = MyUtility.ArgGetString(flags, "-dc", "");
+                try
+                {
+                    List<DomainController.DcDomain> domains = DomainController.DcUtilities.GetDomainsAndOus(MyUtility.ArgGetString(flags, "-credsuser", ""), MyUtility.ArgGetString(flags, "-credspwd", ""), dc, false, false, ref debug, true);
+                    Console.WriteLine(domains.Count > 0 ? "SUCCESS: " + string.Join(", ", domains) : "FAILED: The credentials are not valid for the domain controller " + dc);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("FAILED: " + e.Message);
+                }
+                return;
+            }
             if (MyUtility.ArgHave(flags, "-buildipsfile"))
             {
                 NetworkDetective.DataCollection.BuildIpsFile(MyUtility.ArgGetString(flags, "-buildipsfile", ""), MyUtility.ArgGetString(flags, "-src", ""));

@@ -31,6 +31,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 			string sql = Path.Combine(Path.GetDirectoryName(Run.Dir), "role.sql");
 			File.WriteAllText(sql, "DO $$BEGIN CREATE ROLE nda_wizard LOGIN PASSWORD 'Wizard-1'; EXCEPTION WHEN duplicate_object THEN NULL; END$$;");
 			Sh("su postgres -c \"psql -q -f '" + sql + "'\"");
+			CollectingService.InstallNdc(Run.Dir);
 			Run.Start();
 		}
 
@@ -122,6 +123,16 @@ namespace Security.Tests.NetworkDetectiveInspector
 			var bad = Command("sqlwizardsettings", null, "Flags", "-server|127.0.0.1|-port|5432|-user|nda_wizard|-pwd|wrong");
 			Assert.StartsWith("FAILED", bad.Result);
 			Assert.Contains("nda_wizard", bad.Result);
+		}
+
+		[Fact]
+		public void NdcWizardSettingsAnswerWithTheCollectorsCredentialTest()
+		{
+			// Mono parses a started program's argument string like a shell, so the user's backslash is doubled here.
+			var ok = Command("ndcwizardsettings", null, "Flags", "-dc|" + slapd.dc + "|-credsuser|example.test\\\\Administrator|-credspwd|Passw0rd!");
+			Assert.True(ok.Result.StartsWith("SUCCESS: example.test"), ok.Result);
+			var bad = Command("ndcwizardsettings", null, "Flags", "-dc|" + slapd.dc + "|-credsuser|example.test\\\\Administrator|-credspwd|wrong");
+			Assert.StartsWith("FAILED", bad.Result);
 		}
 
 		[Fact]

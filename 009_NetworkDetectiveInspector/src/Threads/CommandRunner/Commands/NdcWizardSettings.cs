@@ -22,7 +22,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.FileName = "collectors\\ndc\\nddc.exe";
+                process.StartInfo.FileName = System.IO.Path.Combine(Work.cwd, "collectors", "ndc", "nddc.exe");
                 process.StartInfo.Arguments = "-test " + string.Join(" ", rawFlags);
                 log.Write("Testing network collector settings...");
                 process.Start();
