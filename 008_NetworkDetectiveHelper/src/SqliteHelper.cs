@@ -44,14 +44,31 @@ namespace NetworkDetectiveHelper
             throw new NotImplementedException("issue 10: SqliteHelper.OpenDatabase");
         }
 
+        /// <summary>The SQLite database file at path (not opened yet). The table the caller reads is not checked here.</summary>
         public static SQLiteHelper.SQLiteDatabase OpenDatabase(string path, string table)
         {
-            throw new NotImplementedException("issue 12: SqliteHelper.OpenDatabase");
+            return new SQLiteHelper.SQLiteDatabase("Data Source=" + path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
 
+        /// <summary>
+        /// Unpacks a collection file (a zip holding the collection's .s3db) into tmpDir; returns the unpacked
+        /// files and sets clearName to the database's path inside tmpDir ("" when there is none).
+        /// </summary>
         public static List<string> ExtractS3DB(string zipped, string tmpDir, ref string clearName)
         {
-            throw new NotImplementedException("issue 12: SqliteHelper.ExtractS3DB");
+            Utility.Zip.Extract(zipped, tmpDir);
+            string dir = System.IO.Path.GetFullPath(tmpDir.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+            List<string> files = new List<string>(System.IO.Directory.GetFiles(dir, "*", System.IO.SearchOption.AllDirectories));
+            clearName = "";
+            foreach (string f in files)
+            {
+                if (f.EndsWith(".s3db", StringComparison.OrdinalIgnoreCase))
+                {
+                    clearName = f.Substring(dir.Length).TrimStart(System.IO.Path.DirectorySeparatorChar);
+                    break;
+                }
+            }
+            return files;
         }
     }
 }

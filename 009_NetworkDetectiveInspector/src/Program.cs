@@ -3,7 +3,9 @@ using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
+using NetworkDetectiveInspector.Threads.Alerter;
 using NetworkDetectiveInspector.Threads.CommandRunner;
+using NetworkDetectiveInspector.Threads.Reporter;
 using NetworkDetectiveInspector.Threads.Tasks;
 using NetworkDetectiveInspector.Threads.WebServiceConnector;
 using NetworkDetectiveInspector.Threads.WindowsActivation;
@@ -24,6 +26,8 @@ namespace NetworkDetectiveInspector
         static TasksThread tasksThread;
         static IisConnectorThread iisConnector;
         static WindowsActivationThread windowsActivation;
+        static ReporterThread reporter;
+        static AlerterThread alerter;
 
         static void Main(string[] args)
         {
@@ -67,11 +71,17 @@ namespace NetworkDetectiveInspector
             iisConnector.Start();
             windowsActivation = new WindowsActivationThread();
             windowsActivation.Start();
+            reporter = new ReporterThread();
+            reporter.Start();
+            alerter = new AlerterThread();
+            alerter.Start();
         }
 
         /// <summary>In reverse order of StartService.</summary>
         public static void StopService()
         {
+            alerter.Stop();
+            reporter.Stop();
             windowsActivation.Stop();
             iisConnector.Stop();
             tasksThread.Stop();

@@ -26,7 +26,7 @@ namespace Backend
         public string Result;
     }
 
-    public class BackendServer
+    public partial class BackendServer
     {
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace GoNs = "http://go.evlatro.com/";
@@ -227,6 +227,7 @@ namespace Backend
                         AdminEvents.Add(new[] { V(req, ns, "accountId"), V(req, ns, "siteName"), V(req, ns, "src"), V(req, ns, "msg"), V(req, ns, "details") });
                         return null;
                 }
+                if (ReporterAsmxOps.Contains(op)) return ReporterAsmx(op, req, ns, result);
             }
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
@@ -255,6 +256,7 @@ namespace Backend
                                 new XElement(Tempuri + "ScanResponse", new XElement(Tempuri + "Contents", data == null ? "" : Convert.ToBase64String(data))));
                         }
                 }
+                if (ReporterWcfOps.Contains(op)) return ReporterWcf(op, header, body);
             }
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }

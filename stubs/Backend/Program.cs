@@ -1,4 +1,5 @@
-// Stand-in for the appliance backend: Backend.exe -port N [-device ID=CODE]... ; runs until Ctrl-C.
+// Stand-in for the appliance backend: Backend.exe -port N [-device ID=CODE]... [-tlsport N -cert FILE.pfx]
+//   [-reportuser USER=PASSWORD]... ; runs until Ctrl-C. With -tlsport it also serves the same services over TLS.
 using System;
 using System.Threading;
 
@@ -21,8 +22,19 @@ namespace Backend
                     string[] d = args[i + 1].Split('=');
                     server.Register(d[0], d.Length > 1 ? d[1] : "");
                 }
+                if (args[i] == "-reportuser")
+                {
+                    string[] d = args[i + 1].Split('=');
+                    server.ReportUsers[d[0]] = d.Length > 1 ? d[1] : "";
+                }
             }
             server.Start();
+            int tls = Array.IndexOf(args, "-tlsport");
+            if (tls >= 0)
+            {
+                server.StartTls(int.Parse(args[tls + 1]), new System.Security.Cryptography.X509Certificates.X509Certificate2(args[Array.IndexOf(args, "-cert") + 1], ""));
+                Console.WriteLine("... and over TLS on https://127.0.0.1:" + args[tls + 1] + "/");
+            }
             Console.WriteLine("Backend stand-in on http://127.0.0.1:" + port + "/");
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -86,9 +86,26 @@ namespace Utility
 			}
 		}
 
+		/// <summary>
+		/// Zips the folder's files whose extension is in exts (the subfolders' too when recursive) into zipPath,
+		/// under their path relative to the folder when keepFolders, else flat; encrypted with the password unless it is "".
+		/// </summary>
 		public static void CompressFolderWithExtensions(string zipPath, string folder, bool recursive, bool keepFolders, List<string> exts, string password)
 		{
-			throw new NotImplementedException("issue 12: Zip.CompressFolderWithExtensions");
+			folder = Path.GetFullPath(Local(folder));
+			using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+			{
+				if (!string.IsNullOrEmpty(password))
+					zip.Password = password;
+				foreach (string f in Directory.GetFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+				{
+					if (!exts.Contains(Path.GetExtension(f)))
+						continue;
+					string dirInZip = keepFolders ? Path.GetDirectoryName(f).Substring(folder.Length).Trim(Path.DirectorySeparatorChar) : "";
+					zip.AddFile(f, dirInZip);
+				}
+				zip.Save(Local(zipPath));
+			}
 		}
 	}
 }

@@ -1,17 +1,17 @@
-using System;
-using System.Collections.Generic;
 using System.Xml.Linq;
 
 namespace ReportScansResolver.Model
 {
     /// <summary>
-    /// The report config's label selection as ScansResolver uses it. Shape only until issue 12.
+    /// The report config's label selection as ScansResolver uses it (the same XML as the Reporter's).
     /// </summary>
-    public class LabelSetting
+    public class LabelSetting : NetworkDetectiveInspector.LabelSetting
     {
         public static LabelSetting CreateFromXMLNode(XElement root)
         {
-            throw new NotImplementedException("issue 12: LabelSetting.CreateFromXMLNode");
+            LabelSetting setting = new LabelSetting();
+            setting.Parse(root);
+            return setting;
         }
     }
 }

@@ -4,7 +4,7 @@ using ReportScansResolver.Model;
 namespace NetworkDetectiveInspector.Threads.Reporter
 {
     /// <summary>
-    /// A file_cache row for one connector file. FromScanMeta is a shape until issue 12.
+    /// A file_cache row for one connector file.
     /// </summary>
     public class CacheFile
     {
@@ -12,11 +12,10 @@ namespace NetworkDetectiveInspector.Threads.Reporter
         public string FileNameOnly = "";
         public string DownloadName = "";
         public DateTime LastModifiedUtc;
-        public bool wanted = false;
 
         public static CacheFile FromScanMeta(ScanFileMetaData meta)
         {
-            throw new NotImplementedException("issue 12: CacheFile.FromScanMeta");
+            return new CacheFile() { Label = meta.Label ?? "", FileNameOnly = meta.FileName, DownloadName = meta.DownloadName, LastModifiedUtc = meta.LastModifiedUtc };
         }
     }
 }

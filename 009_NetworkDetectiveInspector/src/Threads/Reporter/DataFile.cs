@@ -1,9 +1,10 @@
 using System;
+using System.Globalization;
 
 namespace NetworkDetectiveInspector.Threads.Reporter
 {
     /// <summary>
-    /// A collection file with the run date read from it. Shape only until issue 12.
+    /// A collection file with the run date read from it ("yyyy-MM-dd HH:mm:ss", UTC).
     /// </summary>
     public class DataFile
     {
@@ -12,7 +13,8 @@ namespace NetworkDetectiveInspector.Threads.Reporter
 
         public DataFile(string filePath, string runDateUtcText)
         {
-            throw new NotImplementedException("issue 12: DataFile");
+            this.filePath = filePath;
+            this.utcDateTime = DateTime.ParseExact(runDateUtcText.Trim(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
     }
 }
