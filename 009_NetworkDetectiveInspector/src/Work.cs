@@ -81,6 +81,8 @@ namespace NetworkDetectiveInspector
                     f.SetValue(target, Convert.ChangeType(v, f.FieldType));
             }
             if (!repositoryBase.EndsWith("\\")) repositoryBase += "\\";
+            // A relative repository is the install folder's; the programs the threads start run elsewhere.
+            repositoryBase = Path.Combine(cwd, repositoryBase);
             if (!rfshareBase.EndsWith("\\")) rfshareBase += "\\";
             betaAccountIds = betaAccountIds.Select(s => s.ToUpper()).ToList();
 

@@ -22,6 +22,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 		public readonly string DeviceId = "dev-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		Process proc;
 		public string Output = "";
+		/// <summary>Extra environment of the service's process.</summary>
+		public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
 
 		public InspectorRun(Dictionary<string, string> settings = null, string backendCode = "reg-1")
 		{
@@ -33,7 +35,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Dir = Path.Combine(Path.GetTempPath(), "nda-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Dir);
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
-			foreach (var f in Directory.GetFiles(bin).Where(f => new[] { "NetworkDetective", "Utility.", "System.Data.SQLite", "Newtonsoft.Json" }.Any(n => Path.GetFileName(f).StartsWith(n))))
+			foreach (var f in Directory.GetFiles(bin).Where(f => new[] { "NetworkDetective", "Utility.", "System.Data.SQLite", "Newtonsoft.Json", "DotNetZip" }.Any(n => Path.GetFileName(f).StartsWith(n))))
 				File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
 
 			string cfgFile = Path.Combine(Dir, "NetworkDetectiveInspector.exe.config");
@@ -52,6 +54,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 				WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
 			};
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			foreach (var kv in Env) psi.EnvironmentVariables[kv.Key] = kv.Value;
 			proc = Process.Start(psi);
 			proc.OutputDataReceived += (s, e) => { lock (this) Output += e.Data + "\n"; };
 			proc.BeginOutputReadLine();

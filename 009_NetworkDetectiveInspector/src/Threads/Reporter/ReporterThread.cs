@@ -958,7 +958,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
         private byte[] GetReportZipBytes(string zipName, string reportFolder, string zipPwd)
         {
             log.Write("    Zipping reports...");
-            string zipFile = "tmp\\" + zipName;
+            string zipFile = Path.Combine("tmp", zipName);
 
             if (File.Exists(zipFile))
             {
@@ -1265,7 +1265,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                     else
                     {
                         // Zip folder
-                        string zipFile = "tmp\\" + zipName;
+                        string zipFile = Path.Combine("tmp", zipName);
                         CreateReportZip(zipFile, reportFolder, zipPwd);
                         log.Write("    Copying zip file to UNC folder...");
                         Utility.Network.RemoteIO.CopyFile("tmp\\" + zipName, uncShare, uncNewFolderName, zipName, uncUser, uncPwd);

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Backend;
+using Xunit;
+
+namespace Security.Tests.NetworkDetectiveInspector
+{
+	/// <summary>Report schedules through the running service's ReporterThread (one service for the class).</summary>
+	public class ReporterTests : IClassFixture<ReportingRun>
+	{
+		readonly ReportingRun rr;
+		readonly BackendServer backend;
+
+		public ReporterTests(ReportingRun rr)
+		{
+			this.rr = rr;
+			backend = rr.Run.Backend;
+		}
+
+		static string Schedule(string site, string inner)
+		{
+			return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ScheduledReport>\n  <AccountId>acct-7</AccountId>\n  <UserName>" + ReportingRun.User + "</UserName>\n  <Password>"
+				+ ReportingRun.Password + "</Password>\n  <SiteName>" + site + "</SiteName>\n  <SelectedReports><string>Network Assessment</string><string>Risk Report</string></SelectedReports>\n"
+				+ inner + "\n</ScheduledReport>\n";
+		}
+
+		string Reports(string site, int id)
+		{
+			return Path.Combine(rr.Run.Dir, "repository", site, "reports", "Assessment-" + DateTime.Now.ToString("yyyyMMdd") + "-" + id + "-Reports");
+		}
+
+		[Fact]
+		public void APortalScheduleFetchesTheSiteScansGeneratesAndDeliversTheReports()
+		{
+			lock (backend.Lock)
+			{
+				backend.SiteFiles["Portal Site/scans/net.ndf"] = ReportingRun.CollectionFile("computers", "PC-ONE", "PC-TWO");
+				backend.SiteFiles["Portal Site/forms/intake.xlsx"] = Encoding.UTF8.GetBytes("firewall\tyes\n");
+			}
+			int id = rr.Queue("reportschedule.config", Schedule("Portal Site", "  <Guid>g-42</Guid>\n  <PublishToClientPortal>true</PublishToClientPortal>\n  <ReportSetName>Quarterly</ReportSetName>\n"
+				+ "  <AppendReportSetName>false</AppendReportSetName>\n  <Customization><Locale>en-GB</Locale></Customization>"), "Portal Site", "sitetype", "cm", "appliance_type", "NDA");
+
+			Assert.True(File.Exists(Path.Combine(rr.Run.Dir, "repository", "Portal Site", "scans", "current", "net.ndf")));
+			string outdir = Reports("Portal Site", id);
+			Assert.Contains("PC-TWO", File.ReadAllText(Path.Combine(outdir, "log.txt")) + File.ReadAllText(Path.Combine(outdir, id + ".config")) + ReadDocx(Path.Combine(outdir, "Network Assessment.docx")));
+			Assert.False(File.Exists(Path.Combine(outdir, "Portal Data.json")));
+			lock (backend.Lock)
+			{
+				// The portal gets the reports and the InDoc data, not the generator's log; the client portal the reports only.
+				Assert.Equal(new[] { "en-GB/Network Assessment.docx", "en-GB/Portal Data.json", "en-GB/Risk Report.docx" }, backend.PortalReports["Portal Site"].Keys.OrderBy(k => k));
+				Assert.Equal(new[] { "Network Assessment.docx", "Risk Report.docx" }, backend.ClientPortal["Portal Site/Quarterly"].Keys.OrderBy(k => k));
+				Assert.Contains("PC-ONE", Encoding.UTF8.GetString(backend.Indoc["ACCT-7/Portal Site/Portal Data.json"]));
+				Assert.Contains(backend.Audits, a => a[0] == "ACCT-7" && a[1] == rr.Run.DeviceId && a[2] == "Reporter" && a[3] == "Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>");
+			}
+			Assert.Equal("Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>", rr.AuditValue("select notes from reporter where req_id = @id and utc_completed <> ''", id));
+		}
+
+		static string ReadDocx(string file)
+		{
+			using (var z = System.IO.Compression.ZipFile.OpenRead(file))
+			using (var r = new StreamReader(z.GetEntry("word/document.xml").Open()))
+				return r.ReadToEnd();
+		}
+
+		[Fact]
+		public void AScheduleThatCannotBeReadGoesToTroubleshootAndBecomesAnAuditIssue()
+		{
+			int id = rr.Queue("reportschedule.config", "<ScheduledReport><SiteName>Broken</SiteName><SelectedReports>", "Broken");
+			Assert.True(File.Exists(Path.Combine(rr.Run.Dir, "troubleshoot", "reporter", id + ".config")));
+			Assert.Equal("reporter", rr.AuditValue("select category from issues where req_id = @id", id));
+		}
+	}
+}
