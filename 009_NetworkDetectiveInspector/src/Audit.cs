@@ -957,7 +957,7 @@ namespace NetworkDetectiveInspector
                         // Only connectors that appear as keys in cidFiles are cleaned. Rows for
                         // any other connector are left alone, and a key with an empty list removes
                         // every row for that connector.
-                        string query = string.Format("select id, filename, label from file_cache where connector_id = '{0}'", EscapeSql(pair.Key));
+                        string query = string.Format("select rowid as id, filename, label from file_cache where connector_id = '{0}'", EscapeSql(pair.Key));
                         DataTable dt = new DataTable();
                         auditdb.GetDataTable(query, ref dt);
                         foreach (DataRow dr in dt.Rows)
@@ -977,7 +977,7 @@ namespace NetworkDetectiveInspector
                                 // local file removed.
                                 if (!dnames.Contains(dname))
                                 {
-                                    query = string.Format("delete from file_cache where id = {0}", id);
+                                    query = string.Format("delete from file_cache where rowid = {0}", id);
                                     auditdb.ExecuteNonQuery(query, ref count);
 
                                     string pn = Path.Combine(downloadFolder, dname);

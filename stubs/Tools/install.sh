@@ -22,6 +22,8 @@ put collectors/edc eddc
 put collectors/smclient smclient
 mkdir -p "$root/collectors/ndc"
 cp "$out/Tools.exe" "$root/collectors/ndc/huntressscan.exe"
+# The network collector's blank database (an empty SQLite file), which the Reporter adds when a site has no .ndf.
+[ -f "$root/collectors/ndc/blank-database.s3db" ] || : > "$root/collectors/ndc/blank-database.s3db"
 
 # Mono finds a program started by a relative name with backslashes ("collectors\edc\eddc.exe") only under that
 # literal name, and one started with a relative working folder as well relative to that folder (PushScan/WmiDispatcher).

@@ -66,6 +66,36 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void AConnectorScheduleDownloadsTheWantedFilesOnceIntoTheWorkFolder()
+		{
+			var now = DateTime.UtcNow.AddHours(-1);
+			now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+			lock (backend.Lock)
+			{
+				backend.Connectors["c-1"] = new List<ConnectorFileEntry>() {
+					new ConnectorFileEntry() { Name = "office.cdf", Utc = now, Data = ReportingRun.CollectionFile("computers", "OFFICE-PC") },
+					new ConnectorFileEntry() { Label = "BranchA", Name = "branch-a.sdf", Utc = now, Data = ReportingRun.CollectionFile("security", "A-FIREWALL") },
+					new ConnectorFileEntry() { Label = "BranchB", Name = "branch-b.wdf", Utc = now, Data = ReportingRun.CollectionFile("web", "B-SITE") },
+					new ConnectorFileEntry() { Name = "old.cdf", Utc = now.AddDays(-30), Data = new byte[] { 1 } } };
+			}
+			string inner = "  <Guid>g-7</Guid>\n  <ConnectorIds><string>c-1</string></ConnectorIds>\n  <UseLabels>true</UseLabels>\n";
+			string work = Path.Combine(rr.Run.Dir, "tmp", "reporter", "work", "current");
+
+			// Chosen labels: only that label's file, and a blank network scan for the generator.
+			rr.Queue("reportschedule.config", Schedule("Connected", inner + "  <LabelOption>Labels</LabelOption>\n  <Labels><string>BranchA</string></Labels>"), "Connected", "sitetype", "kvs", "appliance_type", "NDA");
+			lock (backend.Lock) Assert.Equal(new[] { "c-1/BranchA/branch-a.sdf" }, backend.ConnectorDownloads);
+			Assert.Equal(new[] { "blank-database.ndf", "branch-a.sdf" }, Directory.GetFiles(work).Select(Path.GetFileName).OrderBy(f => f));
+
+			// All labels: the unlabeled file goes into the site's current scans, the other label's into the work folder;
+			// the file already downloaded is not fetched again.
+			rr.Queue("reportschedule.config", Schedule("Connected", inner + "  <LabelOption>AllLabels</LabelOption>"), "Connected", "sitetype", "kvs", "appliance_type", "NDA");
+			lock (backend.Lock) Assert.Equal(new[] { "c-1//office.cdf", "c-1/BranchA/branch-a.sdf", "c-1/BranchB/branch-b.wdf" }, backend.ConnectorDownloads.OrderBy(d => d));
+			Assert.True(File.Exists(Path.Combine(rr.Run.Dir, "repository", "Connected", "scans", "current", "office.cdf")));
+			Assert.Contains("branch-b.wdf", Directory.GetFiles(work).Select(Path.GetFileName));
+			Assert.Contains("office.cdf", Directory.GetFiles(work).Select(Path.GetFileName));
+		}
+
+		[Fact]
 		public void AScheduleThatCannotBeReadGoesToTroubleshootAndBecomesAnAuditIssue()
 		{
 			int id = rr.Queue("reportschedule.config", "<ScheduledReport><SiteName>Broken</SiteName><SelectedReports>", "Broken");
