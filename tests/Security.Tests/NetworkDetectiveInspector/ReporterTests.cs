@@ -96,6 +96,24 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void AShareDeliveryGetsTheReportsZippedWithThePassword()
+		{
+			// No SMB client under Mono: the share is a folder path, which RemoteIO copies to as it does to a UNC path.
+			string share = Path.Combine(rr.Run.Dir, "share");
+			int id = rr.Queue("reportschedule.config", Schedule("Shared", "  <DeliveryOption>ExternalShare</DeliveryOption>\n  <UncShare>" + share + "</UncShare>\n  <UncNewFolderName>Reports</UncNewFolderName>\n"
+				+ "  <ZipPassword>" + global::Utility.EncryptionUtil.Encrypt("zip-pw") + "</ZipPassword>"), "Shared", "sitetype", "kvs", "appliance_type", "NDA");
+			string dtf = DateTime.Now.ToString("yyyyMMdd");
+			using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(share, "Reports-" + dtf, "Shared-Reports-" + dtf + "-" + id + ".zip")))
+			{
+				Assert.Equal(new[] { "Network Assessment.docx", "Risk Report.docx" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n));
+				Assert.All(zip.Entries, e => Assert.True(e.UsesEncryption));
+				var ms = new MemoryStream();
+				zip["Risk Report.docx"].ExtractWithPassword(ms, "zip-pw");
+				Assert.True(ms.Length > 0);
+			}
+		}
+
+		[Fact]
 		public void AScheduleThatCannotBeReadGoesToTroubleshootAndBecomesAnAuditIssue()
 		{
 			int id = rr.Queue("reportschedule.config", "<ScheduledReport><SiteName>Broken</SiteName><SelectedReports>", "Broken");
