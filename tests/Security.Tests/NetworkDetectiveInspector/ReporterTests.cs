@@ -8,8 +8,14 @@ using Xunit;
 
 namespace Security.Tests.NetworkDetectiveInspector
 {
-	/// <summary>Report schedules through the running service's ReporterThread (one service for the class).</summary>
-	public class ReporterTests : IClassFixture<ReportingRun>
+	[CollectionDefinition("Reporting")]
+	public class ReportingCollection : ICollectionFixture<ReportingRun>
+	{
+	}
+
+	/// <summary>Report schedules through the running service's ReporterThread (one service for these and the alert tests).</summary>
+	[Collection("Reporting")]
+	public class ReporterTests
 	{
 		readonly ReportingRun rr;
 		readonly BackendServer backend;
