@@ -45,11 +45,14 @@ namespace Security.Tests.NetworkDetectiveInspector
 			{
 				backend.SiteFiles["Portal Site/scans/net.ndf"] = ReportingRun.CollectionFile("computers", "PC-ONE", "PC-TWO");
 				backend.SiteFiles["Portal Site/forms/intake.xlsx"] = Encoding.UTF8.GetBytes("firewall\tyes\n");
+				// Two collections of one Exchange 365 tenant: the older is dropped.
+				backend.SiteFiles["Portal Site/scans/mail-old.edf"] = Edf("2026-01-02 10:00:00");
+				backend.SiteFiles["Portal Site/scans/mail-new.edf"] = Edf("2026-02-02 10:00:00");
 			}
 			int id = rr.Queue("reportschedule.config", Schedule("Portal Site", "  <Guid>g-42</Guid>\n  <PublishToClientPortal>true</PublishToClientPortal>\n  <ReportSetName>Quarterly</ReportSetName>\n"
 				+ "  <AppendReportSetName>false</AppendReportSetName>\n  <Customization><Locale>en-GB</Locale></Customization>"), "Portal Site", "sitetype", "cm", "appliance_type", "NDA");
 
-			Assert.True(File.Exists(Path.Combine(rr.Run.Dir, "repository", "Portal Site", "scans", "current", "net.ndf")));
+			Assert.Equal(new[] { "intake.xlsx", "mail-new.edf", "net.ndf" }, Directory.GetFiles(Path.Combine(rr.Run.Dir, "repository", "Portal Site", "scans", "current")).Select(Path.GetFileName).OrderBy(f => f));
 			string outdir = Reports("Portal Site", id);
 			Assert.Contains("PC-TWO", File.ReadAllText(Path.Combine(outdir, "log.txt")) + File.ReadAllText(Path.Combine(outdir, id + ".config")) + ReadDocx(Path.Combine(outdir, "Network Assessment.docx")));
 			Assert.False(File.Exists(Path.Combine(outdir, "Portal Data.json")));
@@ -62,6 +65,15 @@ namespace Security.Tests.NetworkDetectiveInspector
 				Assert.Contains(backend.Audits, a => a[0] == "ACCT-7" && a[1] == rr.Run.DeviceId && a[2] == "Reporter" && a[3] == "Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>");
 			}
 			Assert.Equal("Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>", rr.AuditValue("select notes from reporter where req_id = @id and utc_completed <> ''", id));
+		}
+
+		static byte[] Edf(string runDate)
+		{
+			var ms = new MemoryStream();
+			using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+			using (var w = new StreamWriter(zip.CreateEntry("edf/edf.dat").Open()))
+				w.Write("<edf><exchangeVersion>365</exchangeVersion><settingUser>admin@tenant.test</settingUser><runDateFormattedUtc>" + runDate + "</runDateFormattedUtc></edf>");
+			return ms.ToArray();
 		}
 
 		static string ReadDocx(string file)
