@@ -52,6 +52,24 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void ARecipientThatCannotBeReachedGivesTheNotificationErrorAdminMessage()
+		{
+			string site = "Unreached Site";
+			Scans(site, "current", "PC-ONE");
+			var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			l.Start();
+			string closedPort = ((System.Net.IPEndPoint)l.LocalEndpoint).Port.ToString();
+			l.Stop();
+			// One line per recipient in sendEmailErrors.txt: a recipient listed twice is reported once.
+			int id = rr.Queue("alert.config", Config(site, false, "ops@client.test;ops@client.test;other@client.test"), site, "SmtpAddress", "127.0.0.1", "SmtpPort", closedPort,
+				"adminmessagealerts", "4", "adminmessagerecipients", "admin@msp.test");
+			string msg = File.ReadAllText(Path.Combine(rr.Run.Dir, "repository", site, "admin-msgs", id.ToString(), "AdminMessage.txt"));
+			Assert.Contains("[NOTIFICATION ERROR] A error was encountered while attempting to send a notification email to ops@client.test. Error Message: ", msg);
+			Assert.Contains("notification email to other@client.test. Error Message: ", msg);
+			Assert.Equal(2, msg.Split('\n').Count(x => x.StartsWith("[NOTIFICATION ERROR]")));
+		}
+
+		[Fact]
 		public void AConfigurationThatCannotBeParsedGoesToTroubleshootAndBecomesAnAuditIssue()
 		{
 			int id = rr.Queue("alert.config", "<PlusAlerts><SiteName>Bad Site</SiteName><IsWeekly>false</IsWeekly><DailyAlert></PlusAlerts>", "Bad Site");
