@@ -4,6 +4,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 using NetworkDetectiveInspector.Threads.Alerter;
+using NetworkDetectiveInspector.Threads.CollectionRunner;
 using NetworkDetectiveInspector.Threads.CommandRunner;
 using NetworkDetectiveInspector.Threads.Reporter;
 using NetworkDetectiveInspector.Threads.Tasks;
@@ -23,6 +24,7 @@ namespace NetworkDetectiveInspector
         public static string applicationPath = "";
 
         static CommandRunnerThread commandRunner;
+        static CollectionRunnerThread collectionRunner;
         static TasksThread tasksThread;
         static IisConnectorThread iisConnector;
         static WindowsActivationThread windowsActivation;
@@ -65,6 +67,8 @@ namespace NetworkDetectiveInspector
 
             commandRunner = new CommandRunnerThread();
             commandRunner.Start();
+            collectionRunner = new CollectionRunnerThread();
+            collectionRunner.Start();
             tasksThread = new TasksThread();
             tasksThread.Start();
             iisConnector = new IisConnectorThread();
@@ -85,6 +89,7 @@ namespace NetworkDetectiveInspector
             windowsActivation.Stop();
             iisConnector.Stop();
             tasksThread.Stop();
+            collectionRunner.Stop();
             commandRunner.Stop();
         }
     }

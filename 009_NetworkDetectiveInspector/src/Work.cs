@@ -84,6 +84,8 @@ namespace NetworkDetectiveInspector
             // A relative repository is the install folder's; the programs the threads start run elsewhere.
             repositoryBase = Path.Combine(cwd, repositoryBase);
             if (!rfshareBase.EndsWith("\\")) rfshareBase += "\\";
+            // Collectors write it from their own folder: a relative name is taken from the install folder.
+            if (!Path.IsPathRooted(accessibleIpsFile)) accessibleIpsFile = Path.Combine(cwd, accessibleIpsFile);
             betaAccountIds = betaAccountIds.Select(s => s.ToUpper()).ToList();
 
             Version.useRftdc = File.Exists(Version.rftdcFile);
@@ -167,11 +169,14 @@ namespace NetworkDetectiveInspector
         }
 
         /// <summary>
-        /// Ends the collector programs started from this install's collectors folder (one
-        /// collection runs at a time, so these belong to the scan being cancelled).
+        /// Marks the running collection canceled and ends the collector programs started from this
+        /// install's collectors folder (one collection runs at a time, so these belong to the scan
+        /// being cancelled).
         /// </summary>
         public static void CancelScans(int id)
         {
+            // Set before the collectors end, so the collection waiting on them sees it was canceled.
+            Threads.CollectionRunner.CollectionRunnerThread.collectionCanceled = true;
             string collectors = Path.Combine(cwd, "collectors");
             foreach (Process p in Process.GetProcesses())
             {
@@ -194,24 +199,56 @@ namespace NetworkDetectiveInspector
             }
         }
 
+        /// <summary>
+        /// An override file's number (hours or minutes) clamped to min..max; def when the file is
+        /// missing or holds no number.
+        /// </summary>
         public static TimeSpan GetTimeSpanFromFile(string file, TimeSpan def, int min, int max, string unit)
         {
-            throw new NotImplementedException("issue 10: Work.GetTimeSpanFromFile");
+            try
+            {
+                int n;
+                if (File.Exists(file) && int.TryParse(File.ReadAllText(file).Trim(), out n))
+                {
+                    n = Math.Max(min, Math.Min(max, n));
+                    return unit == "minutes" ? TimeSpan.FromMinutes(n) : TimeSpan.FromHours(n);
+                }
+            }
+            catch { }
+            return def;
         }
 
+        /// <summary>The site parameter SdsVersion2 is "true".</summary>
         public static bool IsForSdsVersion2(Task task)
         {
-            throw new NotImplementedException("issue 10: Work.IsForSdsVersion2");
+            return task.siteParameters.GetKeyNoncase(NetworkDetectiveHelper.Util.Appliance.DetectorParameters.SDS_VERSION_2).ToLower() == "true";
         }
 
+        /// <summary>
+        /// Rebuilds the bundle the push dispatcher copies to remote computers
+        /// (collectors\wmidispatcher\NetworkDetectiveDataCollectorNoRun.exe) from collectors\ndc.
+        /// </summary>
         public static void MakePushBundle(Log log)
         {
-            throw new NotImplementedException("issue 10: Work.MakePushBundle");
+            try
+            {
+                string bundle = Path.Combine(cwd, "collectors", "wmidispatcher", "NetworkDetectiveDataCollectorNoRun.exe");
+                log.Write("Rebuilding the push bundle " + bundle + "...");
+                Directory.CreateDirectory(Path.GetDirectoryName(bundle));
+                Zip.CompressFolderWithRemovedStartingPath(bundle, Path.Combine(cwd, "collectors", "ndc"));
+                log.Write("Push bundle rebuilt.");
+            }
+            catch (Exception e)
+            {
+                log.Write("MakePushBundle Exception: " + e.Message);
+            }
         }
 
+        /// <summary>dst's files are replaced by src's (dst is created when missing).</summary>
         public static void UpdatePreviousFolderFiles(string src, string dst)
         {
-            throw new NotImplementedException("issue 10: Work.UpdatePreviousFolderFiles");
+            MyUtility.RecreateDirClean(dst, 2000);
+            MyUtility.CopyDirectory(src, dst);
         }
     }
 }

@@ -108,6 +108,10 @@ namespace Backend
                 {
                     Reply(ctx, 200, "text/html", TimestampPage(ctx.Request.QueryString["rid"] ?? ""));
                 }
+                else if (path.StartsWith("/api/"))
+                {
+                    Unitrends(ctx, path);
+                }
                 else if (path.StartsWith("/admin/"))
                 {
                     Reply(ctx, 200, "text/plain", Admin(path, ctx.Request.QueryString));
@@ -229,6 +233,8 @@ namespace Backend
                 }
                 if (ReporterAsmxOps.Contains(op)) return ReporterAsmx(op, req, ns, result);
             }
+            object abds;
+            if (Abds(op, req, ns, result, out abds)) return abds;
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -258,6 +264,7 @@ namespace Backend
                 }
                 if (ReporterWcfOps.Contains(op)) return ReporterWcf(op, header, body);
             }
+            if (op == "SendEmail") return SendEmail(header, body);
             throw new Exception("Operation " + op + " is not served by this stand-in.");
         }
 
@@ -284,6 +291,7 @@ namespace Backend
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
+                foreach (var m in Mails) sb.AppendLine("mail via " + m.Via + " from " + m.From + " to " + string.Join(",", m.To) + ": " + m.Subject);
                 return sb.ToString();
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the appliance backend: Backend.exe -port N [-device ID=CODE]... [-tlsport N -cert FILE.pfx]
+// Stand-in for the appliance backend: Backend.exe -port N [-smtpport M] [-device ID=CODE]... [-tlsport N -cert FILE.pfx]
 //   [-reportuser USER=PASSWORD]... ; runs until Ctrl-C. With -tlsport it also serves the same services over TLS.
 using System;
 using System.Threading;
@@ -29,6 +29,10 @@ namespace Backend
                 }
             }
             server.Start();
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "-smtpport") Console.WriteLine("SMTP receiver on 127.0.0.1:" + server.StartSmtp(int.Parse(args[i + 1])));
+            }
             int tls = Array.IndexOf(args, "-tlsport");
             if (tls >= 0)
             {
