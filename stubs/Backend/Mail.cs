@@ -75,6 +75,7 @@ namespace Backend
                 string cmd = line.Length < 4 ? line.ToUpper() : line.Substring(0, 4).ToUpper();
                 if (cmd == "EHLO" || cmd == "HELO") w.WriteLine("250 127.0.0.1");
                 else if (cmd == "MAIL") { mail.From = Address(line); w.WriteLine("250 OK"); }
+                else if (cmd == "RCPT" && Unreachable.Contains(Address(line))) w.WriteLine("550 5.1.1 <" + Address(line) + ">: mailbox unavailable");
                 else if (cmd == "RCPT") { mail.To.Add(Address(line)); w.WriteLine("250 OK"); }
                 else if (cmd == "RSET") { mail = new ReceivedMail() { Via = "smtp" }; w.WriteLine("250 OK"); }
                 else if (cmd == "NOOP") w.WriteLine("250 OK");
@@ -87,6 +88,12 @@ namespace Backend
                     while ((line = r.ReadLine()) != null && line != ".")
                         data.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
                     mail.Body = data.ToString();
+                    if (mail.Body.Length > MaxMailBytes)
+                    {
+                        mail = new ReceivedMail() { Via = "smtp" };
+                        w.WriteLine("552 5.3.4 Message size exceeds fixed maximum message size");
+                        continue;
+                    }
                     foreach (string h in mail.Body.Split(new[] { "\r\n" }, StringSplitOptions.None))
                     {
                         if (h == "") break;

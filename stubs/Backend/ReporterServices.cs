@@ -1,4 +1,4 @@
-// The backend's services for the inspector's Reporter: fmit_na_ws Audit2 and the portal site's scan/form keys,
+// The backend's services for the inspector's Reporter (and the SMTP receiver's refusals): fmit_na_ws Audit2 and the portal site's scan/form keys,
 // the ReporterTransfer WCF service (site files by key, connector listings and downloads, the reports put to the
 // portal and the client portal), the InDoc service; and TLS in front of them all (the Reporter reaches them at
 // https://<wcfHost>/remotewcf/...).
@@ -37,6 +37,8 @@ namespace Backend
         public Dictionary<string, Dictionary<string, byte[]>> PortalReports = new Dictionary<string, Dictionary<string, byte[]>>();     // site -> report -> bytes
         public Dictionary<string, Dictionary<string, byte[]>> ClientPortal = new Dictionary<string, Dictionary<string, byte[]>>();      // "<site>/<set>" -> file -> bytes
         public Dictionary<string, byte[]> Indoc = new Dictionary<string, byte[]>();                        // "<account>/<site>/<file>" -> bytes
+        public List<string> Unreachable = new List<string>();                                            // addresses the SMTP receiver refuses
+        public int MaxMailBytes = int.MaxValue;                                                          // larger messages the SMTP receiver refuses
 
         /// <summary>Accepts TLS on 127.0.0.1:tlsPort with the certificate and passes the plain bytes to the HTTP port.</summary>
         public void StartTls(int tlsPort, X509Certificate2 cert)

@@ -48,18 +48,24 @@ namespace Utility
 		/// <summary>Splits a recipient string on ; , and spaces, trims, drops empties and repeats.</summary>
 		public static List<string> CleanupEmailToList(string recipients)
 		{
-			var list = new List<string>() { recipients ?? "" };
-			CleanupEmailToList(list, ';');
-			return list;
+			return EmailAddresses(recipients, ';');
 		}
 
-		/// <summary>In place: each entry split on sep (and , or spaces), trimmed, empties and repeats dropped.</summary>
+		/// <summary>
+		/// In place: each entry (a group of recipients that share one message) cleaned to its addresses split on
+		/// sep (and , or spaces), trimmed, repeats dropped, joined by sep; entries left empty are dropped.
+		/// </summary>
 		public static void CleanupEmailToList(List<string> list, char sep)
 		{
-			var clean = list.SelectMany(s => (s ?? "").Split(new[] { sep, ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-				.Select(s => s.Trim()).Where(s => s != "").Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+			var clean = list.Select(s => string.Join(sep.ToString(), EmailAddresses(s, sep))).Where(s => s != "").ToList();
 			list.Clear();
 			list.AddRange(clean);
+		}
+
+		private static List<string> EmailAddresses(string recipients, char sep)
+		{
+			return (recipients ?? "").Split(new[] { sep, ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(s => s.Trim()).Where(s => s != "").Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 		}
 
 		public static DateTime ConvertFromUnixTimestamp(string ts)

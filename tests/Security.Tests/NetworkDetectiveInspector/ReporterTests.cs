@@ -65,6 +65,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 				Assert.Contains(backend.Audits, a => a[0] == "ACCT-7" && a[1] == rr.Run.DeviceId && a[2] == "Reporter" && a[3] == "Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>");
 			}
 			Assert.Equal("Automated report generation: Network Assessment, Risk Report. Emailed to: <nobody>", rr.AuditValue("select notes from reporter where req_id = @id and utc_completed <> ''", id));
+			// The scans the generator used become the report's previous scans.
+			Assert.Equal(new[] { "intake.xlsx", "mail-new.edf", "net.ndf" }, Directory.GetFiles(Path.Combine(rr.Run.Dir, "repository", "Portal Site", "scans", "previous-reporting-g-42")).Select(Path.GetFileName).OrderBy(f => f));
 		}
 
 		static byte[] Edf(string runDate)
@@ -128,6 +130,57 @@ namespace Security.Tests.NetworkDetectiveInspector
 				var ms = new MemoryStream();
 				zip["Risk Report.docx"].ExtractWithPassword(ms, "zip-pw");
 				Assert.True(ms.Length > 0);
+			}
+		}
+
+		string[] Smtp(params string[] more)
+		{
+			return new[] { "sitetype", "kvs", "appliance_type", "NDA", "UseCustomSmtp", "true", "SmtpAddress", "127.0.0.1", "SmtpPort", rr.SmtpPort.ToString(), "SmtpReportFrom", "reports@msp.test" }.Concat(more).ToArray();
+		}
+
+		[Fact]
+		public void TheReportsAreMailedToEachGroupUnderItsSubjectWithTheZip()
+		{
+			rr.Queue("reportschedule.config", Schedule("Mailed", "  <NotificationUsers><string>one@client.test;two@client.test</string><string>three@client.test</string></NotificationUsers>\n"
+				+ "  <NotificationSubjects><string>Monthly reports</string><string> </string></NotificationSubjects>\n  <DeliveryOption>EmailAttachment</DeliveryOption>"), "Mailed", Smtp());
+			lock (backend.Lock)
+			{
+				var first = backend.Mails.Single(m => m.To.Contains("one@client.test"));
+				Assert.Equal(new[] { "one@client.test", "two@client.test" }, first.To);
+				Assert.Equal("reports@msp.test", first.From);
+				Assert.Equal("Monthly reports", first.Subject);
+				Assert.Contains("Reports-" + DateTime.Now.ToString("yyyyMMdd") + ".zip", first.Body);
+				Assert.Equal("Network Detective Appliance Reports Generated - Mailed", backend.Mails.Single(m => m.To.Contains("three@client.test")).Subject);
+			}
+		}
+
+		[Fact]
+		public void ATooLargeMailGoesAgainWithoutTheZipAndAFailingGroupGetsTheNotificationErrorAdminMessage()
+		{
+			lock (backend.Lock)
+			{
+				backend.MaxMailBytes = 2500;
+				backend.Unreachable.Add("nobody@unreachable.test");
+			}
+			try
+			{
+				int id = rr.Queue("reportschedule.config", Schedule("Refused", "  <NotificationUsers><string>big@client.test</string><string>nobody@unreachable.test</string><string>after@client.test</string></NotificationUsers>\n"
+					+ "  <NotificationSubjects><string>A</string><string>B</string><string>C</string></NotificationSubjects>\n  <DeliveryOption>EmailAttachment</DeliveryOption>"), "Refused",
+					Smtp("adminmessagealerts", "4", "adminmessagerecipients", "admin@msp.test"));
+				lock (backend.Lock)
+				{
+					var big = backend.Mails.Single(m => m.To.Contains("big@client.test"));
+					Assert.Contains("We were unable to include the reports due to email restrictions on the attachment size.", big.Body);
+					Assert.DoesNotContain(".zip", big.Body);
+					// The group after the failed one still goes through the site's own server.
+					Assert.Equal("smtp", backend.Mails.Single(m => m.To.Contains("after@client.test")).Via);
+					Assert.Contains(backend.Mails, m => m.To.Contains("admin@msp.test") && m.Body.Contains("nobody@unreachable.test"));
+				}
+				Assert.Contains("send a notification email to nobody@unreachable.test. Error Message: ", File.ReadAllText(Path.Combine(rr.Run.Dir, "repository", "Refused", "admin-msgs", id.ToString(), "AdminMessage.txt")));
+			}
+			finally
+			{
+				lock (backend.Lock) backend.MaxMailBytes = int.MaxValue;
 			}
 		}
 

@@ -23,6 +23,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 		public readonly InspectorRun Run;
 		public const string User = "reporter@msp.test";
 		public const string Password = "pw-1";
+		/// <summary>The stand-in's SMTP receiver, a site's own mail server.</summary>
+		public readonly int SmtpPort;
 
 		public ReportingRun()
 		{
@@ -42,6 +44,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Run.Env["HOME"] = home;
 			Run.Backend.StartTls(tlsPort, new X509Certificate2(Path.Combine(home, "cert.pfx"), ""));
 			Run.Backend.ReportUsers[User] = Password;
+			SmtpPort = Run.Backend.StartSmtp(0);
 
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "stubs", "Tools", "install.sh")))
