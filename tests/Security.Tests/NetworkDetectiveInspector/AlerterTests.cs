@@ -84,7 +84,8 @@ namespace Security.Tests.NetworkDetectiveInspector
 		{
 			int id = rr.Queue("alert.config", "<PlusAlerts><SiteName>Bad Site</SiteName><IsWeekly>false</IsWeekly><DailyAlert></PlusAlerts>", "Bad Site");
 			Assert.True(File.Exists(Path.Combine(rr.Run.Dir, "troubleshoot", "alerter", id + ".config")));
-			Assert.Equal("alerter", rr.AuditValue("select category from issues where req_id = @id", id.ToString()));
+			// The issue is recorded after the configuration has left the queue.
+			InspectorRun.Assert(() => "alerter".Equals(rr.AuditValue("select category from issues where req_id = @id", id.ToString())), 10, "no audit issue");
 		}
 	}
 }
