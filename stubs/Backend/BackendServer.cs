@@ -108,6 +108,14 @@ namespace Backend
                 {
                     Reply(ctx, 200, "text/html", TimestampPage(ctx.Request.QueryString["rid"] ?? ""));
                 }
+                else if (path.StartsWith("/ndglue/"))
+                {
+                    Reply(ctx, 200, "application/json", UserTaskComplete(ctx));
+                }
+                else if (path == "/admin/file" || path == "/admin/upload" || (path == "/admin/command" && ctx.Request.HttpMethod == "POST"))
+                {
+                    Files(path, ctx);
+                }
                 else if (path.StartsWith("/api/"))
                 {
                     Unitrends(ctx, path);
@@ -129,6 +137,10 @@ namespace Backend
                         XElement req = env.Element(Soap + "Body").Elements().First();
                         answer = new XElement(ns + (op + "Response"), Asmx(op, req, ns, ctx));
                         Reply(ctx, 200, "text/xml; charset=utf-8", Envelope(null, answer));
+                    }
+                    else if (path.Contains("zonescantransfer") || path.Contains("awsscantransfer"))
+                    {
+                        Reply(ctx, 200, "text/xml; charset=utf-8", ExternalScans(op, env));
                     }
                     else
                     {
@@ -288,6 +300,7 @@ namespace Backend
                 foreach (var c in Commands)
                     sb.AppendLine(c.Id + " " + c.DeviceId + " " + c.Opcode + " " + c.Status + (c.Result == null ? "" : ": " + c.Result.Replace("\n", "\\n")));
                 foreach (var e in AdminEvents) sb.AppendLine("admin event: " + string.Join(" | ", e));
+                foreach (var u in UserTaskCallbacks) sb.AppendLine("usertask callback: " + u);
                 foreach (var l in LicenseSuccess) sb.AppendLine("license " + l.Key + ": " + l.Value);
                 foreach (var l in Logs) sb.AppendLine("logs " + l.Key + ": " + l.Value.Length + " bytes");
                 foreach (var st in Stats) sb.AppendLine("stats " + st.Key + ": " + st.Value.Count);
