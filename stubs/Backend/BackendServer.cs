@@ -243,6 +243,7 @@ namespace Backend
                         AdminEvents.Add(new[] { V(req, ns, "accountId"), V(req, ns, "siteName"), V(req, ns, "src"), V(req, ns, "msg"), V(req, ns, "details") });
                         return null;
                 }
+                if (ReporterAsmxOps.Contains(op)) return ReporterAsmx(op, req, ns, result);
             }
             object abds;
             if (Abds(op, req, ns, result, out abds)) return abds;
@@ -273,6 +274,7 @@ namespace Backend
                                 new XElement(Tempuri + "ScanResponse", new XElement(Tempuri + "Contents", data == null ? "" : Convert.ToBase64String(data))));
                         }
                 }
+                if (ReporterWcfOps.Contains(op)) return ReporterWcf(op, header, body);
             }
             if (op == "SendEmail") return SendEmail(header, body);
             throw new Exception("Operation " + op + " is not served by this stand-in.");
