@@ -82,6 +82,8 @@ namespace NetworkDetectiveInspector
                     f.SetValue(target, Convert.ChangeType(v, f.FieldType));
             }
             if (!repositoryBase.EndsWith("\\")) repositoryBase += "\\";
+            // A relative repository is the install folder's; the programs the threads start run elsewhere.
+            repositoryBase = Path.Combine(cwd, repositoryBase);
             if (!rfshareBase.EndsWith("\\")) rfshareBase += "\\";
             // Collectors write it from their own folder: a relative name is taken from the install folder.
             if (!Path.IsPathRooted(accessibleIpsFile)) accessibleIpsFile = Path.Combine(cwd, accessibleIpsFile);
