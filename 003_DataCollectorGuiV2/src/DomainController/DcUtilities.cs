@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace DomainController
@@ -65,6 +66,7 @@ namespace DomainController
                             {
                                 domain.ous.Add(r.Path.Substring(r.Path.IndexOf('/', "LDAP://".Length) + 1));
                             }
+                            Unbind(searcher);
                         }
                     }
                     debugLines.Add("Domain " + domain.name + ": " + domain.ous.Count + " OUs");
@@ -102,8 +104,22 @@ namespace DomainController
                 {
                     foreach (object nc in r.Properties["namingContexts"]) list.Add(nc.ToString());
                 }
+                Unbind(searcher);
             }
             return list;
+        }
+
+        /// <summary>
+        /// Mono's LDAP client closes a connection bound with credentials by sending the unbind and
+        /// closing the stream before it aborts the connection's reader thread, which races with that
+        /// thread as it ends (a NullReferenceException from Dispose, or the runtime aborting on the
+        /// thread abort). Bound anonymously, it aborts the reader first; so a searcher's connection
+        /// is rebound anonymously before it is disposed. Windows' searcher has no such field.
+        /// </summary>
+        private static void Unbind(DirectorySearcher searcher)
+        {
+            object conn = typeof(DirectorySearcher).GetField("_conn", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(searcher);
+            conn?.GetType().GetMethod("Bind", new Type[] { typeof(string), typeof(string) }).Invoke(conn, new object[] { null, null });
         }
 
         /// <summary>

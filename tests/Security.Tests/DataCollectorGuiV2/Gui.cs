@@ -122,6 +122,7 @@ namespace Security.Tests.DataCollectorGuiV2
             while (!File.Exists(Path.Combine(script, "tests", "Security.Tests", "DataCollectorGuiV2", "slapd.sh"))) script = Path.GetDirectoryName(script);
             Process p = Process.Start(new ProcessStartInfo("sh", "\"" + Path.Combine(script, "tests", "Security.Tests", "DataCollectorGuiV2", "slapd.sh") + "\" \"" + dir + "\" " + port) { UseShellExecute = false });
             p.WaitForExit();
+            Assert.True(p.ExitCode == 0, "slapd.sh could not start and seed the domain controller");
             dc = "127.0.0.1:" + port;
         }
 

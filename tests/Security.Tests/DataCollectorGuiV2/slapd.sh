@@ -20,7 +20,8 @@ directory $dir/db
 access to * by anonymous auth by users read
 CONF
 /usr/sbin/slapd -f "$dir/slapd.conf" -h "ldap://127.0.0.1:$port/"
-for i in 1 2 3 4 5 6 7 8 9 10; do [ -f "$dir/slapd.pid" ] && break; sleep 0.3; done
+# slapd writes its pid file before it listens: wait (up to 15 s) until it answers.
+for i in $(seq 50); do ldapwhoami -x -H "ldap://127.0.0.1:$port" >/dev/null 2>&1 && break; sleep 0.3; done
 ldapadd -x -H "ldap://127.0.0.1:$port" -D "cn=Manager,dc=example,dc=test" -w seed-only >/dev/null <<LDIF
 dn: dc=example,dc=test
 objectClass: dcObject
