@@ -8,8 +8,7 @@ namespace DataCollectorGuiV2
     {
         /// <summary>
         /// The one argument chooses the product the wizard serves: -bdr, -pci, -hipaa, -gdpr, -cm,
-        /// -cmgrc, -auditgurugdpr, or the pre-scan analyzer -analyzer (-cmanalyzer for Compliance
-        /// Manager); none is the standard data collector.
+        /// -cmgrc, -auditgurugdpr, or the pre-scan analyzer -analyzer (-cmanalyzer for CM); none is the standard data collector.
         /// </summary>
         [STAThread]
         static void Main(string[] args)

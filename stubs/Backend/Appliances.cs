@@ -1,6 +1,6 @@
 // The backend's ABDS (agent-based threat scan) operations of fmit_na_ws, and a Unitrends backup appliance's REST API
-// (/api/login, /api/backups, /api/restores). ABDS answers "not licensed" (an empty answer) for every device that a
-// caller has not licensed with LicenseAbds; the appliance answers from the backups and restores it is given.
+// (/api/login, /api/backups, /api/restores). ABDS answers with an empty answer (no ABDS site) for every device that
+// a caller has not given a site with AddAbdsSite; the appliance answers from the backups and restores it is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,7 @@ namespace Backend
 {
     public partial class BackendServer
     {
-        public Dictionary<string, int> AbdsSites = new Dictionary<string, int>();        // licensed device -> ABDS site id
+        public Dictionary<string, int> AbdsSites = new Dictionary<string, int>();        // device -> ABDS site id
         public Dictionary<string, string> AbdsResults = new Dictionary<string, string>(); // ABDS scan id -> its results (JSON)
         public List<string> AbdsClosed = new List<string>();                              // closed ABDS scan ids
 
@@ -22,7 +22,7 @@ namespace Backend
         public List<string> UnitrendsRestores = new List<string>();
         readonly List<string> unitrendsTokens = new List<string>();
 
-        public void LicenseAbds(string deviceId, int siteId)
+        public void AddAbdsSite(string deviceId, int siteId)
         {
             lock (Lock) AbdsSites[deviceId] = siteId;
         }

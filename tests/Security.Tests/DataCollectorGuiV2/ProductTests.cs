@@ -149,9 +149,9 @@ namespace Security.Tests.DataCollectorGuiV2
         [InlineData("-pci", "PCIScanTypeScreen", "PCI", 1, "cdf", ".PCI")]
         [InlineData("-hipaa", "HIPAAScanTypeScreen", "HIPAA", 2, "cdf sdf", ".HDF")]
         [InlineData("-gdpr", "GDPRScanTypeScreen", "GDPR", 0, "ndf", ".ZIP")]
-        [InlineData("-cm", "CMScanTypeScreen", "Compliance Manager", 1, "cdf", ".ZIP")]
-        [InlineData("-cmgrc", "ComplianceManangerGRCTypeScreen", "Compliance Manager GRC", 2, "cdf sdf", ".ZIP")]
-        [InlineData("-auditgurugdpr", "CMHIPAAScanTypeScreen", "Compliance Manager HIPAA", 0, "ndf", ".ZIP")]
+        [InlineData("-cm", "CMScanTypeScreen", "CM", 1, "cdf", ".ZIP")]
+        [InlineData("-cmgrc", "ComplianceManangerGRCTypeScreen", "CM GRC", 2, "cdf sdf", ".ZIP")]
+        [InlineData("-auditgurugdpr", "CMHIPAAScanTypeScreen", "CM HIPAA", 0, "ndf", ".ZIP")]
         public void EachProductOffersItsScanTypesAndStartCollectsTheChoice(string product, string variant, string title, int choice, string collectors, string ext)
         {
             string dir = Gui.Temp();

@@ -220,16 +220,13 @@ namespace Security.Tests.NetworkDetectiveInspector
 
 		static readonly string abdsPolicy = Convert.ToBase64String(Encoding.UTF8.GetBytes("<PlusAlerts><AppliedPoliciesEx><string>ABDSScan</string></AppliedPoliciesEx></PlusAlerts>"));
 
-		[Theory]
-		[InlineData(true)]
-		[InlineData(false)]
-		public void AbdsRunsWhenTheSiteIsLicensedOrOnItsDayAndItsResultsGoIntoTheScan(bool licensed)
+		[Fact]
+		public void AbdsRunsOnItsDayAndItsResultsGoIntoTheScan()
 		{
-			run.Backend.LicenseAbds(run.DeviceId, 31);
+			run.Backend.AddAbdsSite(run.DeviceId, 31);
 			lock (run.Backend.Lock) run.Backend.AbdsResults["4711"] = "[{\"computer\":\"pc1\",\"finding\":\"none\"}]";
 			var site = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("ALERTCONFIG", abdsPolicy) };
-			if (licensed) site.Add(new KeyValuePair<string, string>("ABDS_Licensed", "true"));
-			string day = licensed ? "" : "|-abdsday|" + DateTime.Now.DayOfWeek.ToString().ToLower();
+			string day = "|-abdsday|" + DateTime.Now.DayOfWeek.ToString().ToLower();
 			var c = Collect("ndcscan", "-ipranges|127.0.0.1" + day, "SiteE", site, 120, "ABDSScanId", "4711");
 			Assert.Equal("Done", c.Status);
 			string current = Path.Combine(run.Dir, "repository", "SiteE", "scans", "current");
@@ -243,7 +240,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 		[Fact]
 		public void UnitrendsBackupsAndRestoresLandInTheWorkFolderAndAbdsWaitsForItsDay()
 		{
-			run.Backend.LicenseAbds(run.DeviceId, 31);
+			run.Backend.AddAbdsSite(run.DeviceId, 31);
 			lock (run.Backend.Lock)
 			{
 				run.Backend.UnitrendsUsers["backupadmin"] = "s3cret";

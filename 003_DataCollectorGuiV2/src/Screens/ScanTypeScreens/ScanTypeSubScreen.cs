@@ -106,8 +106,8 @@ namespace DataCollectorGuiV2.Screens.ScanTypeScreens
 
     public class PCIScanTypeScreen : ScanTypeSubScreen { public PCIScanTypeScreen(ScanTypeScreen parent) : base(parent, "PCI", "ndf", "cdf") { } }
     public class HIPAAScanTypeScreen : ScanTypeSubScreen { public HIPAAScanTypeScreen(ScanTypeScreen parent) : base(parent, "HIPAA", "ndf", "cdf", "sdf") { } }
-    public class CMHIPAAScanTypeScreen : ScanTypeSubScreen { public CMHIPAAScanTypeScreen(ScanTypeScreen parent) : base(parent, "Compliance Manager HIPAA", "ndf", "cdf", "sdf") { } }
+    public class CMHIPAAScanTypeScreen : ScanTypeSubScreen { public CMHIPAAScanTypeScreen(ScanTypeScreen parent) : base(parent, "CM HIPAA", "ndf", "cdf", "sdf") { } }
     public class GDPRScanTypeScreen : ScanTypeSubScreen { public GDPRScanTypeScreen(ScanTypeScreen parent) : base(parent, "GDPR", "ndf", "cdf", "sdf") { } }
-    public class CMScanTypeScreen : ScanTypeSubScreen { public CMScanTypeScreen(ScanTypeScreen parent) : base(parent, "Compliance Manager", "ndf", "cdf") { } }
-    public class ComplianceManangerGRCTypeScreen : ScanTypeSubScreen { public ComplianceManangerGRCTypeScreen(ScanTypeScreen parent) : base(parent, "Compliance Manager GRC", "ndf", "cdf", "sdf") { } }
+    public class CMScanTypeScreen : ScanTypeSubScreen { public CMScanTypeScreen(ScanTypeScreen parent) : base(parent, "CM", "ndf", "cdf") { } }
+    public class ComplianceManangerGRCTypeScreen : ScanTypeSubScreen { public ComplianceManangerGRCTypeScreen(ScanTypeScreen parent) : base(parent, "CM GRC", "ndf", "cdf", "sdf") { } }
 }
