@@ -1,16 +1,25 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using Utility;
 
 namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 {
     /// <summary>
-    /// Tests the network collector's wizard settings: nddc in test mode with the command's flags
-    /// ('|' separated); its answer is the result.
+    /// Tests the network collector's wizard settings: nddc in test mode with the command's flags.
     /// </summary>
     static class NdcWizardSettings
     {
         public static void Run(Cmd cmd, Log log)
+        {
+            log.Write("Testing network collector settings...");
+            RunTestMode(cmd, Path.Combine(Work.cwd, "collectors", "ndc", "nddc.exe"));
+        }
+
+        /// <summary>
+        /// Runs the collector in test mode with the command's flags ('|' separated); its answer is the result.
+        /// </summary>
+        public static void RunTestMode(Cmd cmd, string collector)
         {
             try
             {
@@ -22,15 +31,14 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.FileName = System.IO.Path.Combine(Work.cwd, "collectors", "ndc", "nddc.exe");
+                process.StartInfo.FileName = collector;
                 process.StartInfo.Arguments = "-test " + string.Join(" ", rawFlags);
-                log.Write("Testing network collector settings...");
                 process.Start();
                 string line = process.StandardOutput.ReadToEnd().Trim();
                 string err = process.StandardError.ReadToEnd().Trim();
                 process.WaitForExit();
-                if (err != "") log.Write("nddc: " + err);
                 cmd.result = line;
+                if (line == "" && err != "") cmd.errorList.Add(err);
             }
             catch (Exception err)
             {
