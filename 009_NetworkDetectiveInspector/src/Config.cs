@@ -11,7 +11,6 @@ namespace NetworkDetectiveInspector
         public int tasksSecsBackend = 10;
         public int tasksSecsPhp = 30;
         public bool usePhpPage = true;
-        public int wsTimeoutMs = 100000;
         public string fmitNaWsUrl = "";
         public string ndPortalWsUrl = "";
         public string unitrendsScheme = "https";

@@ -98,7 +98,6 @@ namespace NetworkDetectiveInspector
         {
             com.evlatro.go.fmit_na_ws ws = new com.evlatro.go.fmit_na_ws();
             ws.Url = config.fmitNaWsUrl;
-            ws.Timeout = config.wsTimeoutMs;
             return ws;
         }
 
@@ -106,7 +105,6 @@ namespace NetworkDetectiveInspector
         {
             ndportal.ndportal_ws ws = new ndportal.ndportal_ws();
             ws.Url = config.ndPortalWsUrl;
-            ws.Timeout = config.wsTimeoutMs;
             return ws;
         }
 

@@ -1268,7 +1268,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                         string zipFile = Path.Combine("tmp", zipName);
                         CreateReportZip(zipFile, reportFolder, zipPwd);
                         log.Write("    Copying zip file to UNC folder...");
-                        Utility.Network.RemoteIO.CopyFile("tmp\\" + zipName, uncShare, uncNewFolderName, zipName, uncUser, uncPwd);
+                        Utility.Network.RemoteIO.CopyFile(zipFile, uncShare, uncNewFolderName, zipName, uncUser, uncPwd);
                         log.Write("    Copy complete.");
                         MyUtility.FileDelete(zipFile);
                     }
