@@ -44,6 +44,7 @@ namespace System.DirectoryServices.AccountManagement
 				using (DirectoryEntry e = Entry(Dn(userName), Dn(userName), password))
 				{
 					e.RefreshCache();
+					PrincipalContext.Unbind(e);
 				}
 				return true;
 			}
@@ -60,6 +61,17 @@ namespace System.DirectoryServices.AccountManagement
 				if (e.Message.IndexOf("Invalid Credentials", StringComparison.OrdinalIgnoreCase) >= 0 || e.Message.IndexOf("No Such Object", StringComparison.OrdinalIgnoreCase) >= 0) return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Mono's LDAP client races its reader thread when it closes a connection bound with credentials
+		/// (the runtime may abort); bound anonymously it does not, so an entry's connection is rebound
+		/// anonymously before it is disposed.
+		/// </summary>
+		internal static void Unbind(DirectoryEntry e)
+		{
+			object conn = typeof(DirectoryEntry).GetField("_conn", Reflection.BindingFlags.NonPublic | Reflection.BindingFlags.Instance)?.GetValue(e);
+			conn?.GetType().GetMethod("Bind", new Type[] { typeof(string), typeof(string) }).Invoke(conn, new object[] { null, null });
 		}
 
 		internal DirectoryEntry Entry(string dn, string bindDn, string bindPassword)
@@ -113,6 +125,7 @@ namespace System.DirectoryServices.AccountManagement
 				using (DirectoryEntry e = context.Entry(dn, context.Dn(context.userName), context.password))
 				{
 					e.RefreshCache();
+					PrincipalContext.Unbind(e);
 				}
 			}
 			catch (Exception err) when (PrincipalContext.Refused(err))
@@ -143,6 +156,7 @@ namespace System.DirectoryServices.AccountManagement
 			{
 				e.Properties["userPassword"].Value = newPassword;
 				e.CommitChanges();
+				PrincipalContext.Unbind(e);
 			}
 			newPassword = null;
 		}

@@ -50,7 +50,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 
 		public void Start()
 		{
-			var psi = new ProcessStartInfo("script", "-qfec \"mono NetworkDetectiveInspector.exe -console\" /dev/null")
+			var psi = new ProcessStartInfo("script", "-qfec \"exec mono NetworkDetectiveInspector.exe -console\" /dev/null")
 			{
 				WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
 			};

@@ -313,6 +313,9 @@ namespace NetworkDetective
 						users++;
 					}
 				}
+				// Mono's LDAP client may abort the runtime when it closes a connection bound with credentials; bound anonymously it does not.
+				object conn = typeof(DirectorySearcher).GetField("_conn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(searcher);
+				conn?.GetType().GetMethod("Bind", new Type[] { typeof(string), typeof(string) }).Invoke(conn, new object[] { null, null });
 			}
 		}
 
