@@ -142,8 +142,12 @@ namespace Security.Tests.NetworkDetectiveInspector
 			using (var run = new InspectorRun())
 			{
 				run.Start();
-				InspectorRun.Assert(() => File.Exists(run.File_("log/tasks.dbg")) && File.Exists(run.File_("audit.s3db")), 20, "no logs");
-				Assert.Equal(0, run.Stop());
+				// Ctrl-C once the command runner has made its workers: Mono turns an abort inside its first
+				// reading of the web-service configuration into an unhandled configuration error.
+				InspectorRun.Assert(() => File.Exists(run.File_("log/tasks.dbg")) && File.Exists(run.File_("audit.s3db"))
+					&& File.Exists(run.File_("log/commandrunner.dbg")) && File.ReadAllText(run.File_("log/commandrunner.dbg")).Contains("Entering main loop..."), 20, "no logs");
+				int code = run.Stop();
+				Assert.True(code == 0, "exit " + code + ":\n" + run.Output);
 				Assert.Contains("NetworkDetectiveInspector stopped.", run.Output);
 				Assert.Contains("Device ID: " + run.DeviceId, File.ReadAllText(run.File_("log/tasks.dbg")));
 				using (var c = new SQLiteConnection("Data Source=" + run.File_("audit.s3db")))
