@@ -1,6 +1,7 @@
 // The backend's ABDS (agent-based threat scan) operations of fmit_na_ws, and a Unitrends backup appliance's REST API
 // (/api/login, /api/backups, /api/restores). ABDS answers with an empty answer (no ABDS site) for every device that
-// a caller has not given a site with AddAbdsSite; the appliance answers from the backups and restores it is given.
+// a caller has not given a site with AddAbdsSite (an operator: /admin/abds); the appliance answers from the users,
+// backups and restores it is given (/admin/unitrends).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,6 +52,33 @@ namespace Backend
                 answer = new XElement(result, text);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Operator's calls: /admin/abds?device=ID&amp;site=N gives a device its ABDS site; POST /admin/abds?scan=ID gives
+        /// an ABDS scan its results (the body, JSON); /admin/unitrends?user=U&amp;password=P adds an appliance user;
+        /// POST /admin/unitrends?kind=backup|restore adds a backup or restore entry (the body, a JSON object).
+        /// </summary>
+        string ApplianceAdmin(string path, HttpListenerContext ctx)
+        {
+            var q = ctx.Request.QueryString;
+            string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+            lock (Lock)
+            {
+                if (path == "/admin/abds")
+                {
+                    if (q["device"] != null) AddAbdsSite(q["device"], int.Parse(q["site"]));
+                    if (q["scan"] != null) AbdsResults[q["scan"]] = body;
+                }
+                else
+                {
+                    if (q["user"] != null) UnitrendsUsers[q["user"]] = q["password"] ?? "";
+                    if (q["kind"] == "backup") UnitrendsBackups.Add(body);
+                    else if (q["kind"] == "restore") UnitrendsRestores.Add(body);
+                    else if (q["kind"] != null) throw new Exception("kind must be backup or restore.");
+                }
+            }
+            return "ok";
         }
 
         void Unitrends(HttpListenerContext ctx, string path)

@@ -120,6 +120,10 @@ namespace Backend
                 {
                     Files(path, ctx);
                 }
+                else if (path == "/admin/abds" || path == "/admin/unitrends")
+                {
+                    Reply(ctx, 200, "text/plain", ApplianceAdmin(path, ctx));
+                }
                 else if (path.StartsWith("/api/"))
                 {
                     Unitrends(ctx, path);
@@ -298,7 +302,9 @@ namespace Backend
             if (path == "/admin/command")
             {
                 var p = q.AllKeys.Where(k => k.StartsWith("p.")).Select(k => new KeyValuePair<string, string>(k.Substring(2), q[k]));
-                var s = q.AllKeys.Where(k => k.StartsWith("s.")).Select(k => new KeyValuePair<string, string>(k.Substring(2), q[k]));
+                // ABDS_Licensed is the backend's licence answer for ABDS: the stand-in never gives it to a device.
+                var s = q.AllKeys.Where(k => k.StartsWith("s.") && !k.Equals("s.ABDS_Licensed", StringComparison.OrdinalIgnoreCase))
+                    .Select(k => new KeyValuePair<string, string>(k.Substring(2), q[k]));
                 return AddCommand(q["device"], q["opcode"], p.ToList(), q["site"], s.ToList()).ToString();
             }
             lock (Lock)
