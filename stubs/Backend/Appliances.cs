@@ -1,7 +1,8 @@
 // The backend's ABDS (agent-based threat scan) operations of fmit_na_ws, and a Unitrends backup appliance's REST API
 // (/api/login, /api/backups, /api/restores). ABDS answers with an empty answer (no ABDS site) for every device that
 // a caller has not given a site with AddAbdsSite (an operator: /admin/abds); the appliance answers from the users,
-// backups and restores it is given (/admin/unitrends).
+// backups and restores it is given (/admin/unitrends). AbdsAgentTransfer's GetAbdsAgent hands out the agent an operator
+// published for the platform (POST /admin/file?kind=abdsagent&id=PLATFORM).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,7 @@ namespace Backend
         public Dictionary<string, int> AbdsSites = new Dictionary<string, int>();        // device -> ABDS site id
         public Dictionary<string, string> AbdsResults = new Dictionary<string, string>(); // ABDS scan id -> its results (JSON)
         public List<string> AbdsClosed = new List<string>();                              // closed ABDS scan ids
+        public Dictionary<string, byte[]> AbdsAgents = new Dictionary<string, byte[]>();   // platform -> ABDS agent GetAbdsAgent hands out
 
         public Dictionary<string, string> UnitrendsUsers = new Dictionary<string, string>(); // user -> password
         public List<string> UnitrendsBackups = new List<string>();                           // JSON objects

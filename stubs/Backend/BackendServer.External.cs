@@ -58,7 +58,7 @@ namespace Backend
         /// <summary>
         /// Operator's files: POST /admin/command?... queues the command with the body as the file ScanTransfer hands
         /// out for it; POST /admin/file?kind=zone|aws&amp;id=ID gives an external scan (aws: each POST adds one scan to
-        /// the GUID); GET /admin/upload?id=ID answers what a device uploaded through ScanTransfer.
+        /// the GUID), kind=abdsagent&amp;id=PLATFORM publishes the ABDS agent; GET /admin/upload?id=ID answers what a device uploaded through ScanTransfer.
         /// </summary>
         void Files(string path, HttpListenerContext ctx)
         {
@@ -87,7 +87,8 @@ namespace Backend
                 }
                 else if (kind == "zone") ZoneScanFiles[id] = ms.ToArray();
                 else if (kind == "aws") AwsScanFiles[id] = (AwsScanFiles.ContainsKey(id) ? AwsScanFiles[id] : new byte[0][]).Concat(new[] { ms.ToArray() }).ToArray();
-                else throw new Exception("kind must be zone or aws.");
+                else if (kind == "abdsagent") AbdsAgents[id] = ms.ToArray();
+                else throw new Exception("kind must be zone, aws or abdsagent.");
             }
             Reply(ctx, 200, "text/plain", kind == "command" ? id : kind + " file for " + id + ": " + ms.Length + " bytes");
         }

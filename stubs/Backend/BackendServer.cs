@@ -284,6 +284,14 @@ namespace Backend
                             return Envelope(new XElement(Tempuri + "Id", id),
                                 new XElement(Tempuri + "ScanResponse", new XElement(Tempuri + "Contents", data == null ? "" : Convert.ToBase64String(data))));
                         }
+                    case "GetAbdsAgent":
+                        {
+                            string platform = header.Element(Tempuri + "Platform")?.Value ?? "";
+                            byte[] agent;
+                            if (!AbdsAgents.TryGetValue(platform, out agent)) throw new Exception("No ABDS agent for platform " + platform + ".");
+                            return Envelope(new[] { "DeviceId", "FileName", "Platform" }.Select(n => header.Element(Tempuri + n)),
+                                new XElement(Tempuri + "AbdsAgentRequest", new XElement(Tempuri + "Contents", Convert.ToBase64String(agent))));
+                        }
                 }
                 if (ReporterWcfOps.Contains(op)) return ReporterWcf(op, header, body);
             }
@@ -322,7 +330,7 @@ namespace Backend
             }
         }
 
-        static string Envelope(XElement header, XElement body)
+        static string Envelope(object header, XElement body)
         {
             var env = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap.NamespaceName));
             if (header != null) env.Add(new XElement(Soap + "Header", header));

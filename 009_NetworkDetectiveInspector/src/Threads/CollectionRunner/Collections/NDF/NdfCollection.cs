@@ -1360,7 +1360,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                 Utility.MyUtility.CreateDir("tmp\\abds", 3000);
 
-                string filepath = "tmp\\abds\\huntressscan.exe";
+                string filepath = Path.Combine("tmp", "abds", "huntressscan.exe");
                 string filepathNew = "tmp\\abds\\huntressscan-new.exe"; 
 
                 Utility.MyUtility.FileDelete(filepathNew);
