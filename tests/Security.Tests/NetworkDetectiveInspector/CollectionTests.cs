@@ -33,17 +33,17 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Run.Start();
 		}
 
-		/// <summary>007's build under both names in ROOT/collectors/ndc.</summary>
-		public static void InstallNdc(string root)
+		/// <summary>007's build under both names in ROOT/collectors/ndc, or standing in for kprobe or rftdc as FOLDER.exe.</summary>
+		public static void InstallNdc(string root, string folder = "ndc")
 		{
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
 			string bin = Path.Combine(repo, "007_NetworkDetectiveCmdline", "bin", "Debug", "net48");
-			string ndc = Path.Combine(root, "collectors", "ndc");
+			string ndc = Path.Combine(root, "collectors", folder);
 			Directory.CreateDirectory(ndc);
 			foreach (string f in Directory.GetFiles(bin))
 				File.Copy(f, Path.Combine(ndc, Path.GetFileName(f)), true);
-			File.Copy(Path.Combine(bin, "NetworkDetectiveCmdline.exe"), Path.Combine(ndc, "nddc.exe"), true);
-			File.Copy(Path.Combine(bin, "NetworkDetectiveCmdline.exe"), Path.Combine(ndc, "nacmdline.exe"), true);
+			foreach (string name in folder == "ndc" ? new[] { "nddc", "nacmdline" } : new[] { folder })
+				File.Copy(Path.Combine(bin, "NetworkDetectiveCmdline.exe"), Path.Combine(ndc, name + ".exe"), true);
 		}
 
 		public void Dispose()
@@ -259,6 +259,49 @@ namespace Security.Tests.NetworkDetectiveInspector
 			// The site has the ABDS policy, is not licensed for it and it is not its day: no ABDS run.
 			Assert.False(File.Exists(Path.Combine(work, "abds-get-site.txt")));
 			Assert.DoesNotContain("-abdssitekey", File.ReadAllText(Path.Combine(work, "run.ndp")));
+		}
+	}
+
+	/// <summary>
+	/// The Network Glue Collector's and the RFTDC collections: each mode in a service of its own, with 007's build as
+	/// its collector (as the README says).
+	/// </summary>
+	public class CollectorModeTests
+	{
+		static QueuedCommand NdcScan(InspectorRun run, string collector, string flags)
+		{
+			CollectingService.InstallNdc(run.Dir, collector);
+			run.Start();
+			int id = run.Backend.AddCommand(run.DeviceId, "ndcscan", new[] { new KeyValuePair<string, string>("Flags", flags) }, "SiteK");
+			var c = run.Backend.GetCommand(id);
+			InspectorRun.Assert(() => { lock (run.Backend.Lock) return c.Status == "Done" || c.Status.StartsWith("Failed"); }, 120, "ndcscan did not end");
+			Assert.Contains(collector.ToUpper() + " finished.", File.ReadAllText(run.File_("log/collectionrunner.dbg")));
+			return c;
+		}
+
+		[Fact]
+		public void TheNetworkGlueCollectorRunsKprobeAndUploadsItsResult()
+		{
+			using (var run = new InspectorRun(new Dictionary<string, string>() { { "forNetworkGlueCollector", "true" } }))
+			{
+				var c = NdcScan(run, "kprobe", "-ipranges|127.0.0.1-127.0.0.2");
+				Assert.Equal("Done", c.Status);
+				using (var z = new ZipArchive(new MemoryStream(run.Backend.Uploads[c.Id.ToString()])))
+					Assert.Contains(z.Entries, e => e.FullName == "ndscan-" + c.Id + ".s3db");
+			}
+		}
+
+		[Fact]
+		public void TheRftdcSwitchRunsRftdcForTheSitesScan()
+		{
+			using (var run = new InspectorRun())
+			{
+				// The switch under its literal name (this Mono would take its backslashes for folders).
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("touch", "'" + global::NetworkDetectiveInspector.Version.rftdcFile + "'") { WorkingDirectory = run.Dir, UseShellExecute = false }).WaitForExit();
+				var c = NdcScan(run, "rftdc", "-ipranges|127.0.0.1");
+				Assert.Equal("Done", c.Status);
+				Assert.True(File.Exists(Path.Combine(run.Dir, "repository", "SiteK", "scans", "current", "scan.ndf")));
+			}
 		}
 	}
 }

@@ -333,8 +333,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                 var forFileScanner = false;
 
-                string kprobeExe = Work.cwd + "\\collectors\\kprobe\\kprobe.exe";
-                string rftdcExe = Work.cwd + "\\collectors\\rftdc\\rftdc.exe";
+                string kprobeExe = Path.Combine(Work.cwd, "collectors", "kprobe", "kprobe.exe");
+                string rftdcExe = Path.Combine(Work.cwd, "collectors", "rftdc", "rftdc.exe");
 
                 var localDcModeName = "NDDC";
                 var flags2 = new List<string>();
@@ -419,12 +419,12 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                 string processExe = Path.Combine(processDir, "nddc.exe");
                 if (localDcModeName == "RFTDC")
                 {
-                    processDir = Work.cwd + "\\collectors\\rftdc";
+                    processDir = Path.Combine(Work.cwd, "collectors", "rftdc");
                     processExe = rftdcExe;
                 }
                 else if (localDcModeName == "KPROBE")
                 {
-                    processDir = Work.cwd + "\\collectors\\kprobe";
+                    processDir = Path.Combine(Work.cwd, "collectors", "kprobe");
                     processExe = kprobeExe;
                 }
 

@@ -44,7 +44,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
             bool abortCollectionNow = false; /* for when we detect an early problem, no point in going further */
             CollectionRunnerThread.StartCollectionCommonTasks(workdir, task, parentThread.log);
 
-            string rftdcExe = Work.cwd + @"\collectors\rftdc\rftdc.exe";
+            string rftdcExe = Path.Combine(Work.cwd, "collectors", "rftdc", "rftdc.exe");
             string collector = "WMIDISPATCHER";
             if (Version.useRftdc)
             {
@@ -157,7 +157,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
                 // RFTDC receives the raw flag list directly, without settings.txt or targets.txt.
                 // The file preparation above runs only for WMIDISPATCHER.
                 remoteScan.StartInfo.Arguments = String.Format("-pushonly -workdir \"{0}\" {1} -outbase {2}", workdir, String.Join(" ", cmdlineArgs.ToArray()), dataCollectorTempName);
-                remoteScan.StartInfo.WorkingDirectory = @"collectors\rftdc";
+                remoteScan.StartInfo.WorkingDirectory = Path.Combine(Work.cwd, "collectors", "rftdc");
             }
             else
             {
