@@ -321,11 +321,14 @@ namespace ComplianceMonitor
                 foreach (DataRow row in dataTable.Rows)
                     valueRows.Add(DBHelper.ConvertDataRowToClass<ValueModel>(row));
                 previous = valueRows.ToDictionary(v => Guid.Parse(v.RuleId), v => v.Value);
-                this.db.Close();
             }
             catch (Exception ex)
             {
                 this.logger.Error<Exception>(ex);
+            }
+            finally
+            {
+                this.db.Close();
             }
             return previous;
         }
@@ -411,7 +414,8 @@ namespace ComplianceMonitor
             int currentMigration = this.GetVersion();
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             path = Path.Combine(path, migrationsFolder);
-            foreach (string file in Directory.GetFiles(path))
+            // In numeric order, so script 10 runs after script 2.
+            foreach (string file in Directory.GetFiles(path).OrderBy(f => int.TryParse(Path.GetFileNameWithoutExtension(f), out int n) ? n : int.MaxValue))
             {
                 string withoutExtension = Path.GetFileNameWithoutExtension(file);
                 int num;
@@ -454,11 +458,14 @@ namespace ComplianceMonitor
             {
                 this.db.Open();
                 str = this.db.GetSingleStringValue("select BenchmarkId from Benchmark where Type = '" + EscapeSql(this.RemoveSpaces(benchmarkType)) + "' Limit 1;");
-                this.db.Close();
             }
             catch (Exception ex)
             {
                 this.logger.Error<Exception>(ex);
+            }
+            finally
+            {
+                this.db.Close();
             }
             return str;
         }
@@ -474,12 +481,15 @@ namespace ComplianceMonitor
                 this.db.Open();
                 int reult = 0;
                 reult = this.db.ExecuteNonQuery(migrationCommand);
-                this.db.Close();
             }
             catch (Exception ex)
             {
                 this.logger.Error<Exception>(ex);
                 throw;
+            }
+            finally
+            {
+                this.db.Close();
             }
         }
 
@@ -495,13 +505,16 @@ namespace ComplianceMonitor
                 DataTable dataTable = this.db.GetDataTable("select * from Meta");
                 DataRow row = dataTable.Rows[0];
                 long version = (long)row[dataTable.Columns["Version"]];
-                this.db.Close();
                 return (int)version;
             }
             catch (Exception ex)
             {
                 this.logger.Error<Exception>(ex);
                 return -1;
+            }
+            finally
+            {
+                this.db.Close();
             }
         }
 

@@ -70,9 +70,17 @@ namespace Security.Tests.ComplianceMonitor
 				Assert.Equal(1, storage.GetVersion());
 				Assert.True(storage.SaveNewBenchmark(ComplianceMonitorKit.BenchmarkId, "CIS Test Bench"));
 				Assert.Equal(ComplianceMonitorKit.BenchmarkId, storage.GetBenchmarkId("CIS Test Bench"));
+
+				// Scripts 2 to 12 run in numeric order: each raises the version only from the one before.
+				for (int n = 2; n <= 12; n++)
+					File.WriteAllText(Path.Combine(Migrations, n + ".sql"), "UPDATE Meta SET Version = " + n + " WHERE Version = " + (n - 1) + ";");
+				storage.SelfCheck();
+				Assert.Equal(12, storage.GetVersion());
 			}
 			finally
 			{
+				for (int n = 2; n <= 12; n++)
+					File.Delete(Path.Combine(Migrations, n + ".sql"));
 				Directory.Delete(dir, true);
 			}
 		}
@@ -121,6 +129,8 @@ namespace Security.Tests.ComplianceMonitor
 			Directory.CreateDirectory(dir);
 			return dir;
 		}
+
+		private static readonly string Migrations = Path.Combine(Path.GetDirectoryName(typeof(Monitor).Assembly.Location), "SQLiteMigrations");
 
 		/// <summary>A database made from the shipped template and migrations.</summary>
 		private static SQLiteLocalStorage NewStorage(string dir)
