@@ -63,7 +63,8 @@ namespace ComplianceMonitorCommunicator
             // Signed after the body is added so the signature covers exactly the serialized text
             // sent.
             AddHmac(request, "POST", body);
-            var response = BuildClient().ExecuteAsync(request).GetAwaiter().GetResult();
+            using IRestClient client = BuildClient();
+            var response = client.ExecuteAsync(request).GetAwaiter().GetResult();
 
             var deserializedContent = JsonSerializer.Deserialize<Dictionary<string, string>>(response.Content!, jsonOptions);
 
@@ -107,7 +108,8 @@ namespace ComplianceMonitorCommunicator
 
             // GET requests sign with an empty body.
             AddHmac(request, "GET");
-            var response = BuildClient().ExecuteAsync(request).GetAwaiter().GetResult();
+            using IRestClient client = BuildClient();
+            var response = client.ExecuteAsync(request).GetAwaiter().GetResult();
             // Order matters: 304 and 204 are handled before the error and OK checks so they are
             // not reported as failures.
             if (response.StatusCode == HttpStatusCode.NotModified)
@@ -141,7 +143,8 @@ namespace ComplianceMonitorCommunicator
             var body = JsonSerializer.Serialize(configurationData, jsonOptions);
             request.AddBody(body, ContentType.Json);
             AddHmac(request, "POST", body);
-            var response = BuildClient().ExecuteAsync(request).GetAwaiter().GetResult();
+            using IRestClient client = BuildClient();
+            var response = client.ExecuteAsync(request).GetAwaiter().GetResult();
 
             return response.StatusCode == HttpStatusCode.OK;
         }
@@ -154,7 +157,8 @@ namespace ComplianceMonitorCommunicator
         {
             var timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-            string uriStr = BuildClient().BuildUri(request).AbsoluteUri;
+            using IRestClient client = BuildClient();
+            string uriStr = client.BuildUri(request).AbsoluteUri;
             // Scheme is forced to https so the signature matches whatever the server sees even if
             // baseUrl uses http.
             uriStr = uriStr.Replace("http://", "https://");
