@@ -16,7 +16,7 @@ namespace DataCollectorGuiV2.Controls
             int margin = 8;
             int increment = 1;
 
-            Pen p = new Pen(Color.White, increment);            
+            using Pen p = new Pen(Color.White, increment);            
 
             int yPos = 0;
 

@@ -48,7 +48,7 @@ namespace DataCollectorGuiV2.Controls
                 DrawRoundedRect(g, 0, 4, x, cornerSize, c);
             }
 
-            Brush myBrush = new SolidBrush(Color.Black);
+            using Brush myBrush = new SolidBrush(Color.Black);
             // Leading spaces plus an x offset of 6 push the label past the 16-pixel box.
             g.DrawString("   " + this.Text, this.Font, myBrush, x - 10, -1);
         }
@@ -59,7 +59,7 @@ namespace DataCollectorGuiV2.Controls
         /// </summary>
         private void FillRoundedRect(Graphics g, int x, int y, int size, int cornerSize, Color c)
         {
-            Brush b = new SolidBrush(c);
+            using Brush b = new SolidBrush(c);
             Point[] filledCurve = new Point[]
             {
                 new Point(x + cornerSize, y),
@@ -79,7 +79,7 @@ namespace DataCollectorGuiV2.Controls
         /// </summary>
         private void DrawRoundedRect(Graphics g, int x, int y, int size, int cornerSize, Color c)
         {
-            Pen p = new Pen(c);
+            using Pen p = new Pen(c);
             Point[] filledCurve = new Point[]
             {
                 new Point(x + cornerSize, y),

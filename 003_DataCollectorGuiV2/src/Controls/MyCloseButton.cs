@@ -11,7 +11,7 @@ namespace DataCollectorGuiV2.Controls
     {
         protected override void OnPaint(PaintEventArgs e)
         {
-            Pen p = new Pen(this.ForeColor, 2);
+            using Pen p = new Pen(this.ForeColor, 2);
 
             Point upperLeft = new Point(1, 1);
             Point bottomRight = new Point(this.Width - 1, this.Height - 1);

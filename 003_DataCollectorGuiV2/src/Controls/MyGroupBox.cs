@@ -35,9 +35,9 @@ namespace DataCollectorGuiV2.Controls
         {
             if (box != null)
             {
-                Brush textBrush = new SolidBrush(textColor);
-                Brush borderBrush = new SolidBrush(borderColor);
-                Pen borderPen = new Pen(borderBrush);
+                using Brush textBrush = new SolidBrush(textColor);
+                using Brush borderBrush = new SolidBrush(borderColor);
+                using Pen borderPen = new Pen(borderBrush);
                 SizeF strSize = g.MeasureString(box.Text, box.Font);
                 // Top edge moves down by half the caption height so the line runs through the
                 // middle of the text.

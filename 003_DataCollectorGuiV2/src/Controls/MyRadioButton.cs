@@ -36,17 +36,19 @@ namespace DataCollectorGuiV2.Controls
             if (!Enabled)
                 c = Color.Gray;
 
+            using Pen pen = new Pen(c);
             if (Checked)
             {
-                Helpers.DrawCircle(g, new Pen(c), x, y, radiusOuter);
-                Helpers.FillCircle(g, new SolidBrush(c), x, y, radiusInner);
+                using Brush dot = new SolidBrush(c);
+                Helpers.DrawCircle(g, pen, x, y, radiusOuter);
+                Helpers.FillCircle(g, dot, x, y, radiusInner);
             }
             else
             {
-                Helpers.DrawCircle(g, new Pen(c), x, y, radiusOuter);
+                Helpers.DrawCircle(g, pen, x, y, radiusOuter);
             }
 
-            Brush textBrush = new SolidBrush(Helpers.textColor);
+            using Brush textBrush = new SolidBrush(Enabled ? Helpers.textColor : Color.Gray);
             e.Graphics.DrawString(this.Text, this.Font, textBrush, yTextPadding, 0);
         }
     }

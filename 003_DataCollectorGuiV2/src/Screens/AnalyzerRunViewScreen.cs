@@ -90,7 +90,7 @@ namespace DataCollectorGuiV2.Screens
 
         private void loadLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            OpenFileDialog ofd = new OpenFileDialog();
+            using OpenFileDialog ofd = new OpenFileDialog();
 
             ofd.Filter = "ND Pre-scan Files (*.prescan)|*.prescan";
             ofd.FilterIndex = 1;

@@ -76,7 +76,7 @@ namespace DataCollectorGuiV2.Screens
 
         private void browseButton_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog dlg = new FolderBrowserDialog();
+            using FolderBrowserDialog dlg = new FolderBrowserDialog();
             dlg.SelectedPath = outdirTextBox.Text;
             dlg.ShowDialog();
 
@@ -216,7 +216,7 @@ namespace DataCollectorGuiV2.Screens
             {
                 Form parentForm = this.FindForm();
 
-                AnalyzerForm dlg = new AnalyzerForm(parentForm.Text, parentForm.Icon, false, "run.ndp");
+                using AnalyzerForm dlg = new AnalyzerForm(parentForm.Text, parentForm.Icon, false, "run.ndp");
                 dlg.skipExitQuestion = true;
                 dlg.ShowDialog();
 
