@@ -57,7 +57,7 @@ namespace NetworkDetectiveHelper.DarkWebForCaraNoSubscription
             try
             {
                 // An empty list still opens and commits a transaction, inserting nothing.
-                var transaction = db.GetTransaction();
+                using var transaction = db.GetTransaction();
                 foreach (DarkWebForCaraNoSubscriptionObject o in list)
                 {
                     // The last argument is an empty string, passed the same way by every helper

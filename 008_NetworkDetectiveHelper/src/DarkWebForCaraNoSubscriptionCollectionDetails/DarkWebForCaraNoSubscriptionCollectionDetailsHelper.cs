@@ -63,7 +63,7 @@ namespace NetworkDetectiveHelper.DarkWebForCaraNoSubscriptionCollectionDetails
             try
             {
                 // A failure partway through skips the commit and returns the exception message.
-                var transaction = db.GetTransaction();
+                using var transaction = db.GetTransaction();
                 foreach (DarkWebForCaraNoSubscriptionCollectionDetailsObject o in list)
                 {
                     SqliteHelper.ObjectToDatabase(

@@ -85,8 +85,8 @@ namespace NetworkDetectiveHelper.DarkWebId
             try
             {
                 // All rows go in under one transaction; an exception before the commit skips
-                // CommitTransaction and returns its message.
-                var transaction = db.GetTransaction();
+                // CommitTransaction, rolls the transaction back and returns its message.
+                using var transaction = db.GetTransaction();
                 foreach (DarkWebIdObject o in list)
                 {
                     SqliteHelper.ObjectToDatabase(db, DARKWEBID_TABLE_NAME, o, "");
