@@ -15,9 +15,8 @@ namespace NetworkDetectiveInspector
     public class Audit
     {
         /// <summary>
-        /// One lock serialises the inserts, the cleanups and the schema work on the shared static
-        /// connection. The Update*Notes, Finish*Notes-style helpers without a lock, FinishTask,
-        /// UpdateAdminMsg and ClearFileCache run without it.
+        /// One lock serialises the inserts, the updates, the cleanups and the schema work on the
+        /// shared static connection. ClearFileCache takes none of its own.
         /// </summary>
         private static object auditLock = new object();
         private static SQLiteHelper.SQLiteDatabase auditdb = null;
@@ -362,29 +361,35 @@ namespace NetworkDetectiveInspector
 
         public static void FinishTask(string refId)
         {
-            string query = "select id from tasks where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                // Several rows can share one req_id. The last id the query returns is the one
-                // updated, and the others keep their values.
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update tasks set utc_completed = '" + DateTime.UtcNow.ToString("s") + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from tasks where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    // Several rows can share one req_id. The last id the query returns is the one
+                    // updated, and the others keep their values.
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update tasks set utc_completed = '" + DateTime.UtcNow.ToString("s") + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
         public static void UpdateTaskNotes(string refId, string notes)
         {
-            string query = "select id from tasks where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update tasks set notes = '" + EscapeSql(notes) + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from tasks where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update tasks set notes = '" + EscapeSql(notes) + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -444,14 +449,17 @@ namespace NetworkDetectiveInspector
 
         public static void UpdateIssueNotes(string refId, string notes)
         {
-            string query = "select id from issues where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update issues set notes = '" + EscapeSql(notes) + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from issues where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update issues set notes = '" + EscapeSql(notes) + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -513,14 +521,17 @@ namespace NetworkDetectiveInspector
 
         public static void UpdateReportNotes(string refId, string notes)
         {
-            string query = "select id from reporter where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update reporter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from reporter where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update reporter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -579,14 +590,17 @@ namespace NetworkDetectiveInspector
 
         public static void UpdateAlertNotes(string refId, string notes)
         {
-            string query = "select id from alerter where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update alerter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from alerter where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update alerter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -624,16 +638,19 @@ namespace NetworkDetectiveInspector
         /// <param name="value"></param>
         public static void UpdateAdminMsg(string refId, string column, string value)
         {
-            string query = "select id from admin_msg where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                // The column name is placed into the statement as given. Only the value is quoted
-                // and escaped.
-                query = string.Format("update admin_msg set {0} = '{1}' where id = {2}", column, EscapeSql(value), useId);
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from admin_msg where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    // The column name is placed into the statement as given. Only the value is quoted
+                    // and escaped.
+                    query = string.Format("update admin_msg set {0} = '{1}' where id = {2}", column, EscapeSql(value), useId);
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -759,14 +776,17 @@ namespace NetworkDetectiveInspector
 
         public static void UpdateExportNotes(string refId, string notes)
         {
-            string query = "select id from exporter where req_id = '" + EscapeSql(refId) + "'";
-            List<int> id = auditdb.GetIntList(query);
-            if (id.Count > 0)
+            lock (auditLock)
             {
-                int useId = id[id.Count - 1];
-                int cnt = 0;
-                query = "update exporter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
-                string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                string query = "select id from exporter where req_id = '" + EscapeSql(refId) + "'";
+                List<int> id = auditdb.GetIntList(query);
+                if (id.Count > 0)
+                {
+                    int useId = id[id.Count - 1];
+                    int cnt = 0;
+                    query = "update exporter set notes = '" + EscapeSql(notes) + "' where id = " + useId;
+                    string output = auditdb.ExecuteNonQuery(query, ref cnt);
+                }
             }
         }
 
@@ -931,10 +951,11 @@ namespace NetworkDetectiveInspector
             int count = 0;
             string query = "delete from file_cache";
             string ret = auditdb.ExecuteNonQuery(query, ref count);
-            // VACUUM only runs when rows were deleted. Its call also writes into count.
+            // VACUUM only runs when rows were deleted; count stays the number of deleted rows.
             if (count > 0)
             {
-                ret = auditdb.ExecuteNonQuery("VACUUM", ref count);
+                int vacuumed = 0;
+                ret = auditdb.ExecuteNonQuery("VACUUM", ref vacuumed);
             }
             return count;
         }

@@ -77,6 +77,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Contains("notification email to other@client.test. Error Message: ", msg);
 			Assert.Equal(2, msg.Split('\n').Count(x => x.StartsWith("[NOTIFICATION ERROR]")));
 			lock (backend.Lock) Assert.Contains(backend.Mails, m => m.To.Contains("admin@msp.test") && m.Body.Contains("other@client.test"));
+
+			// With no mail server, a long list of recipients gives more output than a pipe holds: the alert still finishes.
+			id = rr.Queue("alert.config", Config(site, false, string.Join(";", Enumerable.Range(0, 1000).Select(i => "user" + i + "@client.test"))), site);
+			Assert.True(new FileInfo(Path.Combine(rr.Run.Dir, "repository", site, "alerts", id.ToString(), "stdout.txt")).Length > 65536);
+			Assert.Equal("Finished", rr.AuditValue("select notes from alerter where req_id = @id and utc_completed <> ''", id));
 		}
 
 		[Fact]

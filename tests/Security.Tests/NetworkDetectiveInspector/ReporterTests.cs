@@ -131,6 +131,12 @@ namespace Security.Tests.NetworkDetectiveInspector
 				zip["Risk Report.docx"].ExtractWithPassword(ms, "zip-pw");
 				Assert.True(ms.Length > 0);
 			}
+
+			// A password that cannot be decrypted: no zip without it, neither on the share nor in a mail.
+			int plain = rr.Queue("reportschedule.config", Schedule("Unreadable", "  <DeliveryOption>EmailAttachment ExternalShare</DeliveryOption>\n  <UncShare>" + share + "</UncShare>\n  <UncNewFolderName>Plain</UncNewFolderName>\n"
+				+ "  <ZipPassword>not-encrypted</ZipPassword>\n  <NotificationUsers><string>zip@client.test</string></NotificationUsers>"), "Unreadable", Smtp());
+			Assert.False(File.Exists(Path.Combine(share, "Plain-" + dtf, "Unreadable-Reports-" + dtf + "-" + plain + ".zip")));
+			lock (backend.Lock) Assert.DoesNotContain(backend.Mails, m => m.To.Contains("zip@client.test"));
 		}
 
 		string[] Smtp(params string[] more)

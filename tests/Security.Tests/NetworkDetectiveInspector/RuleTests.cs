@@ -27,9 +27,11 @@ namespace Security.Tests.NetworkDetectiveInspector
 		{
 			TaskManager.AddTask(new Task() { id = 9, name = "cmd" });
 			TaskManager.AddTask(new Task() { id = 3, name = "cmd" });
-			TaskManager.AddTask(new Task() { id = 5, name = "ndcscan" });
+			TaskManager.AddTask(new Task() { id = 5, name = "ndcscan", forPrescan = true });
 			TaskManager.AddTask(new Task() { id = 4, name = "cmd" });
-			Assert.Equal(5, TaskManager.GetNextTask("collection", "t").id);
+			Task collection = TaskManager.GetNextTask("collection", "t");
+			Assert.Equal(5, collection.id);
+			Assert.True(collection.forPrescan);
 			Assert.Equal(3, TaskManager.GetNextTask("cmd", "t").id);
 			Assert.Equal(4, TaskManager.GetNextTask("cmd", "t").id);
 			Assert.Equal(9, TaskManager.GetNextTask("cmd", "t").id);

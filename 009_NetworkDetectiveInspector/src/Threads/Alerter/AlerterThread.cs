@@ -258,11 +258,12 @@ namespace NetworkDetectiveInspector.Threads.Alerter
 
                     if (isReady)
                     {
+                        bool generated = false;
                         try
                         {
                             log.Write("  Launching alerter...");
 
-                            Process p = new Process();
+                            using Process p = new Process();
                             p.StartInfo.UseShellExecute = false;
                             p.StartInfo.RedirectStandardOutput = true;
                             p.StartInfo.RedirectStandardError = true;
@@ -293,6 +294,10 @@ namespace NetworkDetectiveInspector.Threads.Alerter
                             }
 
                             p.Start();
+                            // Both streams are read while the generator runs, so it never blocks
+                            // on a full pipe.
+                            var outputRead = p.StandardOutput.ReadToEndAsync();
+                            var errorRead = p.StandardError.ReadToEndAsync();
 
                             Work.SendStats(ws, log);
 
@@ -313,16 +318,14 @@ namespace NetworkDetectiveInspector.Threads.Alerter
                                 }
                             }
 
-                            // Both streams are read only after the process has exited. If the
-                            // generator writes more than the pipe buffer holds, it can block on
-                            // the write while this loop waits on WaitForExit.
-                            string output = p.StandardOutput.ReadToEnd();
-                            string error = p.StandardError.ReadToEnd();
+                            string output = outputRead.Result;
+                            string error = errorRead.Result;
 
                             System.IO.File.WriteAllText(outDir + "\\stdout.txt", output);
                             System.IO.File.WriteAllText(outDir + "\\stderr.txt", error);
 
                             log.Write("  Alert generator finished.");
+                            generated = true;
                         }
                         catch (Exception e) { log.Write(e.Message); }
 
@@ -366,6 +369,9 @@ namespace NetworkDetectiveInspector.Threads.Alerter
                             log.Write(e.Message);
                         }
                         
+                        // Without a generator run the previous scans stay, so their changes are
+                        // alerted next time.
+                        if (generated)
                         try
                         {
                             log.Write("  Updating previous2 folder files...");
@@ -398,6 +404,7 @@ namespace NetworkDetectiveInspector.Threads.Alerter
                         MyUtility.CopyFile(alertCfg, outDir + "\\" + alertCfgFileName);
 
                         File.WriteAllText(outDir + "\\error.txt", "FAILED to copy current and previous scan folders.");
+                        Audit.FinishAlert(alertCfgName, "Failed");
 
                         MyUtility.FileDelete(alertCfg);
                     }

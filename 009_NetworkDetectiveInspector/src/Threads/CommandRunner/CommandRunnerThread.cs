@@ -136,7 +136,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
             {
                 log.Write("Max 10 tries exceeded. Status change failed.");
             }
-            return true;
+            return success;
         }
 
         public static bool ChangeStatus(string dbid, string status, Log log)

@@ -508,7 +508,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                     }
 
                     log.Write("  Email Subjects:");
-                    if (toList.Count < 1)
+                    if (subjectList.Count < 1)
                     {
                         log.Write("    <none>");
                     }
@@ -784,7 +784,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
 
                             log.Write("  Launching report generator...");
 
-                            Process reporterProcess = new Process();
+                            using Process reporterProcess = new Process();
                             reporterProcess.StartInfo.UseShellExecute = false;
                             reporterProcess.StartInfo.RedirectStandardOutput = false;
                             reporterProcess.StartInfo.RedirectStandardError = false;
@@ -965,16 +965,11 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                 MyUtility.FileDelete(zipFile);
             }
 
-            // If decryption fails, the password stays empty and the zip is written without a
-            // password.
+            // If decryption fails, the exception goes to the caller and no zip is written.
             string decryptedZipPwd = "";
             if (zipPwd != "")
             {
-                try
-                {
-                    decryptedZipPwd = EncryptionUtil.DecryptFIPS(zipPwd);
-                }
-                catch { }
+                decryptedZipPwd = EncryptionUtil.DecryptFIPS(zipPwd);
             }
 
             // The zip is limited to the report extensions, so log.txt, the copied configs and
@@ -1005,11 +1000,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
             string decryptedZipPwd = "";
             if (zipPwd != "")
             {
-                try
-                {
-                    decryptedZipPwd = EncryptionUtil.DecryptFIPS(zipPwd);
-                }
-                catch { }
+                decryptedZipPwd = EncryptionUtil.DecryptFIPS(zipPwd);
             }
 
             Zip.CompressFolderWithExtensions(zipFile, reportFolder, true, false, ListReports.reportExts, decryptedZipPwd);

@@ -30,6 +30,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
             t.siteName = this.siteName;
             t.forDetector = this.forDetector;
             t.forSds = this.forSds;
+            t.forPrescan = this.forPrescan;
             t.detectorLevel = this.detectorLevel;
             t.forItGlue = this.forItGlue;
             t.scanTimeoutEnabled = this.scanTimeoutEnabled;

@@ -200,7 +200,7 @@ namespace NetworkDetectiveInspector.Threads.WebServiceConnector
                     // Seconds since the heartbeat file was last written, keeping only the text
                     // before the dot, e.g. 12.734 gives 12.
                     System.TimeSpan ts = System.DateTime.Now.Subtract(fi.LastWriteTime);
-                    return MyUtility.GetStringBefore(ts.TotalSeconds.ToString() ?? "", ".");
+                    return MyUtility.GetStringBefore(ts.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "", ".");
                 } else
                 {
                     return "<heartbeat file not present>";

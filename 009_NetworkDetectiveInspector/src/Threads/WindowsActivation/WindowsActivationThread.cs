@@ -245,9 +245,10 @@ namespace NetworkDetectiveInspector.Threads.WindowsActivation
             {
                 // Activated means some SoftwareLicensingProduct has LicenseStatus 1 and a Name
                 // starting with Windows. Any WMI failure counts as not activated.
-                ManagementClass cpuClass = new ManagementClass("root\\CIMV2:SoftwareLicensingProduct");
-                var CpuCol = cpuClass.GetInstances();
+                using ManagementClass cpuClass = new ManagementClass("root\\CIMV2:SoftwareLicensingProduct");
+                using var CpuCol = cpuClass.GetInstances();
                 foreach (ManagementObject mo in CpuCol)
+                using (mo)
                 {
                     object status = mo.GetPropertyValue("licensestatus");
                     if (status != null)

@@ -12,7 +12,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 string flags = "";
                 if (cmd.parameters.ContainsKey("flags")) flags = cmd.parameters["flags"];
                 string[] rawFlags = flags.Split('|');
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;
@@ -20,8 +20,10 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 process.StartInfo.FileName = "collectors\\edc\\eddc.exe";
                 process.StartInfo.Arguments = "-test " + string.Join(" ", rawFlags);
                 process.Start();
+                var errRead = process.StandardError.ReadToEndAsync();
                 string line = process.StandardOutput.ReadToEnd().Trim();
-                string err = process.StandardError.ReadToEnd().Trim();
+                string err = errRead.Result.Trim();
+                process.WaitForExit();
                 cmd.result = line;
             }
             catch(Exception err)

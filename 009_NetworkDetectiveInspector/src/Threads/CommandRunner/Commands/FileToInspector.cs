@@ -105,9 +105,10 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                                 Utility.Zip.Extract(bytes, currentScansFolder);
                             } catch(Exception err) {
                                 log.Write(err.Message);
+                                cmd.errorList.Add(err.Message);
                             }
                         }
-                        cmd.skipSendingResults = true;
+                        cmd.skipSendingResults = cmd.errorList.Count == 0;
                     }
                     else if (filename.ToLower() == "syncscans.zip")
                     {
@@ -140,9 +141,10 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                             catch (Exception err)
                             {
                                 log.Write(err.Message);
+                                cmd.errorList.Add(err.Message);
                             }
                         }
-                        cmd.skipSendingResults = true;
+                        cmd.skipSendingResults = cmd.errorList.Count == 0;
                     }
                     else
                     {
@@ -176,7 +178,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 {
                     xml = xml.Substring(0, st);
                     xml = xml + "  <TaskCmdParams>" + Environment.NewLine;
-                    if (cmd.siteParameters != null)
+                    if (cmd.parameters != null)
                     {
                         foreach (KeyValuePair<string, string> param in cmd.parameters)
                         {

@@ -291,6 +291,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                             {
                                 parentThread.log.Write("Failed to get ABDS Scan ID, skipping ABDS collection part of scan.");
                                 abdsRun = false;
+                                skippedAbds = true;
                             }
                             else
                             {
@@ -1253,6 +1254,12 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         catch (Exception e)
                         {
                             log.Write(e.ToString());
+                            if (DateTime.UtcNow > WaitLimiter)
+                            {
+                                log.Write("Timeout on closing reached.");
+                                forceTimeout = true;
+                                break;
+                            }
                         }
                     }
 
@@ -1312,6 +1319,12 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                             catch (Exception e)
                             {
                                 log.Write(e.ToString());
+                                if (DateTime.UtcNow > WaitLimiter)
+                                {
+                                    log.Write("Timeout on closing reached.");
+                                    forceTimeout = true;
+                                    break;
+                                }
                             }
                         }
                     }

@@ -145,7 +145,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
             }
 
             /* Run Data Collector */
-            Process remoteScan = new Process();
+            using Process remoteScan = new Process();
             remoteScan.StartInfo.UseShellExecute = false;
             remoteScan.StartInfo.RedirectStandardOutput = false;
             remoteScan.StartInfo.RedirectStandardError = false;

@@ -133,7 +133,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                 TimeSpan timeout = Work.GetTimeSpanFromFile(timeoutOverrideFile, Work.defaultScanTimeoutForRdc, 1, 8760, "hours");
                 parentThread.log.Write("Timeout Value: " + timeout);
 
-                Process proc = new Process();
+                using Process proc = new Process();
                 proc.StartInfo.UseShellExecute = false;
                 proc.StartInfo.RedirectStandardOutput = false;
                 proc.StartInfo.RedirectStandardError = false;
@@ -323,9 +323,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                 // The first non-empty address is kept as a fallback in case no adapter is up.
                 if (mac == "") mac = f.GetPhysicalAddress().ToString();
 
-                // A running adapter replaces the fallback only after some non-empty address has
-                // been seen.
-                if (f.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && mac != "")
+                // A running adapter with a non-empty address replaces the fallback.
+                if (f.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && f.GetPhysicalAddress().ToString() != "")
                 {
                     mac = f.GetPhysicalAddress().ToString();
                     break;
@@ -474,7 +473,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                         string testfeedId = feedObject.Feeds[0].FeedId;
                         // All three values must be non-empty. A partial feed from the backend is
                         // ignored as a whole.
-                        if (testapiKey != "" && testbaseUrl != "" && testfeedId != "")
+                        if (!string.IsNullOrEmpty(testapiKey) && !string.IsNullOrEmpty(testbaseUrl) && !string.IsNullOrEmpty(testfeedId))
                         {
                             apiKey = testapiKey;
                             baseUrl = testbaseUrl;

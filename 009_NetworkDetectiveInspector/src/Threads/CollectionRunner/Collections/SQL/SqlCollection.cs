@@ -58,7 +58,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.SQL
             try
             {
                 parentThread.log.Write("Starting SQL collection to " + server + ":" + port + " with user " + user + "...");
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.RedirectStandardOutput = false;
                 p.StartInfo.RedirectStandardError = false;

@@ -133,7 +133,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
             // The result path is set before the scan starts, so the task records it even if the
             // run is cancelled.
             task.resultFile = workdir + "\\" + resultFilename + ".zip";
-            Process p = new Process();
+            using Process p = new Process();
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardOutput = false;
             p.StartInfo.RedirectStandardError = false;
@@ -313,7 +313,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
         /// </summary>
         static void WmiRunForDetector(Tasks.Task task, CollectionRunnerThread parentThread, string workdir, string tag)
         {
-            Process p = new Process();
+            using Process p = new Process();
             p.StartInfo.UseShellExecute = false;
             p.StartInfo.RedirectStandardOutput = false;
             p.StartInfo.RedirectStandardError = false;
