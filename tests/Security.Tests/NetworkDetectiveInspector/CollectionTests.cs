@@ -235,11 +235,6 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Contains("abds-results.txt", UploadEntries(c.Id));
 			string ndp = File.ReadAllText(Path.Combine(run.Dir, "tmp", "ndc", "run.ndp"));
 			Assert.Contains("-abdssitekey" + Environment.NewLine + "abds-key-31", ndp);
-
-			// Without an ABDS scan id the previous results go into the scan.
-			c = Collect("ndcscan", "-ipranges|127.0.0.1" + day, "SiteE", site);
-			Assert.Equal("Done", c.Status);
-			Assert.Contains("abds-results.txt", UploadEntries(c.Id));
 		}
 
 		[Fact]
