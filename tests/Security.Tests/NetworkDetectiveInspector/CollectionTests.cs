@@ -37,7 +37,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 		public static void InstallNdc(string root, string folder = "ndc")
 		{
 			string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
-			string bin = Path.Combine(repo, "007_NetworkDetectiveCmdline", "bin", "Debug", "net48");
+			string bin = Path.Combine(repo, "NetworkDetectiveCmdline", "bin", "Debug", "net48");
 			string ndc = Path.Combine(root, "collectors", folder);
 			Directory.CreateDirectory(ndc);
 			foreach (string f in Directory.GetFiles(bin))
