@@ -5,6 +5,6 @@ namespace ComplianceMonitor
   /// </summary>
   public interface IDelayer
   {
-    void Delay(int milisecondsDelay);
+    void Delay(int millisecondsDelay);
   }
 }

@@ -63,7 +63,7 @@ namespace ComplianceMonitor
             }
             // Always reloaded, so the scan uses the same rule source whether the rules just
             // arrived or were stored on an earlier run.
-            benchmarkDto = LoadBenchmarkFormStorage(benchmarkType);
+            benchmarkDto = LoadBenchmarkFromStorage(benchmarkType);
 
             // Enum.Parse and Guid.Parse throw on an unknown check type or a malformed id, which
             // ends the run in Main's handler.
@@ -181,7 +181,7 @@ namespace ComplianceMonitor
         /// <summary>
         /// Null when no benchmark of this type is stored.
         /// </summary>
-        public CISBenchmarkDataCollectionDto LoadBenchmarkFormStorage(string benchmarkType)
+        public CISBenchmarkDataCollectionDto LoadBenchmarkFromStorage(string benchmarkType)
         {
             BenchmarkModel benchmarkStored = storage.GetBenchmark(benchmarkType);
             if (benchmarkStored == null)
@@ -259,8 +259,8 @@ namespace ComplianceMonitor
                     insert.Add(theDifference.RuleId, theDifference.Value);
                 }
             }
-            // A rule id repeated in theDifferences makes Add throw above, so the insert and update
-            // sets never share an id.
+            // Each rule id goes to insert or update by whether previous holds it, so the two sets
+            // never share an id.
             storage.AddNewValues(insert, dateTime);
             storage.UpdateValues(update, dateTime);
         }

@@ -67,7 +67,6 @@ namespace ComplianceMonitor
             try
             {
                 this.db.Open();
-                int res = 0;
                 Dictionary<string, string> row = new Dictionary<string, string>
                 {
                   {
@@ -80,7 +79,7 @@ namespace ComplianceMonitor
                     this.RemoveSpaces(benchmarkType)
                   }
                 };
-                res = this.db.InsertRow("Benchmark", row);
+                this.db.InsertRow("Benchmark", row);
                 success = true;
             }
             catch (Exception ex)
@@ -95,9 +94,9 @@ namespace ComplianceMonitor
                 {
                 this.db.Close();
                 }
-                catch (Exception exc2)
+                catch (Exception ex)
                 {
-                    this.logger.Error<Exception>(exc2);
+                    this.logger.Error<Exception>(ex);
                 }
             }
             return success;
@@ -211,7 +210,7 @@ namespace ComplianceMonitor
         /// </summary>
         public void AddNewValues(Dictionary<Guid, string> scanResults, DateTime dateTime)
         {
-            string dateTimeFormated = dateTime.ToString("u");
+            string dateTimeFormatted = dateTime.ToString("u");
             try
             {
                 this.db.Open();
@@ -229,7 +228,7 @@ namespace ComplianceMonitor
                       },
                       {
                         "Timestamp",
-                        dateTimeFormated
+                        dateTimeFormatted
                       }
                     };
                     this.db.InsertRow("CollectedValues", row);
@@ -399,8 +398,8 @@ namespace ComplianceMonitor
                     // The template is looked up relative to the working directory: the directory
                     // itself when it ends in "monitors", otherwise its "monitors" subfolder.
                     // Migrations, in contrast, are looked up next to the assembly.
-                    string path3 = Directory.GetCurrentDirectory().EndsWith("monitors") ? Directory.GetCurrentDirectory() : Path.Combine(Directory.GetCurrentDirectory(), "monitors");
-                    string sourceFileName = Path.Combine(path3, TemplateName);
+                    string templateFolder = Directory.GetCurrentDirectory().EndsWith("monitors") ? Directory.GetCurrentDirectory() : Path.Combine(Directory.GetCurrentDirectory(), "monitors");
+                    string sourceFileName = Path.Combine(templateFolder, TemplateName);
                     this.logger.Debug("Restore the database " + this.dbPath + " from the template " + sourceFileName);
                     File.Copy(sourceFileName, this.dbPath);
                 }
@@ -418,14 +417,14 @@ namespace ComplianceMonitor
             foreach (string file in Directory.GetFiles(path).OrderBy(f => int.TryParse(Path.GetFileNameWithoutExtension(f), out int n) ? n : int.MaxValue))
             {
                 string withoutExtension = Path.GetFileNameWithoutExtension(file);
-                int num;
+                int migrationNumber;
                 // Names that are not integers are skipped. The version is read once and nothing
                 // here writes it, so each script has to raise Meta.Version itself or it runs again
                 // on the next start.
-                if (int.TryParse(withoutExtension, out num) && num > currentMigration)
+                if (int.TryParse(withoutExtension, out migrationNumber) && migrationNumber > currentMigration)
                 {
                     string migrationCommand = string.Empty;
-                    this.logger.Debug(string.Format("Apply migration {0}", num));
+                    this.logger.Debug(string.Format("Apply migration {0}", migrationNumber));
                     try
                     {
                         migrationCommand = File.ReadAllText(file);
@@ -453,11 +452,11 @@ namespace ComplianceMonitor
         /// </summary>
         public string GetBenchmarkId(string benchmarkType)
         {
-            string str = null;
+            string benchmarkId = null;
             try
             {
                 this.db.Open();
-                str = this.db.GetSingleStringValue("select BenchmarkId from Benchmark where Type = '" + EscapeSql(this.RemoveSpaces(benchmarkType)) + "' Limit 1;");
+                benchmarkId = this.db.GetSingleStringValue("select BenchmarkId from Benchmark where Type = '" + EscapeSql(this.RemoveSpaces(benchmarkType)) + "' Limit 1;");
             }
             catch (Exception ex)
             {
@@ -467,7 +466,7 @@ namespace ComplianceMonitor
             {
                 this.db.Close();
             }
-            return str;
+            return benchmarkId;
         }
 
         /// <summary>
@@ -479,8 +478,7 @@ namespace ComplianceMonitor
             try
             {
                 this.db.Open();
-                int reult = 0;
-                reult = this.db.ExecuteNonQuery(migrationCommand);
+                this.db.ExecuteNonQuery(migrationCommand);
             }
             catch (Exception ex)
             {

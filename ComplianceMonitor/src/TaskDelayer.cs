@@ -7,9 +7,9 @@ namespace ComplianceMonitor
     /// <summary>
     /// Blocks the calling thread for the full time; it cannot be cancelled.
     /// </summary>
-    public void Delay(int milisecondsDelay)
+    public void Delay(int millisecondsDelay)
     {
-      Task.Delay(milisecondsDelay).Wait();
+      Task.Delay(millisecondsDelay).Wait();
     }
   }
 }

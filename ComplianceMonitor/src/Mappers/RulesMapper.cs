@@ -23,7 +23,7 @@ namespace ComplianceMonitor.Mappers
 
     /// <summary>
     /// Throws on a null list, which LoadRules returns on failure and which reaches here through
-    /// LoadBenchmarkFormStorage.
+    /// LoadBenchmarkFromStorage.
     /// </summary>
     public static List<CISBenchmarkRuleDataCollectionDto> ToDTO(this List<RuleModel> model)
     {

@@ -133,9 +133,9 @@ namespace Security.Tests.ComplianceMonitor
 	{
 		public readonly List<int> Delays = new List<int>();
 
-		public void Delay(int milisecondsDelay)
+		public void Delay(int millisecondsDelay)
 		{
-			Delays.Add(milisecondsDelay);
+			Delays.Add(millisecondsDelay);
 		}
 	}
 }
