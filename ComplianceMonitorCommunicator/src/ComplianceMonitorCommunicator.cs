@@ -32,9 +32,9 @@ namespace ComplianceMonitorCommunicator
         /// </summary>
         private JwtAuthenticator authenticator;
         private readonly string sharedKey;
-        private readonly IFactroryForIRestClient RestClientFactory;
+        private readonly IFactoryForIRestClient RestClientFactory;
 
-        public RestComplianceMonitorCommunicator(string baseUrl, string sharedKey, IFactroryForIRestClient factory)
+        public RestComplianceMonitorCommunicator(string baseUrl, string sharedKey, IFactoryForIRestClient factory)
         {
             this.baseUrl = baseUrl;
             this.sharedKey = sharedKey;
@@ -126,10 +126,7 @@ namespace ComplianceMonitorCommunicator
                 PropertyNameCaseInsensitive = true
             };
 
-            CISBenchmarkDataCollectionDto deserializedContent =
-                JsonSerializer.Deserialize<CISBenchmarkDataCollectionDto>(response.Content!, jsonOptions)!;
-
-            return deserializedContent;
+            return JsonSerializer.Deserialize<CISBenchmarkDataCollectionDto>(response.Content!, jsonOptions)!;
         }
 
         public bool SendConfigurationData(CMScanResultDto configurationData)
@@ -186,21 +183,19 @@ namespace ComplianceMonitorCommunicator
                 Authenticator = authenticator
             };
 
-            IRestClient client = RestClientFactory.GetRestClient(options);
-
-            return client;
+            return RestClientFactory.GetRestClient(options);
         }
     }
 
     /// <summary>
     /// Lets tests supply their own IRestClient.
     /// </summary>
-    public interface IFactroryForIRestClient
+    public interface IFactoryForIRestClient
     {
         IRestClient GetRestClient(RestClientOptions options);
     }
 
-    public class RestSharpFactoryForIRestClient : IFactroryForIRestClient
+    public class RestSharpFactoryForIRestClient : IFactoryForIRestClient
     {
         public IRestClient GetRestClient(RestClientOptions options)
         {
