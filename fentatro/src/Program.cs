@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.IO;
 using Utility;
-using NetworkDetective;
 
 namespace fentatro
 {
@@ -130,7 +129,7 @@ namespace fentatro
              false,
              false,
              5,
-             (CyberScanSettings)null,
+             null,
              false);
       }
 
