@@ -62,7 +62,7 @@ namespace NetworkDetectiveHelper.DarkWebForCaraNoSubscriptionCollectionDetails
         {
             try
             {
-                // A failure partway through skips the commit and returns the exception message.
+                // An exception partway through skips the commit and returns its message.
                 using var transaction = db.GetTransaction();
                 foreach (DarkWebForCaraNoSubscriptionCollectionDetailsObject o in list)
                 {

@@ -30,11 +30,9 @@ namespace NetworkDetectiveHelper.DarkWebForCaraNoSubscriptionCollectionDetails
         {
             var list = new List<DarkWebForCaraNoSubscriptionCollectionDetailsObject>();
 
-            var o =
-                new DarkWebForCaraNoSubscriptionCollectionDetailsObject(
-                    COLUMNNAME_darkWebNoSubscriptionRunDateFormattedUtc,
-                    darkWebNoSubscriptionRunDateFormattedUtc);
-            list.Add(o);
+            list.Add(new DarkWebForCaraNoSubscriptionCollectionDetailsObject(
+                COLUMNNAME_darkWebNoSubscriptionRunDateFormattedUtc,
+                darkWebNoSubscriptionRunDateFormattedUtc));
 
             return list;
         }

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace NetworkDetectiveHelper.DarkWebId
 {
     /// <summary>
-    /// Each public method returns the exception message on failure and an empty string on success,
-    /// so callers test the returned string rather than catching.
+    /// Each public method returns the message of an exception it catches and an empty string otherwise;
+    /// the error text the SQLiteDatabase calls return is not passed on.
     /// </summary>
     public class DarkWebIdHelper
     {

@@ -87,7 +87,7 @@ namespace NetworkDetectiveHelper.Util.Appliance
                     // The flags start empty and are rebuilt only from alerts whose names
                     // PlusBulletin also defines. Bulletins and SelectedAlerts are always replaced
                     // together.
-                    PlusBulletin newBit = (PlusBulletin)0;
+                    PlusBulletin newBit = 0;
                     List<string> newAlerts = new List<string>();
 
                     foreach(AlertType alert in alertTypes)
@@ -97,8 +97,7 @@ namespace NetworkDetectiveHelper.Util.Appliance
 
                         if (Enum.IsDefined(typeof(PlusBulletin), alertName))
                         {
-                            PlusBulletin pbb = (PlusBulletin)Enum.Parse(typeof(PlusBulletin), alertName);
-                            newBit |= pbb;
+                            newBit |= (PlusBulletin)Enum.Parse(typeof(PlusBulletin), alertName);
                         }
                           
 

@@ -2,7 +2,7 @@ using System;
 
 namespace NetworkDetectiveHelper.Util.Appliance
 {
-    /// <summary>One item of an IgnoreAlert's list; the files name no member of it.</summary>
+    /// <summary>One item of an IgnoreAlert's list.</summary>
     [Serializable]
     public class IgnoreItem
     {

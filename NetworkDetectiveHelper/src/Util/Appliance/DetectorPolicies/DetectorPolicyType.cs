@@ -7,8 +7,8 @@ using System.Xml.Serialization;
 namespace NetworkDetectiveHelper.Util.Appliance.DetectorPolicies
 {
     /// <summary>
-    /// Each member has an explicit value, so the numbers, not the names or order, are what a
-    /// serialized value or stored integer maps back to; renumbering would misread saved data.
+    /// Each member has an explicit value, so a stored integer maps back to the same policy; the XML
+    /// form (XmlSerializer, as DailyAlert is saved) holds the names, so neither numbers nor names may change.
     /// </summary>
     [Serializable]
     public enum DetectorPolicyType
