@@ -40,7 +40,7 @@ namespace DataCollectorGuiV2.Analyzer
 
             summaryLabel.Bounds = new Rectangle(12, 12, 936, 30);
             summaryLabel.Font = new Font("Calibri", 14F, FontStyle.Bold);
-            summaryLabel.ForeColor = Color.FromArgb(51, 51, 51);
+            summaryLabel.ForeColor = DataCollectorGuiV2.Controls.Helpers.textColor;
             resultsListView.Bounds = new Rectangle(12, 50, 936, 450);
             resultsListView.View = View.Details;
             resultsListView.FullRowSelect = true;

@@ -22,7 +22,7 @@ namespace DataCollectorGuiV2.Controls
             g.SmoothingMode = SmoothingMode.AntiAlias;
             e.Graphics.Clear(Color.White);
 
-            int x = 16;
+            int boxSize = 16;
             int cornerSize = 2;
 
             g.Clear(Color.White);
@@ -35,8 +35,8 @@ namespace DataCollectorGuiV2.Controls
             {
                 // Text rectangle sits two pixels left and one up from the 16-pixel box at (0,4),
                 // which places the Wingdings glyph over the fill.
-                Rectangle r = new Rectangle(-2, 3, x, x);
-                FillRoundedRect(g, 0, 4, x, cornerSize, c);
+                Rectangle r = new Rectangle(-2, 3, boxSize, boxSize);
+                FillRoundedRect(g, 0, 4, boxSize, cornerSize, c);
                 using (Font checkSymbol = new Font("Wingdings", 14.25f))
                 {
                     // In Wingdings this character renders as a check mark.
@@ -45,12 +45,12 @@ namespace DataCollectorGuiV2.Controls
             }
             else
             {
-                DrawRoundedRect(g, 0, 4, x, cornerSize, c);
+                DrawRoundedRect(g, 0, 4, boxSize, cornerSize, c);
             }
 
             using Brush myBrush = new SolidBrush(Color.Black);
             // Leading spaces plus an x offset of 6 push the label past the 16-pixel box.
-            g.DrawString("   " + this.Text, this.Font, myBrush, x - 10, -1);
+            g.DrawString("   " + this.Text, this.Font, myBrush, boxSize - 10, -1);
         }
 
         /// <summary>

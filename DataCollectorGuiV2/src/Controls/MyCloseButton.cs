@@ -16,13 +16,12 @@ namespace DataCollectorGuiV2.Controls
             Point upperLeft = new Point(1, 1);
             Point bottomRight = new Point(this.Width - 1, this.Height - 1);
 
-            // Despite the names, this pair forms the second diagonal, from bottom-left to
-            // top-right.
-            Point upperRight = new Point(1, this.Height - 1);
-            Point bottomLeft = new Point(this.Width - 1, 1);
+            // This pair forms the second diagonal, from bottom-left to top-right.
+            Point bottomLeft = new Point(1, this.Height - 1);
+            Point upperRight = new Point(this.Width - 1, 1);
 
             e.Graphics.DrawLine(p, upperLeft, bottomRight); // x
-            e.Graphics.DrawLine(p, upperRight, bottomLeft); // x
+            e.Graphics.DrawLine(p, bottomLeft, upperRight); // x
         }
     }
 }

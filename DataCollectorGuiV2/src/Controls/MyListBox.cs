@@ -22,7 +22,7 @@ namespace DataCollectorGuiV2.Controls
 
         private const int WM_NCPAINT = 0x85;
         private const uint RDW_INVALIDATE = 0x01;
-        private const uint RDW_IUPDATENOW = 0x100;
+        private const uint RDW_UPDATENOW = 0x100;
         private const uint RDW_FRAME = 0x400;
 
         // user32 is there on Windows only; elsewhere the stock border stays.
@@ -38,7 +38,7 @@ namespace DataCollectorGuiV2.Controls
                 borderColor = value;
                 // The frame is non-client area, so Invalidate would not repaint it; RDW_FRAME
                 // forces a WM_NCPAINT and RDW_UPDATENOW runs it at once.
-                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_UPDATENOW | RDW_INVALIDATE);
             }
         }
 
@@ -74,7 +74,7 @@ namespace DataCollectorGuiV2.Controls
             base.OnSizeChanged(e);
             // A resize redraws the client area but not the frame, so the frame is forced to
             // repaint.
-            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_UPDATENOW | RDW_INVALIDATE);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace DataCollectorGuiV2.Controls
 
         private const int WM_NCPAINT = 0x85;
         private const uint RDW_INVALIDATE = 0x01;
-        private const uint RDW_IUPDATENOW = 0x100;
+        private const uint RDW_UPDATENOW = 0x100;
         private const uint RDW_FRAME = 0x400;
 
         // user32 is there on Windows only; elsewhere the stock border stays.
@@ -38,7 +38,7 @@ namespace DataCollectorGuiV2.Controls
                 borderColor = value;
                 // RDW_FRAME sends WM_NCPAINT so the new color shows immediately; plain Invalidate
                 // would miss the border.
-                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+                if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_UPDATENOW | RDW_INVALIDATE);
             }
         }
 
@@ -70,7 +70,7 @@ namespace DataCollectorGuiV2.Controls
         {
             base.OnSizeChanged(e);
             // Resizing does not repaint the frame by itself, so it is forced here.
-            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_IUPDATENOW | RDW_INVALIDATE);
+            if (user32) RedrawWindow(this.Handle, IntPtr.Zero, IntPtr.Zero, RDW_FRAME | RDW_UPDATENOW | RDW_INVALIDATE);
         }
     }
 }

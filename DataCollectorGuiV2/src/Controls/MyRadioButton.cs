@@ -28,9 +28,9 @@ namespace DataCollectorGuiV2.Controls
 
             float radiusOuter = 7f;
             float radiusInner = 4f;
-            // Despite the name, this is the x offset of the text, which keeps it clear of the
+            // The x offset of the text, which keeps it clear of the
             // 7-pixel-radius circle centered at x 10.
-            int yTextPadding = 25;
+            int xTextPadding = 25;
 
             Color c = Helpers.borderColor;
             if (!Enabled)
@@ -49,7 +49,7 @@ namespace DataCollectorGuiV2.Controls
             }
 
             using Brush textBrush = new SolidBrush(Enabled ? Helpers.textColor : Color.Gray);
-            e.Graphics.DrawString(this.Text, this.Font, textBrush, yTextPadding, 0);
+            e.Graphics.DrawString(this.Text, this.Font, textBrush, xTextPadding, 0);
         }
     }
 }

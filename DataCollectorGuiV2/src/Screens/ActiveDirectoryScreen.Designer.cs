@@ -41,7 +41,7 @@ namespace DataCollectorGuiV2.Screens
             this.adGroupBox = new DataCollectorGuiV2.Controls.MyGroupBox();
             this.waterDcLabel = new System.Windows.Forms.Label();
             this.waterPwdLabel = new System.Windows.Forms.Label();
-            this.waterUserLlabel = new System.Windows.Forms.Label();
+            this.waterUserLabel = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
             this.dcTextBox = new DataCollectorGuiV2.Controls.MyTextBox();
             this.pwdTextBox = new DataCollectorGuiV2.Controls.MyTextBox();
@@ -154,7 +154,7 @@ namespace DataCollectorGuiV2.Screens
             // 
             this.adGroupBox.Controls.Add(this.waterDcLabel);
             this.adGroupBox.Controls.Add(this.waterPwdLabel);
-            this.adGroupBox.Controls.Add(this.waterUserLlabel);
+            this.adGroupBox.Controls.Add(this.waterUserLabel);
             this.adGroupBox.Controls.Add(this.label7);
             this.adGroupBox.Controls.Add(this.dcTextBox);
             this.adGroupBox.Controls.Add(this.pwdTextBox);
@@ -178,7 +178,7 @@ namespace DataCollectorGuiV2.Screens
             this.waterDcLabel.Size = new System.Drawing.Size(240, 19);
             this.waterDcLabel.TabIndex = 70;
             this.waterDcLabel.Text = "Domain Controller (IP or Hostname)";
-            this.waterDcLabel.Click += new System.EventHandler(this.dcLabel_Click);
+            this.waterDcLabel.Click += new System.EventHandler(this.waterDcLabel_Click);
             // 
             // waterPwdLabel
             // 
@@ -193,18 +193,18 @@ namespace DataCollectorGuiV2.Screens
             this.waterPwdLabel.Text = "Password";
             this.waterPwdLabel.Click += new System.EventHandler(this.waterPwdLabel_Click);
             // 
-            // waterUserLlabel
+            // waterUserLabel
             // 
-            this.waterUserLlabel.AutoSize = true;
-            this.waterUserLlabel.BackColor = System.Drawing.Color.Transparent;
-            this.waterUserLlabel.Font = new System.Drawing.Font("Calibri", 12F);
-            this.waterUserLlabel.ForeColor = System.Drawing.Color.Gray;
-            this.waterUserLlabel.Location = new System.Drawing.Point(27, 47);
-            this.waterUserLlabel.Name = "waterUserLlabel";
-            this.waterUserLlabel.Size = new System.Drawing.Size(75, 19);
-            this.waterUserLlabel.TabIndex = 68;
-            this.waterUserLlabel.Text = "Username";
-            this.waterUserLlabel.Click += new System.EventHandler(this.waterUserLlabel_Click);
+            this.waterUserLabel.AutoSize = true;
+            this.waterUserLabel.BackColor = System.Drawing.Color.Transparent;
+            this.waterUserLabel.Font = new System.Drawing.Font("Calibri", 12F);
+            this.waterUserLabel.ForeColor = System.Drawing.Color.Gray;
+            this.waterUserLabel.Location = new System.Drawing.Point(27, 47);
+            this.waterUserLabel.Name = "waterUserLabel";
+            this.waterUserLabel.Size = new System.Drawing.Size(75, 19);
+            this.waterUserLabel.TabIndex = 68;
+            this.waterUserLabel.Text = "Username";
+            this.waterUserLabel.Click += new System.EventHandler(this.waterUserLabel_Click);
             // 
             // label7
             // 
@@ -226,7 +226,7 @@ namespace DataCollectorGuiV2.Screens
             this.dcTextBox.Size = new System.Drawing.Size(436, 33);
             this.dcTextBox.TabIndex = 3;
             this.dcTextBox.TextChanged += new System.EventHandler(this.dcTextBox_TextChanged);
-            this.dcTextBox.KeyDown += new System.Windows.Forms.KeyEventHandler(this.domainTextBox_KeyDown);
+            this.dcTextBox.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dcTextBox_KeyDown);
             // 
             // pwdTextBox
             // 
@@ -348,7 +348,7 @@ namespace DataCollectorGuiV2.Screens
         private System.ComponentModel.BackgroundWorker bgw;
         private System.Windows.Forms.Label label7;
         private System.Windows.Forms.Label waterPwdLabel;
-        private System.Windows.Forms.Label waterUserLlabel;
+        private System.Windows.Forms.Label waterUserLabel;
         private System.Windows.Forms.Label waterDcLabel;
     }
 }

@@ -52,7 +52,7 @@ namespace DataCollectorGuiV2.Screens
 
             // The watermark labels show only while their box is empty; clicking one moves focus to
             // its box.
-            waterUserLlabel.Visible = userTextBox.Text.Length < 1;
+            waterUserLabel.Visible = userTextBox.Text.Length < 1;
             waterPwdLabel.Visible = pwdTextBox.Text.Length < 1;
             waterDcLabel.Visible = dcTextBox.Text.Length < 1;
 
@@ -224,7 +224,7 @@ namespace DataCollectorGuiV2.Screens
             return base.OnNext();
         }
 
-		private void domainTextBox_KeyDown(object sender, KeyEventArgs e)
+		private void dcTextBox_KeyDown(object sender, KeyEventArgs e)
 		{
 			// Enter in the domain controller box acts like pressing Next.
 			if ((e.KeyCode == Keys.Enter) || (e.KeyCode == Keys.Return))
@@ -272,7 +272,7 @@ namespace DataCollectorGuiV2.Screens
             SetControls();
         }
 
-        private void waterUserLlabel_Click(object sender, EventArgs e)
+        private void waterUserLabel_Click(object sender, EventArgs e)
         {
             userTextBox.Focus();
             this.ActiveControl = userTextBox;
@@ -284,7 +284,7 @@ namespace DataCollectorGuiV2.Screens
             this.ActiveControl = pwdTextBox;
         }
 
-        private void dcLabel_Click(object sender, EventArgs e)
+        private void waterDcLabel_Click(object sender, EventArgs e)
         {
             dcTextBox.Focus();
             this.ActiveControl = dcTextBox;

@@ -47,7 +47,7 @@ namespace DataCollectorGuiV2.Screens
 
             WizardData.mainForm.ShowLoadPanel(false);
 
-            // SetControls always disables Back here, so it is turned back on when leaving.
+            // SetControls always hides Back here, so it is shown again when leaving.
             wizardEngine.SetBackButton(true, true);
 
             return base.OnFinish();
@@ -64,7 +64,7 @@ namespace DataCollectorGuiV2.Screens
         }
 
         /// <summary>
-        /// Back stays disabled in both modes. Next is enabled only for a new pre-scan. In view mode
+        /// Back stays hidden in both modes. Next is shown only for a new pre-scan. In view mode
         /// the user goes on by loading a file instead.
         /// </summary>
         private void SetControls()
@@ -99,9 +99,7 @@ namespace DataCollectorGuiV2.Screens
             // Cancelling the dialog loads nothing and leaves the screen as it was.
             if (ofd.ShowDialog() != DialogResult.OK) return;
 
-            string file_path = ofd.FileName;
-
-            WizardData.mainForm.LoadPrescanForm(file_path);
+            WizardData.mainForm.LoadPrescanForm(ofd.FileName);
         }
 
         protected override void Dispose(bool disposing)

@@ -87,13 +87,13 @@ namespace DataCollectorGuiV2.Screens
         private void button1_Click(object sender, EventArgs e)
         {
 
-            ImportIpAddresses();
+            ImportDomains();
 
             SetControls();
 
         }
 
-        public void ImportIpAddresses()
+        public void ImportDomains()
         {
             var d = new OpenFileDialog();
 
@@ -103,29 +103,29 @@ namespace DataCollectorGuiV2.Screens
             d.ShowDialog();
 
             // FileName stays empty when the dialog is cancelled, so nothing is imported.
-            if (d.FileName != "") ImportIpAddressesFromFile(d.FileName);
+            if (d.FileName != "") ImportDomainsFromFile(d.FileName);
         }
 
         /// <summary>
         /// Duplicates are dropped only within the file, not against entries already listed. A blank
         /// line becomes one empty entry. If reading the file fails, nothing is added.
         /// </summary>
-        public void ImportIpAddressesFromFile(string filename)
+        public void ImportDomainsFromFile(string filename)
         {
             try
             {
-                List<string> ips = new List<string>();
+                List<string> domains = new List<string>();
 
                 string[] lines = System.IO.File.ReadAllLines(filename);
 
                 foreach (string s in lines)
                 {
-                    string s2 = s.Trim();
+                    string domain = s.Trim();
 
-                    if (!ips.Contains(s2)) ips.Add(s2);
+                    if (!domains.Contains(domain)) domains.Add(domain);
                 }
 
-                foreach (string line in ips)
+                foreach (string line in domains)
                 {
                     domainsListBox.Items.Add(line);
                 }
@@ -165,11 +165,11 @@ namespace DataCollectorGuiV2.Screens
 
             foreach (string s in domainsListBox.Items)
             {
-                string s2 = s.Trim().ToLower();
+                string domain = s.Trim().ToLower();
 
-                if (s2 == "") continue;
+                if (domain == "") continue;
 
-                if (!WizardData.externalDomains.Contains(s2)) WizardData.externalDomains.Add(s2);
+                if (!WizardData.externalDomains.Contains(domain)) WizardData.externalDomains.Add(domain);
             }
 
             if (WizardData.externalDomains.Count() < 1)

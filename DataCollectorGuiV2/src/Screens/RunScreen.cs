@@ -209,10 +209,8 @@ namespace DataCollectorGuiV2.Screens
 
         private void prescanButton_Click(object sender, EventArgs e)
         {
-            bool results = WizardData.SaveRuntimeSettingToFile("run.ndp");
-
             // If saving fails, no analyzer window opens and nothing is reported.
-            if (results)
+            if (WizardData.SaveRuntimeSettingToFile("run.ndp"))
             {
                 Form parentForm = this.FindForm();
 

@@ -21,7 +21,7 @@ namespace DataCollectorGuiV2.Screens
         private Controls.MyCheckBox sdcCheckBox;
         private Controls.MyCheckBox sdcNetCheckBox;
         private Label sdcNetLabel;
-        private Label lcdRequiredLabel;
+        private Label ldcRequiredLabel;
         private System.Windows.Forms.Panel errPanel;
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.PictureBox imgPictureBox;
@@ -65,28 +65,22 @@ namespace DataCollectorGuiV2.Screens
                     this.ldcInfoLabel.Text = "Collect data on the current computer. Typically, used to augment data collection when remote protocols are not available from this computer.";
                     break;
                 case CollectionType.COLLECTION_TYPE_PCI:
-                    var psc = new Screens.ScanTypeScreens.PCIScanTypeScreen(this);
-                    this.UseVariantScreen(psc);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.PCIScanTypeScreen(this));
                     break;
                 case CollectionType.COLLECTION_TYPE_HIPAA:
-                    var hsc = new Screens.ScanTypeScreens.HIPAAScanTypeScreen(this);
-                    this.UseVariantScreen(hsc);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.HIPAAScanTypeScreen(this));
                     break;
                 case CollectionType.COLLECTION_TYPE_AUDIT_GURU_GDPR:
-                    var cmhsc = new Screens.ScanTypeScreens.CMHIPAAScanTypeScreen(this);
-                    this.UseVariantScreen(cmhsc);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.CMHIPAAScanTypeScreen(this));
                     break;
                 case CollectionType.COLLECTION_TYPE_GDPR:
-                    var gsc = new Screens.ScanTypeScreens.GDPRScanTypeScreen(this);
-                    this.UseVariantScreen(gsc);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.GDPRScanTypeScreen(this));
                     break;
                 case CollectionType.COLLECTION_TYPE_AUDIT_GURU:
-                    var ndscreen = new Screens.ScanTypeScreens.CMScanTypeScreen(this);
-                    this.UseVariantScreen(ndscreen);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.CMScanTypeScreen(this));
                     break;
                 case CollectionType.COLLECTION_TYPE_CM_GRC:
-                    var cmGRCscreen = new Screens.ScanTypeScreens.ComplianceManangerGRCTypeScreen(this);
-                    this.UseVariantScreen(cmGRCscreen);
+                    this.UseVariantScreen(new Screens.ScanTypeScreens.ComplianceManagerGRCTypeScreen(this));
                     break;
             }
         }
@@ -128,22 +122,22 @@ namespace DataCollectorGuiV2.Screens
         /// <summary>
         /// Clicking the description toggles the matching checkbox.
         /// </summary>
-        private void label2_Click(object sender, EventArgs e)
+        private void ndcInfoLabel_Click(object sender, EventArgs e)
         {
             ndcCheckBox.Checked = !ndcCheckBox.Checked;
         }
 
-        private void label7_Click(object sender, EventArgs e)
+        private void ldcInfoLabel_Click(object sender, EventArgs e)
         {
             ldcCheckBox.Checked = !ldcCheckBox.Checked;
         }
 
-        private void label8_Click(object sender, EventArgs e)
+        private void securityLabel_Click(object sender, EventArgs e)
         {
             sdcCheckBox.Checked = !sdcCheckBox.Checked;
         }
 
-        private void label9_Click(object sender, EventArgs e)
+        private void sdcNetLabel_Click(object sender, EventArgs e)
         {
             sdcNetCheckBox.Checked = !sdcNetCheckBox.Checked;
         }
@@ -207,7 +201,7 @@ namespace DataCollectorGuiV2.Screens
             // stored values.
             if (wizardEngine.loadingSettings) { return; }
 
-            this.lcdRequiredLabel.Visible = sdcCheckBox.Checked;
+            this.ldcRequiredLabel.Visible = sdcCheckBox.Checked;
 
             this.settingControls = true;
             {
@@ -296,7 +290,7 @@ namespace DataCollectorGuiV2.Screens
             this.imgPictureBox = new System.Windows.Forms.PictureBox();
             this.pictureBox = new System.Windows.Forms.PictureBox();
             this.label5 = new System.Windows.Forms.Label();
-            this.lcdRequiredLabel = new System.Windows.Forms.Label();
+            this.ldcRequiredLabel = new System.Windows.Forms.Label();
             this.sdcNetCheckBox = new DataCollectorGuiV2.Controls.MyCheckBox();
             this.sdcNetLabel = new System.Windows.Forms.Label();
             this.sdcCheckBox = new DataCollectorGuiV2.Controls.MyCheckBox();
@@ -367,16 +361,16 @@ namespace DataCollectorGuiV2.Screens
             this.label5.TabIndex = 0;
             this.label5.Text = "Please select a Scan Type.";
             // 
-            // lcdRequiredLabel
+            // ldcRequiredLabel
             // 
-            this.lcdRequiredLabel.AutoSize = true;
-            this.lcdRequiredLabel.Font = new System.Drawing.Font("Calibri", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.lcdRequiredLabel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(51)))), ((int)(((byte)(51)))), ((int)(((byte)(51)))));
-            this.lcdRequiredLabel.Location = new System.Drawing.Point(256, 203);
-            this.lcdRequiredLabel.Name = "lcdRequiredLabel";
-            this.lcdRequiredLabel.Size = new System.Drawing.Size(264, 19);
-            this.lcdRequiredLabel.TabIndex = 35;
-            this.lcdRequiredLabel.Text = "(required with Security Data Collection)";
+            this.ldcRequiredLabel.AutoSize = true;
+            this.ldcRequiredLabel.Font = new System.Drawing.Font("Calibri", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.ldcRequiredLabel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(51)))), ((int)(((byte)(51)))), ((int)(((byte)(51)))));
+            this.ldcRequiredLabel.Location = new System.Drawing.Point(256, 203);
+            this.ldcRequiredLabel.Name = "ldcRequiredLabel";
+            this.ldcRequiredLabel.Size = new System.Drawing.Size(264, 19);
+            this.ldcRequiredLabel.TabIndex = 35;
+            this.ldcRequiredLabel.Text = "(required with Security Data Collection)";
             // 
             // sdcNetCheckBox
             // 
@@ -402,7 +396,7 @@ namespace DataCollectorGuiV2.Screens
             this.sdcNetLabel.Size = new System.Drawing.Size(557, 44);
             this.sdcNetLabel.TabIndex = 33;
             this.sdcNetLabel.Text = "Perform Network Scan. Required for Share Permissions.";
-            this.sdcNetLabel.Click += new System.EventHandler(this.label9_Click);
+            this.sdcNetLabel.Click += new System.EventHandler(this.sdcNetLabel_Click);
             // 
             // sdcCheckBox
             // 
@@ -443,7 +437,7 @@ namespace DataCollectorGuiV2.Screens
             this.ldcInfoLabel.Size = new System.Drawing.Size(605, 58);
             this.ldcInfoLabel.TabIndex = 29;
             this.ldcInfoLabel.Text = "Collect data on the computer. Typically, used to augment data collection when remote protocols are not available from this computer.";
-            this.ldcInfoLabel.Click += new System.EventHandler(this.label7_Click);
+            this.ldcInfoLabel.Click += new System.EventHandler(this.ldcInfoLabel_Click);
             // 
             // sdcLabel
             // 
@@ -517,7 +511,7 @@ namespace DataCollectorGuiV2.Screens
             this.ndcInfoLabel.TabIndex = 23;
             this.ndcInfoLabel.Text = "Collect network-wide data using remote protocols. Required for Network Assessment" +
     "s.";
-            this.ndcInfoLabel.Click += new System.EventHandler(this.label2_Click);
+            this.ndcInfoLabel.Click += new System.EventHandler(this.ndcInfoLabel_Click);
             // 
             // label4
             // 
@@ -540,7 +534,7 @@ namespace DataCollectorGuiV2.Screens
             this.securityLabel.TabIndex = 37;
             this.securityLabel.Text = "Collect security data from the current computer perspective. Required for securit" +
     "y Assesments.";
-            this.securityLabel.Click += new System.EventHandler(this.label8_Click);
+            this.securityLabel.Click += new System.EventHandler(this.securityLabel_Click);
             // 
             // ScanTypeScreen
             // 
@@ -549,7 +543,7 @@ namespace DataCollectorGuiV2.Screens
             this.BackColor = System.Drawing.Color.White;
             this.Controls.Add(this.securityLabel);
             this.Controls.Add(this.errPanel);
-            this.Controls.Add(this.lcdRequiredLabel);
+            this.Controls.Add(this.ldcRequiredLabel);
             this.Controls.Add(this.sdcNetCheckBox);
             this.Controls.Add(this.sdcNetLabel);
             this.Controls.Add(this.sdcCheckBox);

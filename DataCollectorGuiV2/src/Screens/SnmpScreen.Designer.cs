@@ -17,7 +17,7 @@ namespace DataCollectorGuiV2.Screens
         {
             this.notesLabel = new System.Windows.Forms.Label();
             this.waterLabel = new System.Windows.Forms.Label();
-            this.dwLabel = new System.Windows.Forms.Label();
+            this.nonPingableLabel = new System.Windows.Forms.Label();
             this.resetButton = new System.Windows.Forms.Button();
             this.nonPingableCheckBox = new DataCollectorGuiV2.Controls.MyCheckBox();
             this.importButton = new System.Windows.Forms.Button();
@@ -55,17 +55,17 @@ namespace DataCollectorGuiV2.Screens
             this.waterLabel.Text = "Read Community String";
             this.waterLabel.Click += new System.EventHandler(this.waterLabel_Click);
             // 
-            // dwLabel
+            // nonPingableLabel
             // 
-            this.dwLabel.AutoSize = true;
-            this.dwLabel.Font = new System.Drawing.Font("Calibri", 14F);
-            this.dwLabel.ForeColor = System.Drawing.Color.FromArgb(51, 51, 51);
-            this.dwLabel.Location = new System.Drawing.Point(46, 89);
-            this.dwLabel.Name = "dwLabel";
-            this.dwLabel.Size = new System.Drawing.Size(562, 23);
-            this.dwLabel.TabIndex = 58;
-            this.dwLabel.Text = "Attempt SNMP against non-pingable devices (slower but more accurate)";
-            this.dwLabel.Click += new System.EventHandler(this.dwLabel_Click);
+            this.nonPingableLabel.AutoSize = true;
+            this.nonPingableLabel.Font = new System.Drawing.Font("Calibri", 14F);
+            this.nonPingableLabel.ForeColor = System.Drawing.Color.FromArgb(51, 51, 51);
+            this.nonPingableLabel.Location = new System.Drawing.Point(46, 89);
+            this.nonPingableLabel.Name = "nonPingableLabel";
+            this.nonPingableLabel.Size = new System.Drawing.Size(562, 23);
+            this.nonPingableLabel.TabIndex = 58;
+            this.nonPingableLabel.Text = "Attempt SNMP against non-pingable devices (slower but more accurate)";
+            this.nonPingableLabel.Click += new System.EventHandler(this.nonPingableLabel_Click);
             // 
             // resetButton
             // 
@@ -150,7 +150,7 @@ namespace DataCollectorGuiV2.Screens
             this.myGB1.Controls.Add(this.defaultButton);
             this.myGB1.Controls.Add(this.timeoutNumericUpDown);
             this.myGB1.Controls.Add(this.label1);
-            this.myGB1.Controls.Add(this.dwLabel);
+            this.myGB1.Controls.Add(this.nonPingableLabel);
             this.myGB1.Controls.Add(this.nonPingableCheckBox);
             this.myGB1.Font = new System.Drawing.Font("Calibri", 15.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.myGB1.Location = new System.Drawing.Point(0, 361);
@@ -244,7 +244,7 @@ namespace DataCollectorGuiV2.Screens
 
         private System.Windows.Forms.Label notesLabel;
         private System.Windows.Forms.Label waterLabel;
-        private System.Windows.Forms.Label dwLabel;
+        private System.Windows.Forms.Label nonPingableLabel;
         private System.Windows.Forms.Button resetButton;
         private DataCollectorGuiV2.Controls.MyCheckBox nonPingableCheckBox;
         private System.Windows.Forms.Button importButton;

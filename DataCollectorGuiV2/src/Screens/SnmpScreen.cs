@@ -59,7 +59,7 @@ namespace DataCollectorGuiV2.Screens
             // leaves the list unchanged.
             try
             {
-                List<string> raList = new List<string>();
+                List<string> communities = new List<string>();
 
                 string[] lines = File.ReadAllLines(filename);
                 foreach (string s in lines)
@@ -67,17 +67,17 @@ namespace DataCollectorGuiV2.Screens
                     string val = s.Trim();
                     // Duplicates are dropped only within the file, not against entries already
                     // listed. A blank line becomes one empty entry, which OnFinish skips.
-                    if (!raList.Contains(val)) raList.Add(val);
+                    if (!communities.Contains(val)) communities.Add(val);
                 }
 
-                foreach (string s in raList)
+                foreach (string s in communities)
                     snmpListBox.Items.Add(s);
             }
             catch
             { }
         }
         
-        private void dwLabel_Click(object sender, EventArgs e)
+        private void nonPingableLabel_Click(object sender, EventArgs e)
         {
             nonPingableCheckBox.Checked = !nonPingableCheckBox.Checked;
         }
@@ -123,14 +123,14 @@ namespace DataCollectorGuiV2.Screens
             {
                 // Copy the selection first, because removing items while enumerating SelectedItems
                 // would change that collection mid-loop.
-                List<string> l = new List<string>();
+                List<string> selected = new List<string>();
 
                 foreach (string line in snmpListBox.SelectedItems)
                 {
-                    l.Add(line);
+                    selected.Add(line);
                 }
 
-                foreach (string line in l)
+                foreach (string line in selected)
                 {
                     snmpListBox.Items.Remove(line);
                 }
@@ -146,9 +146,9 @@ namespace DataCollectorGuiV2.Screens
         {
             // Clear first so the saved list replaces the previous one rather than appending to it.
             Wizard.WizardData.snmpList.Clear();
-            foreach (string s_ in snmpListBox.Items)
+            foreach (string item in snmpListBox.Items)
             {
-                string s = s_.Trim();
+                string s = item.Trim();
                 if (s == "")
                     continue;
                 else

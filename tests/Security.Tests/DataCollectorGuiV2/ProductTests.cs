@@ -150,7 +150,7 @@ namespace Security.Tests.DataCollectorGuiV2
         [InlineData("-hipaa", "HIPAAScanTypeScreen", "HIPAA", 2, "cdf sdf", ".HDF")]
         [InlineData("-gdpr", "GDPRScanTypeScreen", "GDPR", 0, "ndf", ".ZIP")]
         [InlineData("-cm", "CMScanTypeScreen", "CM", 1, "cdf", ".ZIP")]
-        [InlineData("-cmgrc", "ComplianceManangerGRCTypeScreen", "CM GRC", 2, "cdf sdf", ".ZIP")]
+        [InlineData("-cmgrc", "ComplianceManagerGRCTypeScreen", "CM GRC", 2, "cdf sdf", ".ZIP")]
         [InlineData("-auditgurugdpr", "CMHIPAAScanTypeScreen", "CM HIPAA", 0, "ndf", ".ZIP")]
         public void EachProductOffersItsScanTypesAndStartCollectsTheChoice(string product, string variant, string title, int choice, string collectors, string ext)
         {

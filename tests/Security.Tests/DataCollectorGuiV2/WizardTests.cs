@@ -168,7 +168,7 @@ namespace Security.Tests.DataCollectorGuiV2
 
                 string file = Path.Combine(Gui.Temp(), "domains.txt");
                 File.WriteAllLines(file, new[] { "third.net", "third.net", "example.com" });
-                ed.ImportIpAddressesFromFile(file);
+                ed.ImportDomainsFromFile(file);
                 Assert.Equal(new[] { "Example.com", "second.org", "third.net", "example.com" }, list.Items.Cast<string>());
 
                 list.SelectedIndex = 1;

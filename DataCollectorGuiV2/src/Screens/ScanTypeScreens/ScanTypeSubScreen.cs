@@ -24,7 +24,7 @@ namespace DataCollectorGuiV2.Screens.ScanTypeScreens
             this.parent = parent;
             SuspendLayout();
             BackColor = Color.White;
-            Color text = Color.FromArgb(51, 51, 51);
+            Color text = Helpers.textColor;
 
             Controls.Add(new Label() { Text = "Select type of " + product + " scan to perform", Font = new Font("Calibri", 16F, FontStyle.Bold), ForeColor = text, Bounds = new Rectangle(0, 0, 630, 30) });
             Controls.Add(new Label() { Text = "Select one or more of the " + product + " collection processes below to run. The amount of collectors to run will affect run-time.", Font = new Font("Calibri", 12F), ForeColor = text, Bounds = new Rectangle(0, 41, 630, 52) });
@@ -109,5 +109,5 @@ namespace DataCollectorGuiV2.Screens.ScanTypeScreens
     public class CMHIPAAScanTypeScreen : ScanTypeSubScreen { public CMHIPAAScanTypeScreen(ScanTypeScreen parent) : base(parent, "CM HIPAA", "ndf", "cdf", "sdf") { } }
     public class GDPRScanTypeScreen : ScanTypeSubScreen { public GDPRScanTypeScreen(ScanTypeScreen parent) : base(parent, "GDPR", "ndf", "cdf", "sdf") { } }
     public class CMScanTypeScreen : ScanTypeSubScreen { public CMScanTypeScreen(ScanTypeScreen parent) : base(parent, "CM", "ndf", "cdf") { } }
-    public class ComplianceManangerGRCTypeScreen : ScanTypeSubScreen { public ComplianceManangerGRCTypeScreen(ScanTypeScreen parent) : base(parent, "CM GRC", "ndf", "cdf", "sdf") { } }
+    public class ComplianceManagerGRCTypeScreen : ScanTypeSubScreen { public ComplianceManagerGRCTypeScreen(ScanTypeScreen parent) : base(parent, "CM GRC", "ndf", "cdf", "sdf") { } }
 }
