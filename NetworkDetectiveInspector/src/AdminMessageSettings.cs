@@ -27,21 +27,21 @@ namespace NetworkDetectiveInspector
                     return;
                 }
 
-                string val = task.siteParameters.GetValueFromDictionary("AdminMessageAlerts", "");
+                string val = task.siteParameters.GetValueFromDictionary(DetectorParameters.ADMIN_MESSAGE_ALERTS, "");
                 int alertsInt;
                 // If the alert value does not parse, the other settings are ignored as well.
                 if (int.TryParse(val, out alertsInt))
                 {
                     alerts = (AdminMessageAlerts)alertsInt;
 
-                    val = task.siteParameters.GetValueFromDictionary("AdminMessageIncludeRunLog", "").ToLower();
+                    val = task.siteParameters.GetValueFromDictionary(DetectorParameters.ADMIN_OPTION_INCLUDE_RUN_LOG, "").ToLower();
                     if (val == "true")
                     {
                         includeRunLog = true;
                     }
 
-                    recipients = task.siteParameters.GetValueFromDictionary("AdminMessageRecipients", "");
-                    subject = task.siteParameters.GetValueFromDictionary("AdminMessageSubject", "");
+                    recipients = task.siteParameters.GetValueFromDictionary(DetectorParameters.ADMIN_MESSAGE_RECIPIENTS, "");
+                    subject = task.siteParameters.GetValueFromDictionary(DetectorParameters.ADMIN_MESSAGE_SUBJECT, "");
 
                     haveSettings = true;
                 }

@@ -149,7 +149,7 @@ namespace NetworkDetectiveInspector
                             log.Write("Include run logs is disabled.");
                         }
 
-                        FinishAdminMessage(task.id.ToString() ?? "", amSettings, smtpSettings, reposBase, log, body);
+                        FinishAdminMessage(task.id.ToString(), amSettings, smtpSettings, reposBase, log, body);
                     }
                     else
                     {
@@ -280,7 +280,7 @@ namespace NetworkDetectiveInspector
                             log.Write("Include run logs is disabled.");
                         }
 
-                        FinishAdminMessage(task.id.ToString() ?? "", amSettings, smtpSettings, reposBase, log, body);
+                        FinishAdminMessage(task.id.ToString(), amSettings, smtpSettings, reposBase, log, body);
                     }
                     else
                     {
@@ -608,8 +608,8 @@ namespace NetworkDetectiveInspector
                 log.Write("  Message: " + adminMsg.msg);
                 log.Write("  Details: " + adminMsg.details);
 
-                Stopwatch bouts = new Stopwatch();
-                bouts.Start();
+                Stopwatch retryTimer = new Stopwatch();
+                retryTimer.Start();
                 TimeSpan maxt = new TimeSpan(0, 5, 0);
                 String transfer = "Success.";
                 while (true)
@@ -634,10 +634,10 @@ namespace NetworkDetectiveInspector
                     catch (Exception ex) { transfer = "Failed. " + ex.Message; }
                     // Checked after each failure, so the last attempt can begin just under 5
                     // minutes in.
-                    if (bouts.Elapsed > maxt) break;
+                    if (retryTimer.Elapsed > maxt) break;
                     System.Threading.Thread.Sleep(5000);
                 }
-                bouts.Stop();
+                retryTimer.Stop();
                 log.Write("  Transfer: " + transfer);
                 Audit.UpdateAdminMsg(adminMsg.taskId, "transfer", transfer);
 
@@ -705,7 +705,7 @@ namespace NetworkDetectiveInspector
 
                 AdminMsg adminMsg = new AdminMsg
                 {
-                    taskId = task.id.ToString() ?? "",
+                    taskId = task.id.ToString(),
                     siteName = task.siteName
                 };
 

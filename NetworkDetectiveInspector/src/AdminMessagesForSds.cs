@@ -15,8 +15,9 @@ namespace NetworkDetectiveInspector
     {
 
         /// <summary>
-        /// Same 5-minute, 5-second retry loop as AdminMessages, but always makes a new portal
-        /// client and uses the device-id call. It does not add the ref tag to details.
+        /// Same 5-minute, 5-second retry loop as AdminMessages, but always uses the device-id
+        /// call (AddAdminEvent), even when an account id is set. It does not add the ref tag to
+        /// details.
         /// </summary>
         public static void AdminMessageWrapper(AdminMsg adminMsg, Log log)
         {
@@ -30,8 +31,8 @@ namespace NetworkDetectiveInspector
                 log.Write("  Message: " + adminMsg.msg);
                 log.Write("  Details: " + adminMsg.details);
 
-                Stopwatch bouts = new Stopwatch();
-                bouts.Start();
+                Stopwatch retryTimer = new Stopwatch();
+                retryTimer.Start();
                 TimeSpan maxt = new TimeSpan(0, 5, 0);
                 String transfer = "Success.";
                 while (true)
@@ -45,10 +46,10 @@ namespace NetworkDetectiveInspector
                         break;
                     }
                     catch (Exception ex) { transfer = "Failed. " + ex.Message; }
-                    if (bouts.Elapsed > maxt) break;
+                    if (retryTimer.Elapsed > maxt) break;
                     System.Threading.Thread.Sleep(5000);
                 }
-                bouts.Stop();
+                retryTimer.Stop();
                 log.Write("  Transfer: " + transfer);
                 Audit.UpdateAdminMsg(adminMsg.taskId, "transfer", transfer);
 
@@ -93,7 +94,7 @@ namespace NetworkDetectiveInspector
 
                 string postMsg = "Scan completed successfully.";
                 string postMsgDetails = "";
-                AdminMessageWrapper(task.id.ToString() ?? "", task.siteName, scanType, postMsg, postMsgDetails, log);
+                AdminMessageWrapper(task.id.ToString(), task.siteName, scanType, postMsg, postMsgDetails, log);
 
                }
             catch (Exception ex)
@@ -127,7 +128,7 @@ namespace NetworkDetectiveInspector
 
                 string postMsg = "Scan completed with failure.";
                 string postMsgDetails = sb.ToString();
-                AdminMessageWrapper(task.id.ToString() ?? "", task.siteName, scanType, postMsg, postMsgDetails, log);
+                AdminMessageWrapper(task.id.ToString(), task.siteName, scanType, postMsg, postMsgDetails, log);
                 
             }
             catch (Exception ex)

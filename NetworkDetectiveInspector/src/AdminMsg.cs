@@ -10,8 +10,7 @@ namespace NetworkDetectiveInspector
 
         object ICloneable.Clone()
         {
-            var clone = (AdminMsg)this.MemberwiseClone();
-            return (clone);
+            return this.MemberwiseClone();
         }
 
         public String details = "";

@@ -15,8 +15,9 @@ namespace NetworkDetectiveInspector
     public class Audit
     {
         /// <summary>
-        /// One lock serialises the inserts, the updates, the cleanups and the schema work on the
-        /// shared static connection. ClearFileCache takes none of its own.
+        /// One lock serialises the inserts, the updates and the schema work on the shared static
+        /// connection. CleanupTable and ClearFileCache take none of their own; the file-cache reads
+        /// and CleanLocalCacheForConnectors run without it.
         /// </summary>
         private static object auditLock = new object();
         private static SQLiteHelper.SQLiteDatabase auditdb = null;
@@ -290,7 +291,7 @@ namespace NetworkDetectiveInspector
             }
 
             // Passing false leaves utc_completed empty until FinishTask stamps it.
-            AddTask(task.id.ToString() ?? "", task.name, pp, false);
+            AddTask(task.id.ToString(), task.name, pp, false);
         }
 
         /// <summary>
@@ -860,8 +861,8 @@ namespace NetworkDetectiveInspector
                 // Only the first matching row's utc is used. The stored value is in the "s" form
                 // (yyyy-MM-ddTHH:mm:ss) and is parsed back with DateTime.Parse. A parse failure is
                 // caught and returns null, which the caller treats as "not cached".
-                string whereClause = string.Format("select utc from file_cache where filename = '{0}' and site_name = '{1}' and account_id = '{2}' and label = '{3}'", cf.FileNameOnly.Replace("'", "''"), siteName.Replace("'", "''"), EscapeSql(accountId), label);
-                auditdb.GetDataTable(whereClause, ref dt);
+                string query = string.Format("select utc from file_cache where filename = '{0}' and site_name = '{1}' and account_id = '{2}' and label = '{3}'", cf.FileNameOnly.Replace("'", "''"), siteName.Replace("'", "''"), EscapeSql(accountId), label);
+                auditdb.GetDataTable(query, ref dt);
                 if (dt.Rows.Count > 0)
                 {
                     DataRow dr = dt.Rows[0];
@@ -1043,17 +1044,15 @@ namespace NetworkDetectiveInspector
             // it while enumerating Keys would throw.
             foreach (string connectorId in files.Keys.ToList())
             {
-                List<ScanFileMetaData> temp = files[connectorId];
                 // The list for each connector is replaced by one holding only the files still to
                 // download. It can be empty but is never removed.
-                List<ScanFileMetaData> newTemp = FilterScanFileMetaDataIfNotNewer(temp, connectorId, siteName, accountId, downloadPath, log);
-                files[connectorId] = newTemp;
+                files[connectorId] = FilterScanFileMetaDataIfNotNewer(files[connectorId], connectorId, siteName, accountId, downloadPath, log);
             }
         }
 
         private static List<ScanFileMetaData> FilterScanFileMetaDataIfNotNewer(List<ScanFileMetaData> files, string connectorId, string siteName, string accountId, string downloadPath, Utility.Log log)
         {
-            List<ScanFileMetaData> temp = new List<ScanFileMetaData>();
+            List<ScanFileMetaData> toDownload = new List<ScanFileMetaData>();
             foreach (ScanFileMetaData meta in files)
             {
                 CacheFile cf = CacheFile.FromScanMeta(meta);
@@ -1074,9 +1073,9 @@ namespace NetworkDetectiveInspector
                         continue;
                     }
                 }
-                temp.Add(meta);
+                toDownload.Add(meta);
             }
-            return temp;
+            return toDownload;
         }
     }
 }

@@ -52,10 +52,10 @@ namespace ReportScansResolver
 
                 string tmp = GetNextTmpFolder();
                 string currNdfFile = "";
-                // The run date of the first readable file already in the folder is the baseline. A
-                // file that cannot be read leaves the baseline at DateTime.MinValue, so any
-                // readable candidate will replace it.
-                currRunDateUtc = GetUtcRunDataFromFolder(folder, tmp, ref currNdfFile, getFilesSearchPattern, table, valColumn, propColumn);
+                // The run date of the first file already in the folder is the baseline. If that
+                // file cannot be read, the baseline stays at DateTime.MinValue, so any readable
+                // candidate will replace it.
+                currRunDateUtc = GetUtcRunDateFromFolder(folder, tmp, ref currNdfFile, getFilesSearchPattern, table, valColumn, propColumn);
 
                 if (currNdfFile == "")
                 {
@@ -78,7 +78,7 @@ namespace ReportScansResolver
                     {
                         log.Write("   " + logFileName + ": " + f);
                         tmp = GetNextTmpFolder();
-                        DateTime fileRunDateUtc = GetUtcRunDataFromS3DB(f, tmp, table, valColumn, propColumn);
+                        DateTime fileRunDateUtc = GetUtcRunDateFromS3DB(f, tmp, table, valColumn, propColumn);
 
                         log.Write("     UTC: " + fileRunDateUtc.ToString());
 
@@ -163,7 +163,7 @@ namespace ReportScansResolver
             return newFileCount;
         }
 
-        private DateTime GetUtcRunDataFromFolder(string folder, string tmp, ref string currNdfFile, string getFilesSearchPattern, string table, string valColumn, string propColumn)
+        private DateTime GetUtcRunDateFromFolder(string folder, string tmp, ref string currNdfFile, string getFilesSearchPattern, string table, string valColumn, string propColumn)
         {
             DateTime result = new DateTime();
 
@@ -173,7 +173,7 @@ namespace ReportScansResolver
                 {
                     try
                     {
-                        result = GetUtcRunDataFromS3DB(f, tmp, table, valColumn, propColumn);
+                        result = GetUtcRunDateFromS3DB(f, tmp, table, valColumn, propColumn);
                         currNdfFile = f;
                         break;
                     }
@@ -185,7 +185,7 @@ namespace ReportScansResolver
             return result;
         }
 
-        private DateTime GetUtcRunDataFromS3DB(string dbFile, string tmp, string table, string valColumn, string propColumn)
+        private DateTime GetUtcRunDateFromS3DB(string dbFile, string tmp, string table, string valColumn, string propColumn)
         {
             DateTime result = new DateTime();
 
@@ -377,20 +377,20 @@ namespace ReportScansResolver
                 log.Write("Getting latest UTC from current " + logFileName + "...");
 
                 string tmp = GetNextTmpFolder();
-                string currNdfFile = "";
-                currRunDateUtc = GetUtcRunDataFromFolderForAWS(folder, tmp, ref currNdfFile);
+                string currAwsFile = "";
+                currRunDateUtc = GetUtcRunDateFromFolderForAWS(folder, tmp, ref currAwsFile);
 
-                if (currNdfFile == "")
+                if (currAwsFile == "")
                 {
                     log.Write("No existing current " + logFileName + " file.");
                 }
                 else
                 {
-                    log.Write("Current " + logFileName + ": " + currNdfFile);
+                    log.Write("Current " + logFileName + ": " + currAwsFile);
                     log.Write("Latest Current " + logFileName + " UTC: " + currRunDateUtc.ToString());
                 }
 
-                string newestFileName = currNdfFile;
+                string newestFileName = currAwsFile;
 
                 log.Write("Comparing " + logFileName + "s to get latest...");
 
@@ -400,7 +400,7 @@ namespace ReportScansResolver
                     {
                         log.Write("   " + logFileName + ": " + f);
                         tmp = GetNextTmpFolder();
-                        DateTime fileRunDateUtc = GetUtcRunDataFromS3DBForAWS(f, tmp);
+                        DateTime fileRunDateUtc = GetUtcRunDateFromS3DBForAWS(f, tmp);
 
                         log.Write("     UTC: " + fileRunDateUtc.ToString());
 
@@ -422,13 +422,13 @@ namespace ReportScansResolver
                 // newestFileName. When there is no current file and no readable candidate, both
                 // values are empty, so the branch is skipped. The source candidates are also left
                 // in place here.
-                if (currNdfFile != newestFileName)
+                if (currAwsFile != newestFileName)
                 {
                     log.Write("Replacing current " + logFileName + " with: " + newestFileName);
-                    MyUtility.FileDelete(currNdfFile);
+                    MyUtility.FileDelete(currAwsFile);
                     FileInfo newestFileNameFi = new FileInfo(newestFileName);
-                    currNdfFile = Path.Combine(folder, newestFileNameFi.Name);
-                    MyUtility.CopyFileWithOverwrite(newestFileName, currNdfFile);
+                    currAwsFile = Path.Combine(folder, newestFileNameFi.Name);
+                    MyUtility.CopyFileWithOverwrite(newestFileName, currAwsFile);
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace ReportScansResolver
             catch { }
         }
 
-        private DateTime GetUtcRunDataFromS3DBForAWS(string dbFile, string tmp)
+        private DateTime GetUtcRunDateFromS3DBForAWS(string dbFile, string tmp)
         {
             DateTime result = new DateTime();
 
@@ -490,7 +490,7 @@ namespace ReportScansResolver
         }
 
         // Won't look inside any other folders -- will check current folder only
-        private DateTime GetUtcRunDataFromFolderForAWS(string folder, string tmp, ref string currNdfFile)
+        private DateTime GetUtcRunDateFromFolderForAWS(string folder, string tmp, ref string currAwsFile)
         {
             DateTime result = new DateTime();
 
@@ -500,8 +500,8 @@ namespace ReportScansResolver
                 {
                     try
                     {
-                        result = GetUtcRunDataFromS3DBForAWS(f, tmp);
-                        currNdfFile = f;
+                        result = GetUtcRunDateFromS3DBForAWS(f, tmp);
+                        currAwsFile = f;
                         break;
                     }
                     catch { }
@@ -608,11 +608,10 @@ namespace ReportScansResolver
                 {
                     log.Write("  No NDF file is detected. Copying in a blank one for reporting.");
                     // If there is no .ndf, we need to add a blank one so we can continue to process remote files later on
-                    string blankNdfPath = blankDbPath;
                     string toNdf = Path.Combine(workNdz, "blank-database.ndf");
                     // The blank template is placed inside a zip named .ndf. The pause that follows
                     // lets the write finish before later steps read the folder.
-                    Zip.AddFileToZip(toNdf, blankNdfPath, "");
+                    Zip.AddFileToZip(toNdf, blankDbPath, "");
                     Thread.Sleep(2000);
                 }
             }

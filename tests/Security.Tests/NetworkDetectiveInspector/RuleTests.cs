@@ -36,7 +36,7 @@ namespace Security.Tests.NetworkDetectiveInspector
 			Assert.Equal(4, TaskManager.GetNextTask("cmd", "t").id);
 			Assert.Equal(9, TaskManager.GetNextTask("cmd", "t").id);
 			Assert.Null(TaskManager.GetNextTask("cmd", "t"));
-			Assert.True(TaskManager.NeedToProcessId(3));
+			Assert.True(TaskManager.WasAlreadyRequested(3));
 		}
 
 		[Fact]
@@ -44,10 +44,10 @@ namespace Security.Tests.NetworkDetectiveInspector
 		{
 			for (int i = 1; i <= 500; i++)
 				TaskManager.AddTask(new Task() { id = 1000 + i, name = "cmd" });
-			Assert.True(TaskManager.NeedToProcessId(1450));
-			Assert.True(TaskManager.NeedToProcessId(1101));
-			Assert.False(TaskManager.NeedToProcessId(1100));
-			Assert.False(TaskManager.NeedToProcessId(1001));
+			Assert.True(TaskManager.WasAlreadyRequested(1450));
+			Assert.True(TaskManager.WasAlreadyRequested(1101));
+			Assert.False(TaskManager.WasAlreadyRequested(1100));
+			Assert.False(TaskManager.WasAlreadyRequested(1001));
 		}
 	}
 

@@ -80,8 +80,8 @@ namespace NetworkDetectiveInspector.Threads.Alerter
             // The two flags make each support message log once per change of state, instead of
             // every 2 second cycle. Each branch resets the other branch's flag, so a change in
             // either direction logs again.
-            bool isAlertNotSupportedYet = false; // flag to prevent log flooding
-            bool isAlertNotSupportedEver = false;
+            bool isAlertNotSupportedLogged = false; // flag to prevent log flooding
+            bool isAlertSupportedLogged = false;
 
             MyUtility.CreateDir(alertQueue);
 
@@ -91,25 +91,25 @@ namespace NetworkDetectiveInspector.Threads.Alerter
                 {
                     if (System.IO.File.Exists(alerterExe))
                     {
-                        if (isAlertNotSupportedEver == false)
+                        if (isAlertSupportedLogged == false)
                         {
                             log.Write("This NDA supports Alert Generation.");
-                            isAlertNotSupportedEver = true;
+                            isAlertSupportedLogged = true;
                         }
 
-                        isAlertNotSupportedYet = false;
+                        isAlertNotSupportedLogged = false;
 
                         ProcessAlertQueue();
                     }
                     else
                     {
-                        if (isAlertNotSupportedYet == false)
+                        if (isAlertNotSupportedLogged == false)
                         {
                             log.Write("This NDA does not support Alert Generation.");
-                            isAlertNotSupportedYet = true;
+                            isAlertNotSupportedLogged = true;
                         }
 
-                        isAlertNotSupportedEver = false; // reset main flag in case NDA gets updated to support alert gen
+                        isAlertSupportedLogged = false; // reset main flag in case NDA gets updated to support alert gen
                     }
                 }
                 catch { }
@@ -134,9 +134,7 @@ namespace NetworkDetectiveInspector.Threads.Alerter
 
                 for (int i = 0; i < files.Length; i++)
                 {
-                    string fileName = files[i];
-
-                    return fileName;
+                    return files[i];
                 }
             }
 

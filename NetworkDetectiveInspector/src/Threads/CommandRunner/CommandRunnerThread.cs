@@ -74,10 +74,10 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
                 try
                 {
                     log.Write("Uploading data...");
-                    ScanTransferService.ScanTransferClient patchClient = new ScanTransferService.ScanTransferClient();
+                    ScanTransferService.ScanTransferClient client = new ScanTransferService.ScanTransferClient();
                     string dbid2 = dbid + "";
                     log.Write("Bytes to upload: " + data.Length);
-                    patchClient.PutScan(ref dbid2, ref data);
+                    client.PutScan(ref dbid2, ref data);
                     success = true;
                 }
                 catch (Exception err)

@@ -41,7 +41,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
 
         public void DoWork()
         {
-            bool stopWork = true;
+            bool keepWorking = true;
 
             while (true)
             {
@@ -80,10 +80,10 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
 
                 lock (this)
                 {
-                    if (_stopWork) stopWork = false;
+                    if (_stopWork) keepWorking = false;
                 }
 
-                if (!stopWork) break;
+                if (!keepWorking) break;
 
                 Thread.Sleep(250);
             }
@@ -148,7 +148,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner
                     foreach (KeyValuePair<string, string> param in task.parameters)
                     {
                         string key = param.Key.ToLower();
-                        if (key == "opcode" || key == "scanid" || key == "opcode")
+                        if (key == "opcode" || key == "scanid")
                         {
                             //ignore
                         }

@@ -192,7 +192,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                 return load;
             }
 
-            // When all retries are used up, farm servers email the alert list before the job
+            // When all retries are used up, report servers email the alert list before the job
             // fails.
             if (Work.isReportServer)
             {
@@ -219,7 +219,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
             List<string> ccList = new List<string>();
             List<string> bccList = new List<string>();
 
-            var ret = SmtpHelper.SendEmailViaWs(from, "FARM", toList, ccList, bccList, "Reporter farm failed processing job", "The failed job is '" + filename + "'.", null, "");
+            SmtpHelper.SendEmailViaWs(from, "FARM", toList, ccList, bccList, "Reporter farm failed processing job", "The failed job is '" + filename + "'.", null, "");
         }
 
         public List<string> GetEmailsToAlertOnError()
@@ -329,8 +329,8 @@ namespace NetworkDetectiveInspector.Threads.Reporter
 
                     try
                     {
-                        var dels = from el in root.Element("TaskCmdParams").Elements("tasklabel") select el;
-                        foreach (var el in dels)
+                        var taskLabelEls = from el in root.Element("TaskCmdParams").Elements("tasklabel") select el;
+                        foreach (var el in taskLabelEls)
                         {
                             taskLabel = el.Value.Trim();
                         }
@@ -340,8 +340,8 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                     List<string> toList = new List<string>();
                     List<string> subjectList = new List<string>();
 
-                    var dels2 = from el in root.Elements("NotificationUsers").Elements("string") select el;
-                    foreach (var del in dels2)
+                    var notificationUserEls = from el in root.Elements("NotificationUsers").Elements("string") select el;
+                    foreach (var del in notificationUserEls)
                     {
                         string to = del.Value.ToLower().Trim();
                         if (to != "")
@@ -364,17 +364,16 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                     }
                     catch { }
 
-                    var dels3 = from el in root.Elements("NotificationSubjects").Elements("string") select el;
-                    foreach (var del in dels3)
+                    var subjectEls = from el in root.Elements("NotificationSubjects").Elements("string") select el;
+                    foreach (var del in subjectEls)
                     {
-                        string subject = del.Value;
-                        subjectList.Add(subject);
+                        subjectList.Add(del.Value);
                     }
 
                     List<string> reportList = new List<string>();
-                    var dels4 = from el in root.Elements("SelectedReports").Elements("string") select el;
+                    var selectedReportEls = from el in root.Elements("SelectedReports").Elements("string") select el;
 
-                    foreach (var del in dels4)
+                    foreach (var del in selectedReportEls)
                     {
                         string report = del.Value;
                         // Duplicate report names are dropped while the first-seen order is kept.
@@ -385,23 +384,21 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                     }
 
                     List<string> connectorIdList = new List<string>();
-                    var dels5 = from el in root.Elements("ConnectorIds").Elements("string") select el;
+                    var connectorIdEls = from el in root.Elements("ConnectorIds").Elements("string") select el;
 
-                    foreach (var del in dels5)
+                    foreach (var del in connectorIdEls)
                     {
-                        string cid = del.Value;
-                        connectorIdList.Add(cid);
+                        connectorIdList.Add(del.Value);
                     }
 
                     bool forRs = false;
                     List<string> appTypeList = new List<string>();
                     // Unlike the sitetype read, this line is not guarded. A config without
                     // TaskSiteParams throws here and the job goes to the troubleshoot path.
-                    var dels6 = from el in root.Element("TaskSiteParams").Elements("appliance_type") select el;
-                    foreach (var del in dels6)
+                    var applianceTypeEls = from el in root.Element("TaskSiteParams").Elements("appliance_type") select el;
+                    foreach (var del in applianceTypeEls)
                     {
-                        string appType = del.Value;
-                        appTypeList.Add(appType);
+                        appTypeList.Add(del.Value);
                     }
                     // This is an RS report only when exactly one appliance_type is given and it is
                     // "RPS". It selects the RS variant of the SMTP settings.
@@ -461,8 +458,7 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                         // Delivery options are space separated, for example "EmailAttachment
                         // ExternalShare". Repeated spaces produce empty entries, which match no
                         // option.
-                        List<string> dels = new List<string>(deliveryOption.Split(' '));
-                        deliveryOptions = new List<string>(dels);
+                        deliveryOptions = new List<string>(deliveryOption.Split(' '));
                     }
 
                     log.Write("  Site Name: " + siteName);
@@ -950,9 +946,8 @@ namespace NetworkDetectiveInspector.Threads.Reporter
             SHA1CryptoServiceProvider cryptoTransformSHA1 =
             new SHA1CryptoServiceProvider();
             // The output is 40 uppercase hex characters with no separators.
-            string hash = BitConverter.ToString(
+            return BitConverter.ToString(
             cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");
-            return hash;
         }
 
         private byte[] GetReportZipBytes(string zipName, string reportFolder, string zipPwd)
@@ -1694,10 +1689,10 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                             else if(exVer == "2003")
                             {
                                 // Exchange 2003 -- server + version
-                                string user = MyUtility.GetStringBetween(edfDat, "<settingServer>", "<").Trim();
-                                log.Write("    Server: " + user);
+                                string server = MyUtility.GetStringBetween(edfDat, "<settingServer>", "<").Trim();
+                                log.Write("    Server: " + server);
 
-                                baseKey = String.Format("{0}-{1}", exVer, user);
+                                baseKey = String.Format("{0}-{1}", exVer, server);
                             }
                             else
                             {
@@ -1720,20 +1715,20 @@ namespace NetworkDetectiveInspector.Threads.Reporter
                             if (res.ContainsKey(baseKey))
                             {
                                 log.Write("    DUP found.");
-                                var tmp = new DataFile(edf, dat);
+                                var dataFile = new DataFile(edf, dat);
                                 // Of two Exchange collections with the same key, the one with the
                                 // later runDateFormattedUtc survives and the other file is deleted
                                 // from disk. On a tie, the file met later is the one removed.
-                                if (tmp.utcDateTime > res[baseKey].utcDateTime)
+                                if (dataFile.utcDateTime > res[baseKey].utcDateTime)
                                 {
                                     log.Write("    This file is newer than the previous. Removing previous: " + res[baseKey].filePath);
                                     MyUtility.FileDelete(res[baseKey].filePath);
-                                    res[baseKey] = tmp;
+                                    res[baseKey] = dataFile;
                                 }
                                 else
                                 {
-                                    log.Write("    This file is older than the previous. Removing this one: " + tmp.filePath);
-                                    MyUtility.FileDelete(tmp.filePath);
+                                    log.Write("    This file is older than the previous. Removing this one: " + dataFile.filePath);
+                                    MyUtility.FileDelete(dataFile.filePath);
                                 }
                             }
                             else

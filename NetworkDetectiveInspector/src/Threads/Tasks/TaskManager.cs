@@ -104,14 +104,14 @@ namespace NetworkDetectiveInspector.Threads.Tasks
         {
             get 
             {
-                var x = "";
+                var jobKey = "";
                 var flags = GetParameter("Flags");
                 if (!string.IsNullOrWhiteSpace(flags))
                 {
                     var args = flags.Split('|');
-                    x = MyUtility.ArgGetString(args, "-jobkey", "");
+                    jobKey = MyUtility.ArgGetString(args, "-jobkey", "");
                 }
-                return x;
+                return jobKey;
             }
         }
 
@@ -219,7 +219,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
         /// <summary>
         /// At 500 IDs, the 100 oldest are dropped, so the most recent 400 are remembered.
         /// </summary>
-        public static bool NeedToProcessId(int id)
+        public static bool WasAlreadyRequested(int id)
         {
             lock (TaskManager.tasks)
             {

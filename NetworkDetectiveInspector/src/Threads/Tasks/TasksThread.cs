@@ -237,7 +237,7 @@ namespace NetworkDetectiveInspector.Threads.Tasks
 
                         // Skips IDs accepted earlier, whether they are still queued or already
                         // handed out.
-                        if (TaskManager.NeedToProcessId(task.id))
+                        if (TaskManager.WasAlreadyRequested(task.id))
                         {
                             continue;
                         }

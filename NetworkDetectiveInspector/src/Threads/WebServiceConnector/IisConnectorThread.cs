@@ -101,9 +101,8 @@ namespace NetworkDetectiveInspector.Threads.WebServiceConnector
 
                             CommandRunner.Cmd cmd = new CommandRunner.Cmd();
                             Threads.CommandRunner.Commands.Info.Run(cmd);
-                            var c = cmd.result;
                             File.WriteAllText("versionresults.txt", cmd.result);
-                            log.Write("Get version results: " + c);
+                            log.Write("Get version results: " + cmd.result);
                         } catch (Exception e)
                         {
                             File.WriteAllText("versionresults.txt", e.Message);

@@ -25,9 +25,9 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
 
                 byte[] bytes = null;
                 // get the file.
-                ScanTransferService.ScanTransferClient patchClient = new ScanTransferService.ScanTransferClient();
-                string scanId2 = "" + scanId + "";
-                patchClient.GetScan(ref scanId2, ref bytes);
+                ScanTransferService.ScanTransferClient client = new ScanTransferService.ScanTransferClient();
+                string scanId2 = scanId;
+                client.GetScan(ref scanId2, ref bytes);
 
 
                 if(bytes != null) {
@@ -168,12 +168,12 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
             return Path.GetFullPath(folder).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static string AddExtraParamsToConfig(Cmd cmd, byte[] bytes, string endingHtmlTag)
+        private static string AddExtraParamsToConfig(Cmd cmd, byte[] bytes, string endingXmlTag)
         {
             string xml = Encoding.UTF8.GetString(bytes);
             try
             {
-                int st = xml.IndexOf(endingHtmlTag);
+                int st = xml.IndexOf(endingXmlTag);
                 if (st > 0)
                 {
                     xml = xml.Substring(0, st);
@@ -196,7 +196,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                         }
                     }
                     xml = xml + "  </TaskSiteParams>" + Environment.NewLine;
-                    xml = xml + endingHtmlTag;
+                    xml = xml + endingXmlTag;
                 }
             }
             catch { }

@@ -17,9 +17,9 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 string siteFolder = SiteRepository.Folder(cmd);
                 log.Write("Downloading site configuration...");
                 byte[] bytes = null;
-                ScanTransferService.ScanTransferClient patchClient = new ScanTransferService.ScanTransferClient();
+                ScanTransferService.ScanTransferClient client = new ScanTransferService.ScanTransferClient();
                 string scanId = cmd.id + "";
-                patchClient.GetScan(ref scanId, ref bytes);
+                client.GetScan(ref scanId, ref bytes);
                 if (bytes == null || bytes.Length == 0)
                 {
                     cmd.errorList.Add("No site configuration to be downloaded.");

@@ -88,7 +88,6 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                     data.Add(cbData);
                 }
 
-                string results = wsCallback.ToString();
                 cmd.result = wsCallback.ToString();
                 log.Write("Results for Callback: " + cmd.result);
 
@@ -144,7 +143,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                 wsParams["agent_id"] = Work.deviceId;
                 wsParams["job_id"] = jobId;
                 wsParams["result"] = result;
-                string response = client.UploadString(new Uri(url), "POST", wsParams.ToString(Formatting.None));
+                client.UploadString(new Uri(url), "POST", wsParams.ToString(Formatting.None));
             }
         }
 
@@ -213,8 +212,7 @@ namespace NetworkDetectiveInspector.Threads.CommandRunner.Commands
                     {
                         try
                         {
-                            ContextOptions ctxops = ContextOptions.Negotiate;
-                            ctx = new PrincipalContext(ContextType.Domain, domainController, null, ctxops, saniAdminUser, saniAdminPwd);
+                            ctx = new PrincipalContext(ContextType.Domain, domainController, null, ContextOptions.Negotiate, saniAdminUser, saniAdminPwd);
                         }
                         catch (Exception)
                         {

@@ -69,8 +69,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
             if (task.parameters.ContainsKey("Flags"))
             {
                 var flagstring = task.parameters["Flags"];
-                var tmp = flagstring.Split(new char[] { '|' });
-                foreach (var flag in tmp)
+                var flagParts = flagstring.Split(new char[] { '|' });
+                foreach (var flag in flagParts)
                     flags.Add(flag);
             }
 
@@ -201,9 +201,8 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         if (plusPoliciesB64 != "")
                         {
                             var plusPolicies = Convert.FromBase64String(plusPoliciesB64);
-                            NetworkDetectiveHelper.Util.Appliance.PlusAlertSerializationManager alrtmgr = new NetworkDetectiveHelper.Util.Appliance.PlusAlertSerializationManager();
-                            NetworkDetectiveHelper.Util.Appliance.PlusAlerts alarts = NetworkDetectiveHelper.Util.Appliance.PlusAlertSerializationManager.BytesToPlusAlerts(plusPolicies);
-                            foreach (var policy in alarts.AppliedPoliciesEx)
+                            NetworkDetectiveHelper.Util.Appliance.PlusAlerts plusAlerts = NetworkDetectiveHelper.Util.Appliance.PlusAlertSerializationManager.BytesToPlusAlerts(plusPolicies);
+                            foreach (var policy in plusAlerts.AppliedPoliciesEx)
                             {
                                 try
                                 {
@@ -338,7 +337,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                 string rftdcExe = Path.Combine(Work.cwd, "collectors", "rftdc", "rftdc.exe");
 
                 var localDcModeName = "NDDC";
-                var flags2 = new List<string>();
+                var localDcArgs = new List<string>();
                 if (Version.useRftdc)
                 {
                     if (File.Exists(rftdcExe))
@@ -346,7 +345,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         parentThread.log.Write("RFTDC is enabled.");
                         localDcModeName = "RFTDC";
 
-                        flags2.Add("-security");
+                        localDcArgs.Add("-security");
 
                         rLogPath = System.IO.Path.Combine(workdir, "run.log");
 
@@ -364,18 +363,18 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                                     if (fileScanTypes.Contains("hipaa"))
                                     {
                                         parentThread.log.Write("File Scan Enabled for: HIPAA", 0, true, true);
-                                        flags2.Add("-hipaadeep");
+                                        localDcArgs.Add("-hipaadeep");
                                     }
                                     if (fileScanTypes.Contains("pci"))
                                     {
                                         parentThread.log.Write("File Scan Enabled for: PCI", 0, true, true);
-                                        flags2.Add("-pci");
-                                        flags2.Add("deep");
+                                        localDcArgs.Add("-pci");
+                                        localDcArgs.Add("deep");
                                     }
                                     if (fileScanTypes.Contains("pii"))
                                     {
                                         parentThread.log.Write("File Scan Enabled for: PII", 0, true, true);
-                                        flags2.Add("-pii");
+                                        localDcArgs.Add("-pii");
                                     }
                                 }
                                 else
@@ -386,10 +385,10 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                             if (abdsKey != "" && abdsScanId != "")
                             {
-                                flags2.Add("-abdssitekey");
-                                flags2.Add(abdsKey);
-                                flags2.Add("-abdsscanid");
-                                flags2.Add(abdsScanId);
+                                localDcArgs.Add("-abdssitekey");
+                                localDcArgs.Add(abdsKey);
+                                localDcArgs.Add("-abdsscanid");
+                                localDcArgs.Add(abdsScanId);
                                 parentThread.log.Write("ABDS flags added to list.");
                             }
 
@@ -406,7 +405,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                 if (Work.forNetworkGlueCollector)
                 {
                     localDcModeName = "KPROBE";
-                    flags2.Add("-gluerun");
+                    localDcArgs.Add("-gluerun");
                 }
 
                 parentThread.log.Write("Configuring " + localDcModeName + " for collection...");
@@ -454,7 +453,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                     domainName = Utility.MyUtility.ArgGetString(flags, "-credsdomain", domainName);
 
-                    var processArgs = processExe + " -file run.ndp -workdir \"" + workdir + "\" " + string.Join(" ", flags2.ToArray());
+                    var processArgs = processExe + " -file run.ndp -workdir \"" + workdir + "\" " + string.Join(" ", localDcArgs.ToArray());
 
                     if (domainUser != "")
                     {
@@ -485,7 +484,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         p.StartInfo.CreateNoWindow = true;
 
                         p.StartInfo.FileName = processExe;
-                        p.StartInfo.Arguments = "-file run.ndp -workdir \"" + workdir + "\" " + string.Join(" ", flags2.ToArray());
+                        p.StartInfo.Arguments = "-file run.ndp -workdir \"" + workdir + "\" " + string.Join(" ", localDcArgs.ToArray());
                         p.StartInfo.WorkingDirectory = processDir;
 
                         parentThread.log.Write("Starting " + localDcModeName + " collection...");
@@ -494,7 +493,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                     parentThread.log.Write("Waiting on " + localDcModeName + " to finish...");
 
-                    int x = 0;
+                    int statusCounter = 0;
                     bool keepWaiting = true;
 
                     var timeout = Work.defaultScanTimeout;
@@ -514,9 +513,9 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                             forceUpdate = true;
                         }
 
-                        if ((++x) == Work.config.statusUpdateSecs || forceUpdate) // 1 second X statusUpdateSecs
+                        if ((++statusCounter) == Work.config.statusUpdateSecs || forceUpdate) // 1 second X statusUpdateSecs
                         {
-                            x = 0;
+                            statusCounter = 0;
                             var statusline = GetNdcStatus(workdir);
                             if (statusline == "")
                                 statusline = "Running";
@@ -605,7 +604,6 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         flist.Add(workdir + "\\prescan.txt");
                         flist.Add(prescanFile);
 
-                        var excludeFiles = new List<string>();
                         flist.Add(workdir + "\\prescan.s3db");
                         flist.Add(workdir + "\\databaseErrors.log");
                         flist.Add(workdir + "\\prescan.log");
@@ -911,7 +909,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                                 // RFT1378: Delete old ABDS stuff if 2 weeks old
                                 RemoveAbdsFilesIfOld(repoSiteScans);
 
-                                // Clear CDFs of not Dectector type run --------------------
+                                // Clear CDFs of a Detector type run --------------------
                                 if (task.forDetector)
                                 {
                                     // Remove CDFs in a detector run, prevents data creap from
@@ -936,7 +934,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
 
                                 if (task.forDetector)
                                 {
-                                    // Detector scans CDFs that end with wanted extensions to the
+                                    // Detector runs replace the files with the wanted extensions in the
                                     // repository.
 
                                     MyUtility.FileDeleteFromFolder(repoSiteScans, ndfWantedExts);
@@ -966,8 +964,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                     var fileList = new List<string>();
                     fileList.Add(task.resultFile);
 
-                    var wantedExt = ndfWantedExts;
-                    foreach (var ext in wantedExt)
+                    foreach (var ext in ndfWantedExts)
                     {
                         foreach (var file in Directory.GetFiles(workdir, ext))
                         {
@@ -1028,7 +1025,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                         List<string> list = new List<string>();
                         foreach (var status in statuses)
                         {
-                            if (!status.ToLower().ToLower().Contains("completed") && !status.ToLower().ToLower().Contains("applicable"))
+                            if (!status.ToLower().Contains("completed") && !status.ToLower().Contains("applicable"))
                             {
                                 list.Add(status);
                             }
@@ -1154,17 +1151,17 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
             id = "";
             key = "";
 
-            int x = 1;
-            while (x <= maxRetries)
+            int attempt = 1;
+            while (attempt <= maxRetries)
             {
                 try
                 {
-                    if (x != 1)
+                    if (attempt != 1)
                     {
                         System.Threading.Thread.Sleep(2000);
                     }
 
-                    log.Write("Try " + x + " of " + maxRetries + "...");
+                    log.Write("Try " + attempt + " of " + maxRetries + "...");
                     var results = fmitws.GetAbdsSite(Work.wsCipher, Work.wsDomain, Work.deviceId);
 
                     if (!String.IsNullOrEmpty(results))
@@ -1188,7 +1185,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                     log.Write(e.ToString());
                 }
 
-                x++;
+                attempt++;
             }
         }
 
@@ -1381,13 +1378,13 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                 var host = String.Format("https://{0}/remotewcf/AbdsAgentTransfer.svc", Work.wcfHost);
                 var transferClient = new NetworkDetectiveInspector.AbdsAgentTransfer.AbdsAgentTransferClient("BasicHttpBinding_IAbdsAgentTransfer", host);
 
-                byte[] obytes = null;
+                byte[] agentBytes = null;
                 string filename = "";
                 string platform = "x86";
                 string deviceId = Work.deviceId;
 
-                transferClient.GetAbdsAgent(ref deviceId, ref filename, ref platform, ref obytes);
-                File.WriteAllBytes(filepathNew, obytes);
+                transferClient.GetAbdsAgent(ref deviceId, ref filename, ref platform, ref agentBytes);
+                File.WriteAllBytes(filepathNew, agentBytes);
 
                 bool hasDiff = true;
                 if (File.Exists(filepath))
@@ -1649,9 +1646,9 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                     {
                         // Check for PUSH = success (BAD)
                         var statusLines = statusResults.Split(new char[] { '\n' });
-                        foreach (var line9 in statusLines)
+                        foreach (var rawLine in statusLines)
                         {
-                            string line = line9.Trim();
+                            string line = rawLine.Trim();
                             if (line.StartsWith("PUSH:"))
                             {
                                 if (line.Contains("Success: 0") && !line.Contains("Computers: 0"))
@@ -1663,21 +1660,21 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.NDF
                                         if (pushFailedStatusFile != "" && File.Exists(pushFailedStatusFile))
                                         {
                                             errorMsgs.Add("First 5 computers that failed:");
-                                            var lac = 0;
-                                            var linex = File.ReadAllLines(pushFailedStatusFile);
-                                            foreach (var linefull in linex)
+                                            var shownCount = 0;
+                                            var failedLines = File.ReadAllLines(pushFailedStatusFile);
+                                            foreach (var linefull in failedLines)
                                             {
                                                 if (linefull.StartsWith("#"))
                                                     continue;
 
-                                                lac++;
+                                                shownCount++;
 
                                                 var ip = Utility.MyUtility.GetStringBefore(linefull, " ").Trim();
                                                 var status = Utility.MyUtility.GetStringAfter(linefull, "status:").Trim();
 
                                                 errorMsgs.Add(ip + ":" + status);
 
-                                                if (lac == 5)
+                                                if (shownCount == 5)
                                                     break;
                                             }
                                         }

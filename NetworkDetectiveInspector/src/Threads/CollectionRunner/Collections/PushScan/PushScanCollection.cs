@@ -117,7 +117,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
 
                     /* Create String From Command Line Args - Same Method */
                     string finalNdNacCmdParamsStr = String.Join(" ", cmdlineArgs.ToArray());
-                    parentThread.log.Write("Translated Flags: " + String.Join(" ", new string[] { finalNdNacCmdParamsStr })); /* log cmd line args */
+                    parentThread.log.Write("Translated Flags: " + finalNdNacCmdParamsStr); /* log cmd line args */
 
                     /* Write out target file */
                     List<string> targetList = MyUtility.StringToList(targets, false);
@@ -126,20 +126,20 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
                     File.WriteAllLines(workdir + @"\excludes.txt", excludeIpsList.ToArray());
 
                     /* Create Settings.txt File */
-                    string setingsFileData = @"selfExtractingExe=NetworkDetectiveDataCollectorNoRun.exe" + Environment.NewLine;
-                    setingsFileData += @"exeToRun=nacmdline.exe" + Environment.NewLine;
-                    setingsFileData += @"exeArgs=" + finalNdNacCmdParamsStr + Environment.NewLine;
-                    setingsFileData += @"remoteExtToCollect=*.zip" + Environment.NewLine;
-                    setingsFileData += @"workerThreads=" + workerThreads.ToString() + Environment.NewLine;
-                    setingsFileData += @"ignoreSelf=" + ignoreSelfStr + Environment.NewLine;
-                    setingsFileData += @"remotefoldername=NetworkDetective-" + Work.deviceId + Environment.NewLine;
-                    setingsFileData += @"computertimeoutmins=" + mins.ToString() + Environment.NewLine;
+                    string settingsFileData = @"selfExtractingExe=NetworkDetectiveDataCollectorNoRun.exe" + Environment.NewLine;
+                    settingsFileData += @"exeToRun=nacmdline.exe" + Environment.NewLine;
+                    settingsFileData += @"exeArgs=" + finalNdNacCmdParamsStr + Environment.NewLine;
+                    settingsFileData += @"remoteExtToCollect=*.zip" + Environment.NewLine;
+                    settingsFileData += @"workerThreads=" + workerThreads.ToString() + Environment.NewLine;
+                    settingsFileData += @"ignoreSelf=" + ignoreSelfStr + Environment.NewLine;
+                    settingsFileData += @"remotefoldername=NetworkDetective-" + Work.deviceId + Environment.NewLine;
+                    settingsFileData += @"computertimeoutmins=" + mins.ToString() + Environment.NewLine;
 
                     foreach (string item in wmiCredList)
                     {
-                        setingsFileData += @"wmiCred=" + item + Environment.NewLine;
+                        settingsFileData += @"wmiCred=" + item + Environment.NewLine;
                     }
-                    File.WriteAllText(workdir + @"\settings.txt", setingsFileData);
+                    File.WriteAllText(workdir + @"\settings.txt", settingsFileData);
 
                 }
             }
@@ -180,7 +180,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
                 {
                    pushdescrip = string.Format("PUSH Scan (ref #{0}, File Scan: {1})", task.id, string.Join(",", types));
                 }
-                AdminMessages.AdminMessageWrapper(task.id.ToString() ?? "", task.siteName, task.name, "Scan Started", pushdescrip, parentThread.log);
+                AdminMessages.AdminMessageWrapper(task.id.ToString(), task.siteName, task.name, "Scan Started", pushdescrip, parentThread.log);
             }
 
             /* Should we Use an Overriden Collector Timeout value? */
@@ -272,7 +272,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
             /* MAXSCANS == 0 check */
             try
             {
-                /* this file can be the old name statusSummary.txt or the new renamed one*/
+                /* this file can be statusSummary.txt or its statusSummary-prev.txt copy */
                 string wmiStatus = workdir + @"\statusSummary.txt";
                 string wmiStatusPrev = workdir + @"\statusSummary-prev.txt";
                 // GetWmiDispatcherStatus deletes statusSummary.txt on every poll. If the collector
@@ -321,15 +321,15 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
             }
 
             // id.txt is written before compression so the zip carries the task id.
-            File.WriteAllText(workdir + @"\id.txt", task.id.ToString() ?? "");
+            File.WriteAllText(workdir + @"\id.txt", task.id.ToString());
 
             /* Zip the Output Folder */
             Utility.Zip.CompressFolderWithRemovedStartingPath(task.resultFile, workdir);
 
-            /* final status comes from SaveForSite (task.adminMsg) */
+            /* final status comes from RunCollection (task.adminMsg) */
             if (abortCollectionNow)
             {
-                // A null adminMsg tells SaveForSite that no "Scan Completed" message is sent for a
+                // A null adminMsg tells RunCollection that no "Scan Completed" message is sent for a
                 // failed or canceled run. The failure message comes from CreateFailedResultFile
                 // instead.
                 task.adminMsg = null;
@@ -346,7 +346,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
                     {
                         pushdescrip = string.Format("PUSH Scan (ref #{0}, File Scan: {1}): Scan completed successfully.", task.id, string.Join(",", types));
                     }
-                    task.adminMsg = AdminMessages.CreateAdminMsg(workdir + @"\admin-msg.txt", task.id.ToString() ?? "", task.siteName, task.name, "Scan Completed", pushdescrip);
+                    task.adminMsg = AdminMessages.CreateAdminMsg(workdir + @"\admin-msg.txt", task.id.ToString(), task.siteName, task.name, "Scan Completed", pushdescrip);
                 }
             }
             CollectionRunnerThread.SaveForSite(task, workdir, parentThread.log);
@@ -365,13 +365,13 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.PushSca
         {
             string results = "Running";
             string statusFile = workdir + @"\statusSummary.txt"; // was wmidispatcher-status.txt
-            string prevStatusFile = workdir + @"\statusSummary-prev.txt"; // was wmidispatcher-status.txt
+            string prevStatusFile = workdir + @"\statusSummary-prev.txt";
             
             try
             {
                 // The current summary is copied to statusSummary-prev.txt and then deleted, so
                 // only a newly written file counts as a reply. The copy leaves the end-of-run
-                // check below something to read if no new file appears.
+                // check in Run something to read if no new file appears.
                 Utility.MyUtility.CopyFile(statusFile, prevStatusFile);
                 Utility.MyUtility.FileDelete(statusFile);
                 if (!File.Exists(workdir + @"\dumpstatus.txt"))

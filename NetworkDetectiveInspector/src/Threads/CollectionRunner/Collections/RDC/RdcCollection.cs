@@ -149,15 +149,15 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.RDC
                 parentThread.log.Write("Waiting on RDC to finish...");
 
                 int update = 0; // increment each second
-                Boolean flag = true;
+                Boolean keepWaiting = true;
                 // if two minutes has past from last date task was marked in-process then update to maintain the in-process status.
                 var dateToUpdate = DateTime.UtcNow.AddMinutes(2);
                 bool updateStatus = false;
-                while (flag)
+                while (keepWaiting)
                 {
                     // WaitForExit returns true once the process exits, which ends the loop. Each
                     // pass otherwise takes about one second, which is what update counts.
-                    flag = !proc.WaitForExit(1000);
+                    keepWaiting = !proc.WaitForExit(1000);
 
                     if (DateTime.UtcNow > dateToUpdate)
                     {

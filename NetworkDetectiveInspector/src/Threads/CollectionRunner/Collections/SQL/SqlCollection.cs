@@ -70,15 +70,15 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.SQL
                 p.Start();
                 parentThread.log.Write("Waiting on SSDC to finish...");
 
-                int zCountForStatusCheck = 0;
-                bool zstart = true;
+                int statusCheckCounter = 0;
+                bool keepWaiting = true;
                 TimeSpan ScanMaxLength = Work.defaultScanTimeout;
                 DateTime nextStatusUpdateTime = DateTime.UtcNow.AddMinutes(2);
                 bool sendEvenIfNotChanged = false;
-                string statusControllerFileLast = "";
-                while (zstart)
+                string lastStatus = "";
+                while (keepWaiting)
                 {
-                    zstart = !p.WaitForExit(1000);
+                    keepWaiting = !p.WaitForExit(1000);
 
                     if (DateTime.UtcNow > nextStatusUpdateTime)
                     {
@@ -88,24 +88,24 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.SQL
                     // This uses == rather than >=, so the counter must reach statusUpdateSecs
                     // exactly. A value of zero or less never matches and leaves only the
                     // two-minute forced send.
-                    if (++zCountForStatusCheck == Work.config.statusUpdateSecs || sendEvenIfNotChanged)
+                    if (++statusCheckCounter == Work.config.statusUpdateSecs || sendEvenIfNotChanged)
                     {
-                        zCountForStatusCheck = 0;
+                        statusCheckCounter = 0;
 
                         // Progress is never read from the scanner, so the status is always
                         // "running" plus the elapsed time.
-                        string statusControllerFile = "running";
-                        if (statusControllerFile != statusControllerFileLast)
+                        string currentStatus = "running";
+                        if (currentStatus != lastStatus)
                         {
-                            statusControllerFileLast = statusControllerFile;
-                            parentThread.log.Write("Status: " + statusControllerFile);
+                            lastStatus = currentStatus;
+                            parentThread.log.Write("Status: " + currentStatus);
                             sendEvenIfNotChanged = true;
                         }
 
                         if (sendEvenIfNotChanged)
                         {
                             string elapsed = CollectionRunnerThread.GetElapsedTime(st);
-                            string statusOnly = statusControllerFile + " (Elapsed " + elapsed + ")";
+                            string statusOnly = currentStatus + " (Elapsed " + elapsed + ")";
                             parentThread.ChangeStatusAndStats(task, statusOnly);
                             nextStatusUpdateTime = DateTime.UtcNow.AddMinutes(2);
                         }

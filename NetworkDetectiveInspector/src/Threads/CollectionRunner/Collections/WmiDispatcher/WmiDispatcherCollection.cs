@@ -149,16 +149,16 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
             TimeSpan ScanMaxLength = Work.defaultScanTimeout;
             DateTime nextStatusUpdateTime = DateTime.UtcNow.AddMinutes(2);
             bool sendEvenIfNotChanged = false;
-            int zCountForStatusCheck = 0;
-            bool zstart = true;
-            string statusControllerFileLast = "";
+            int statusCheckCounter = 0;
+            bool keepWaiting = true;
+            string lastStatus = "";
 
-            while (zstart)
+            while (keepWaiting)
             {
                 // Waits one second at a time for the dispatcher to exit. Each pass counts as
                 // roughly one second toward the status interval.
-                zstart = !p.WaitForExit(1000);
-                if (!zstart)
+                keepWaiting = !p.WaitForExit(1000);
+                if (!keepWaiting)
                 {
                     break;
                 }
@@ -172,25 +172,25 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
 
                 // The status file is polled about every statusUpdateSecs passes, or sooner when a
                 // forced send is due.
-                if (++zCountForStatusCheck >= Work.config.statusUpdateSecs || sendEvenIfNotChanged)
+                if (++statusCheckCounter >= Work.config.statusUpdateSecs || sendEvenIfNotChanged)
                 {
-                    zCountForStatusCheck = 0;
+                    statusCheckCounter = 0;
 
                     try
                     {
-                        string statusControllerFile = GetWmiDispatcherStatus(workdir, parentThread);
-                        if (statusControllerFile == "")
-                            statusControllerFile = "Running";
+                        string currentStatus = GetWmiDispatcherStatus(workdir, parentThread);
+                        if (currentStatus == "")
+                            currentStatus = "Running";
                         // A plain "Running" result means no fresh summary was read. The last real
                         // totals are kept, so the reported progress never drops back to "Running".
-                        if (statusControllerFile == "Running" && statusControllerFileLast.Contains("Total"))
+                        if (currentStatus == "Running" && lastStatus.Contains("Total"))
                         {
-                            statusControllerFile = statusControllerFileLast;
+                            currentStatus = lastStatus;
                         }
-                        if (statusControllerFile != statusControllerFileLast)
+                        if (currentStatus != lastStatus)
                         {
-                            statusControllerFileLast = statusControllerFile;
-                            parentThread.log.Write("Status has changed: " + statusControllerFile);
+                            lastStatus = currentStatus;
+                            parentThread.log.Write("Status has changed: " + currentStatus);
                             sendEvenIfNotChanged = true;
                         }
 
@@ -198,9 +198,9 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
                         // backend still sees the task as in progress.
                         if (sendEvenIfNotChanged)
                         {
-                            parentThread.log.Write("Time to send status to backend: " + statusControllerFile + ", " + sendEvenIfNotChanged.ToString());
+                            parentThread.log.Write("Time to send status to backend: " + currentStatus + ", " + sendEvenIfNotChanged.ToString());
                             string elapsed = CollectionRunnerThread.GetElapsedTime(st);
-                            string statusOnly = statusControllerFile + " (Elapsed " + elapsed + ")";
+                            string statusOnly = currentStatus + " (Elapsed " + elapsed + ")";
                             if (!statusOnly.ToLower().Contains("running"))
                             {
                                 statusOnly = "Running. " + statusOnly;
@@ -328,14 +328,14 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
 
             DateTime nextStatusUpdateTime = DateTime.UtcNow.AddMinutes(2);
             bool sendEvenIfNotChanged = false;
-            int zCountForStatusCheck = 0;
-            bool zstart = true;
-            string statusControllerFileLast = "";
+            int statusCheckCounter = 0;
+            bool keepWaiting = true;
+            string lastStatus = "";
 
-            while (zstart)
+            while (keepWaiting)
             {
-                zstart = !p.WaitForExit(1000);
-                if (!zstart)
+                keepWaiting = !p.WaitForExit(1000);
+                if (!keepWaiting)
                 {
                     break;
                 }
@@ -345,31 +345,31 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner.Collections.WmiDisp
                     sendEvenIfNotChanged = true;
                 }
 
-                if (++zCountForStatusCheck >= Work.config.statusUpdateSecs || sendEvenIfNotChanged)
+                if (++statusCheckCounter >= Work.config.statusUpdateSecs || sendEvenIfNotChanged)
                 {
-                    zCountForStatusCheck = 0;
+                    statusCheckCounter = 0;
 
                     try
                     {
-                        string statusControllerFile = GetWmiDispatcherStatus(workdir, parentThread);
-                        if (statusControllerFile == "")
-                            statusControllerFile = "Running";
-                        if (statusControllerFile == "Running" && statusControllerFileLast.Contains("Total"))
+                        string currentStatus = GetWmiDispatcherStatus(workdir, parentThread);
+                        if (currentStatus == "")
+                            currentStatus = "Running";
+                        if (currentStatus == "Running" && lastStatus.Contains("Total"))
                         {
-                            statusControllerFile = statusControllerFileLast;
+                            currentStatus = lastStatus;
                         }
-                        if (statusControllerFile != statusControllerFileLast)
+                        if (currentStatus != lastStatus)
                         {
-                            statusControllerFileLast = statusControllerFile;
-                            parentThread.log.Write("Status has changed: " + statusControllerFile);
+                            lastStatus = currentStatus;
+                            parentThread.log.Write("Status has changed: " + currentStatus);
                             sendEvenIfNotChanged = true;
                         }
 
                         if (sendEvenIfNotChanged)
                         {
-                            parentThread.log.Write("Time to send status to backend: " + statusControllerFile + ", " + sendEvenIfNotChanged.ToString());
+                            parentThread.log.Write("Time to send status to backend: " + currentStatus + ", " + sendEvenIfNotChanged.ToString());
                             string elapsed = CollectionRunnerThread.GetElapsedTime(st);
-                            string statusOnly = statusControllerFile + " (Elapsed " + elapsed + ")";
+                            string statusOnly = currentStatus + " (Elapsed " + elapsed + ")";
                             if (!statusOnly.ToLower().Contains("running"))
                             {
                                 statusOnly = "Running (" + tag + "). " + statusOnly;
