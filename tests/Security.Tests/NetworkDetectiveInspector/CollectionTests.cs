@@ -201,6 +201,12 @@ namespace Security.Tests.NetworkDetectiveInspector
 		}
 
 		[Fact]
+		public void ACollectionThisApplianceHasNoCollectorForEndsFailedWithItsMessage()
+		{
+			Assert.Equal("Failed: No collection for openvasscan on this appliance.", Collect("openvasscan", "", "SiteZ", null).Status);
+		}
+
+		[Fact]
 		public void ACancelScanEndsTheRunningCollectionAsCanceled()
 		{
 			int id = run.Backend.AddCommand(run.DeviceId, "ndcscan", new[] { new KeyValuePair<string, string>("Flags", "-ipranges|127.0.0.0/16") }, "SiteD", SiteParams());

@@ -134,7 +134,7 @@ namespace NetworkDetectiveInspector.Threads.CollectionRunner
                 task.errMsg = e.Message;
             }
 
-            string failedFile = Path.Combine(Local(DirOf(task.resultFile)), "failed-results.txt");
+            string failedFile = task.resultFile == "" ? "" : Path.Combine(Local(DirOf(task.resultFile)), "failed-results.txt");
             if (task.errMsg == "" && task.resultFile != "" && File.Exists(failedFile))
             {
                 task.errMsg = File.ReadAllText(failedFile).Trim();
